@@ -1,0 +1,10 @@
+namespace Models;
+
+public enum ServiceLocationSearchFilter
+{
+    All,
+    CityState,
+    Location,
+    CreatedBy,
+    CreatedDate
+}

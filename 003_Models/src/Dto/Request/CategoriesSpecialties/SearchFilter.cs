@@ -1,0 +1,9 @@
+namespace Models;
+
+public enum CategorySearchFilter
+{
+    All,
+    CategoryName,
+    Specialties,
+    CreatedBy
+}

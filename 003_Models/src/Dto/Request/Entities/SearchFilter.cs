@@ -1,0 +1,8 @@
+namespace Models;
+
+public enum EntitySPSearchFilter
+{
+    All,
+    Name,
+    Category
+}

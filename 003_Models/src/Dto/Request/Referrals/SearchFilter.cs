@@ -1,0 +1,9 @@
+namespace Models;
+
+public enum InboundReferralSearchFilter
+{
+    All,
+    CustomerName,
+    ReferredBy,
+    Note
+}

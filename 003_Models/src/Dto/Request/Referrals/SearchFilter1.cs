@@ -1,0 +1,8 @@
+namespace Models;
+
+public enum OutboundReferralSearchFilter
+{
+    All,
+    CustomerName,
+    ReferredTo,
+}

@@ -1,0 +1,8 @@
+namespace Models;
+
+public enum RequestFilter
+{
+    All,
+    Name,
+    Status
+}

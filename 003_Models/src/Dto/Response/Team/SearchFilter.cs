@@ -1,0 +1,11 @@
+namespace Models;
+
+public enum TeamSearchFilter
+{
+    All,
+    User,
+    Email,
+    Role,
+    Access,
+    Status
+}

@@ -1,0 +1,6 @@
+namespace Models.VM;
+
+public class CustomerCustomFieldVM
+{
+    public CustomFieldInputVM[]? CustomFieldsInputs { get; set; }
+}

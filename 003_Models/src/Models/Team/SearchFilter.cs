@@ -1,0 +1,8 @@
+namespace Models;
+
+public enum RoleSearchFilter
+{
+    All,
+    RoleName,
+    Access
+}

@@ -1,0 +1,7 @@
+namespace Models.Utility.Constants;
+
+public enum PreferredContact
+{
+    Email = 1,
+    SMS = 2
+}

@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Models.VM
+{
+    public enum LogoutTimeoutTypeEnum
+    {
+        [Display(Name = "Default")]
+        Default = 0,
+
+        [Display(Name = "Custom")]
+        Custom = 1,
+    }
+}

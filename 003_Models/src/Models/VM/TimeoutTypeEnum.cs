@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Models.VM
+{
+    public enum TimeoutTypeEnum
+    {
+        [Display(Name = "Ask")]
+        Ask = 0,
+
+        [Display(Name = "Custom")]
+        Custom = 1,
+    }
+}
