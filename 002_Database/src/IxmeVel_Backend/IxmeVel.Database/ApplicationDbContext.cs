@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Models;
 using Models.DB;
 using Models.DB.Customers;
@@ -21,6 +22,14 @@ namespace Database
         }
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
+        }
+        protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+        {
+            // SQLite stand-in: DateTimeOffset is compared and ordered in queries, which SQLite can't do on its text form.
+            if (Database.IsSqlite())
+            {
+                configurationBuilder.Properties<DateTimeOffset>().HaveConversion<DateTimeOffsetToBinaryConverter>();
+            }
         }
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -336,24 +345,24 @@ namespace Database
                     Id = "a2cbd6671c55",
                     Name = "Admin",
                     NormalizedName = "ADMIN",
-                    CreatedDate = DateTime.UtcNow,
-                    RoleDescription = "Admin",
+                    Created_at = DateTime.UtcNow,
+                    DisplayName = "Admin",
                 },
                 new
                 {
                     Id = "9a1156c092d4",
                     Name = "Entity",
                     NormalizedName = "ENTITY",
-                    CreatedDate = DateTime.UtcNow,
-                    RoleDescription = "Entity",
+                    Created_at = DateTime.UtcNow,
+                    DisplayName = "Entity",
                 },
                 new
                 {
                     Id = "qQepZRgd1GFY",
                     Name = "SuperAdmin",
                     NormalizedName = "SUPERADMIN",
-                    CreatedDate = DateTime.UtcNow,
-                    RoleDescription = "Super Admin",
+                    Created_at = DateTime.UtcNow,
+                    DisplayName = "Super Admin",
                 }
             );
 

@@ -1,5 +1,3 @@
-using Models.DB.Material;
-using Models.DB.Transactions;
 using System;
 
 namespace Models.Dto.Clients

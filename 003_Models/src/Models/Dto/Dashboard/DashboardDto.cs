@@ -1,6 +1,4 @@
 using Models.Dto.Clients;
-using Models.Dto.Transactions;
-using Models.DB.Dashboard;
 using Models.Dto.User;
 using Models.VM;
 using System;

@@ -1,0 +1,12 @@
+namespace Models
+{
+    public static class AppVariables
+    {
+        public enum CoverImageType
+        {
+            Solid,
+            Texture,
+            Gradient
+        }
+    }
+}

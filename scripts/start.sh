@@ -1,0 +1,5 @@
+#!/usr/bin/env bash
+# Starts the program on http://localhost:5000 with the settings of 001_TallaNo/appsettings.json.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+exec dotnet run --project 001_TallaNo --launch-profile TallaNo "$@"
