@@ -1,5 +1,10 @@
+using System.Net.Http.Headers;
+using Data.Services.Contract;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Models.DB.Users;
 
 namespace TallaNo.Tests;
 
@@ -13,6 +18,30 @@ public class TallaNoFactory : WebApplicationFactory<Program>
         builder.UseEnvironment("Development");
         builder.UseSetting("DatabaseProvider", "Sqlite");
         builder.UseSetting("ConnectionStrings:DefaultConnection", $"Data Source={DbPath}");
+    }
+
+    /// <summary>Makes a user with UserManager and signs its token with the program's own JwtService.</summary>
+    public async Task<(User User, string Token)> CreateUserAsync(string? role = "Admin", string? parentId = null)
+    {
+        using var scope = Services.CreateScope();
+        var userManager = scope.ServiceProvider.GetRequiredService<UserManager<User>>();
+        var email = $"user{Guid.NewGuid():N}@example.test";
+        var user = new User { UserName = email, Email = email, FirstName = "Test", LastName = "User", ParentId = parentId, Status = 1 };
+        var created = await userManager.CreateAsync(user, "Passw0rd!");
+        Assert.True(created.Succeeded, string.Join(", ", created.Errors.Select(e => e.Description)));
+        if (role != null)
+        {
+            await userManager.AddToRoleAsync(user, role);
+        }
+        var token = await scope.ServiceProvider.GetRequiredService<IJwtService>().GetJwt(user.Id);
+        return (user, token);
+    }
+
+    public HttpClient CreateClient(string token)
+    {
+        var client = CreateClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return client;
     }
 }
 

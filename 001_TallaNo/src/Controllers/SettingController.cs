@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.SignalR;
 using Models;
 using Models.DB.Users;
 using Models.Dto;
-using Models.Headers;
 
 namespace TallaNo.Controllers
 {

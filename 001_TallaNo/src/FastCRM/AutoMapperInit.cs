@@ -1,5 +1,5 @@
 using AutoMapper;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Models.DB;
 using Models.DB.CategoriesSpecialty;
 using Models.DB.Clients;
@@ -13,8 +13,6 @@ using Models.Dto.CategoriesSpecialty;
 using Models.Dto.CategoriesSpeciality;
 using Models.Dto.Clients;
 using Models.Dto.CustomFields;
-using Models.Dto.Network;
-using Models.Dto.Office;
 using Models.Dto.Roles;
 using Models.Dto.User;
 using Models.VM;

@@ -6,7 +6,7 @@ using Data.Utility;
 using TallaNo.Common;
 using Hangfire.Common;
 using Data.Events;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;

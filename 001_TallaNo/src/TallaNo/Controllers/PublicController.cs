@@ -1,7 +1,7 @@
 using Data.Services;
 using Data.Services.Contract;
 using Data.Utility;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;

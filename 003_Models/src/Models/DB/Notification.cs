@@ -15,5 +15,8 @@ namespace Models.DB
         public string? NotifyToId { get; set; }
         public User? NotifyTo { get; set; }
         public bool IsSeen { get; set; }
+        public int? NotificationType { get; set; }
+        public string? Route { get; set; }
+        public int? Type { get; set; }
     }
 }

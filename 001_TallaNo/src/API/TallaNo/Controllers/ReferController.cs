@@ -1,6 +1,6 @@
 using AutoMapper;
 using Data.Services.Contract;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Hangfire;
 using Models;
 using Models.Utility.Constants;

@@ -1,5 +1,5 @@
 using Data.Utility;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Data.Services.Contract;
 
 using Microsoft.AspNetCore.Authorization;

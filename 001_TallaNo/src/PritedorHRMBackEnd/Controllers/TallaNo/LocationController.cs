@@ -1,6 +1,6 @@
 using Data.Services.Contract;
 using Data.Utility;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Data.Utility.Helpers;
 
 using Microsoft.AspNetCore.Authorization;

@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 
 using Data.Services.Contract;
 using Data.Utility;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Data;
 
 using Microsoft.AspNetCore.Authorization;

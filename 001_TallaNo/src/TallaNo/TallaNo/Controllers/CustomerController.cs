@@ -17,7 +17,7 @@ using Models.Dto;
 using Microsoft.IdentityModel.Tokens;
 using Data.Utility.Extensions;
 using Microsoft.Extensions.Configuration;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Models.DB.Customers;
 using Models.Dto.CustomFields;
 using Models.Dto.Survey;

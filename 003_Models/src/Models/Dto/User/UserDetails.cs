@@ -35,3 +35,36 @@ namespace Models.Dto.User
         public string[]? Specialties { get; set; }
     }
 }
+
+namespace Models.Dto.User
+{
+    public class UserEntityFullDetailsDto : UserEntityBasicDetails
+    {
+        public int TotalInBound { get; set; }
+        public int TotalOutBound { get; set; }
+    }
+}
+
+namespace Models.Dto.User
+{
+    public class EntityMapDetails
+    {
+        public string? Id { get; set; }
+        public long UserEntityId { get; set; }
+        public string? FirstName { get; set; }
+        public string? LastName { get; set; }
+        public string? Email { get; set; }
+        public string? CountryCode { get; set; }
+        public string? Phone { get; set; }
+        public string? ProfileImage { get; set; }
+        public EntityAddressDto[]? EntityAddresses { get; set; }
+        public EntityCategoryDto? Categories { get; set; }
+        public double Rating { get; set; }
+        public int TotalRating { get; set; }
+    }
+
+    public class Entity_SPMapDetails : EntityMapDetails
+    {
+        public List<EntityMapDetails> ServicesProviders { get; set; } = new List<EntityMapDetails>();
+    }
+}

@@ -5,7 +5,6 @@ using Models.Dto.Roles;
 using Models.Dto.User;
 using Models.Utility;
 using Models.VM;
-using Models.VM.User;
 using static Data.Utility.Constants;
 
 namespace Data.Services.Contract

@@ -1,19 +1,13 @@
 using Models;
 using Models.DB;
 using Models.DB.CategoriesSpecialty;
-using Models.DB.EntityProfile;
-using Models.DB.InOutBounds;
 using Models.DB.Roles;
 using Models.DB.Surveys;
 using Models.DB.Users;
 using Models.Dto;
-using Models.Dto.Banner;
 using Models.Dto.Clients;
-using Models.Dto.InOutBounds;
 using Models.Dto.Roles;
 using Models.Dto.User;
-using Models.Dto.Users;
-using Models.Dto.Workflow;
 using Models.VM;
 
 namespace Data.Services.Contract

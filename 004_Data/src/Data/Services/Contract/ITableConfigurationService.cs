@@ -1,7 +1,6 @@
 using Models.DB.CustomFields;
-using Models.DB.TableDisplayFields;
 using Models.Dto.CustomFields;
-using static Models.Utility.Constants;
+using Models.Utility.Constants;
 using System.Linq;
 
 namespace Data.Services.Contract

@@ -4,7 +4,7 @@ using Data.Services.Configurations;
 using Data.Services.Contract;
 using Data.UnitOfWork;
 using Data.Utility;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Data.Utility.EnumModels;
 using Data.Utility.Helpers;
 using Database.Configurations;

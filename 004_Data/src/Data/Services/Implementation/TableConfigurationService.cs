@@ -1,7 +1,7 @@
 using Data.Services.BaseServices;
 using Data.Services.Contract;
 using Data.Utility;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Microsoft.EntityFrameworkCore;
 using Models.DB.CustomFields;
 using Models.Dto.CustomFields;

@@ -1,7 +1,9 @@
 using Models.Dto.CustomFields;
 
-namespace Data.Utility.Constants
+namespace Data.Utility
 {
+    public static partial class Constants
+    {
     public static class StaticTableColumns
     {
         // customer table static columns
@@ -159,4 +161,5 @@ namespace Data.Utility.Constants
         };
 
     }
+}
 }

@@ -1,7 +1,9 @@
 using Models.Dto;
 
-namespace Data.Utility.Constants
+namespace Data.Utility
 {
+    public static partial class Constants
+    {
     public static class TimezoneData
     {
         public static readonly TimeZoneModel[] Timezones = new[]
@@ -114,4 +116,5 @@ namespace Data.Utility.Constants
             new TimeZoneModel { Name = "(UTC+13:00) Samoa", Language = "Pacific/Apia" }
         };
     }
+}
 }

@@ -1,7 +1,7 @@
 using AutoMapper.Configuration;
 using Data.Services.BaseServices;
 using Data.Services.Contract;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Microsoft.EntityFrameworkCore;
 using Models.Dto.CustomFields;
 using Models.Utility;

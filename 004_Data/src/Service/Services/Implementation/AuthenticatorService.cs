@@ -6,7 +6,7 @@ using Models.DB.Users;
 using Models.Dto.UserDto;
 using Models.VM;
 using static Data.Utility.Constants;
-using static Data.Utility.Helpers;
+using Data.Utility.Helpers;
 
 namespace Data.Services.Implementation
 {

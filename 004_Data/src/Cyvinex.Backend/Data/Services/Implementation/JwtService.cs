@@ -39,7 +39,6 @@ namespace Data.Services.Implementation
         public async Task<string> GetJwt(string userId)
         {
             var user = await _userManager.FindByIdAsync(userId);
-            var userSetting = await _settingService.Get(userId);
             var jwtKey = _configuration["Jwt:Key"] ?? string.Empty;
             var expiryDays = Convert.ToInt32(_configuration["Jwt:ExpireDays"]);
             var issuer = _configuration["Jwt:Issuer"] ?? string.Empty;
@@ -47,6 +46,8 @@ namespace Data.Services.Implementation
 
             var roles = await _userManager.GetRolesAsync(user);
             string roleName = roles is not null && roles.Any() ? roles.FirstOrDefault() : string.Empty;
+            // Settings are kept for UserIdOrParentId: the user's own for admins and entities, the parent's for team members.
+            var userSetting = await _settingService.Get(roleName == Utility.Constants.RolesConstant.AdminRole || roleName == Utility.Constants.RolesConstant.EntityRole ? userId : user.ParentId ?? userId);
 
             string parentRoleName = string.Empty;
             var timezone = userSetting?.Timezone ?? "(UTC-12:00) International Date Line West";

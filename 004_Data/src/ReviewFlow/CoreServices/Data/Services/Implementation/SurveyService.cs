@@ -1,6 +1,6 @@
 using Data.Services.BaseServices;
 using Data.Services.Contract;
-using Data.Utility.Constants;
+using static Data.Utility.Constants;
 using Data.Utility.Helpers;
 using Microsoft.EntityFrameworkCore;
 using Models;
