@@ -124,8 +124,8 @@ namespace TallaNo.Controllers
             var result = await entityService.GetAllDetailsByEntityId(entityId, AdminId);
             if (result != null && result.EntityId != null)
             {
-                result.TotalInBound = IOBoundService.CountIOBoundsOfEntity(result.EntityId, BoundType.Inbound);
-                result.TotalOutBound = IOBoundService.CountIOBoundsOfEntity(result.EntityId, BoundType.Outbound);
+                result.TotalInBound = IOBoundService.CountIOBoundsOfEntity(result.EntityId, BoundType.InBound);
+                result.TotalOutBound = IOBoundService.CountIOBoundsOfEntity(result.EntityId, BoundType.OutBound);
             }
             return Ok(new ResponseModel
             {

@@ -12,5 +12,7 @@ namespace Models.VM
 
         [Display(Name = "Authy")]
         Authy = 2,
+        [Display(Name = "Authenticator")]
+        Authenticator = 3,
     }
 }

@@ -9,5 +9,9 @@ namespace Models.VM
 
         [Display(Name = "Custom")]
         Custom = 1,
+        [Display(Name = "Never")]
+        Never = 2,
+        [Display(Name = "Time based")]
+        TimeBased = 3,
     }
 }

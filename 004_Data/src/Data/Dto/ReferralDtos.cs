@@ -48,3 +48,32 @@ namespace Models.Dto
         public EnumStatusModel? EnumStatusModel { get; set; }
     }
 }
+
+namespace Models.Dto
+{
+    // Rows of the inbound and outbound referral tables.
+    public class InboundDto
+    {
+        public long Id { get; set; }
+        public string? CustomerId { get; set; }
+        public string? Name { get; set; }
+        public string? Referred_by { get; set; }
+        public string? Date { get; set; }
+        public string? Note { get; set; }
+        public string? Expiration { get; set; }
+        public int Status { get; set; }
+        public string? Assigned_to { get; set; }
+        public string? Assigned_To_Id { get; set; }
+    }
+
+    public class OutboundDto
+    {
+        public string? CustomerId { get; set; }
+        public string? Name { get; set; }
+        public string? Referred_to { get; set; }
+        public string? Date { get; set; }
+        public string? Note { get; set; }
+        public string? Expiration { get; set; }
+        public string? Status { get; set; }
+    }
+}

@@ -30,7 +30,7 @@ namespace Data.Services.Implementation
             var output = new Models.Dto.CustomFields.TableDisplayFieldsDto<TeamDto>();
             IQueryable<User> queryable = UnitOfWork.User.GetQueryable(x => x.ParentId != null && x.ParentId.Equals(userId));
             //Configurations
-            var allColumns = await xc.Get<TeamDto, User>(Models.Utility.Constants.CustomFieldsTypes.Customer, userId, output);
+            var allColumns = await xc.Get<TeamDto, User>(Models.Utility.Constants.CustomFieldsTypes.Team, userId, output);
             if (queryable.Any())
             {
                 if (search.Status != 0)//all
@@ -41,7 +41,7 @@ namespace Data.Services.Implementation
                 {
                     switch (search.FilterBy)
                     {
-                        case TeamSearchFilter.Name:
+                        case TeamSearchFilter.User:
                             queryable = queryable.Where(x => x.FirstName != null && x.FirstName.ToLower().Contains(search.SearchTerm.ToLower()) || x.LastName != null && x.LastName.ToLower().Contains(search.SearchTerm.ToLower()));
                             break;
                         case TeamSearchFilter.Email:
@@ -72,7 +72,7 @@ namespace Data.Services.Implementation
                                 queryable = queryable.Where(x => false);
                             }
                             break;
-                        case TeamSearchFilter.RoleAccess:
+                        case TeamSearchFilter.Access:
                             var rolesAccess = Utility.Constants.RoleAccesses.RoleAccessList.Where(x => x.Name.ToLower().Contains(search.SearchTerm.ToLower())).Select(x => x.Id).ToList();
                             if (rolesAccess.Any())
                             {
@@ -140,7 +140,7 @@ namespace Data.Services.Implementation
                 return search;
             }
         }
-        public (int totalUsers, int activeUsers) GetKPIs(Guid tenantId, string parentId)
+        public (int activeTeams, int totalTeams) GetKPIs(Guid tenantId, string parentId)
         {
             var users = UnitOfWork.User.GetQueryable(x => x.TenantId.Equals(tenantId) && x.ParentId != null && x.ParentId.Equals(parentId));
             int totalUsers = users.Count(x => x.Status == 1);

@@ -177,7 +177,7 @@ public class ReferController(IBackgroundJobClient backgroundJobClient, IReferSer
         {
             return BadRequest(new ResponseModel { StatusCode = 400, Errors = ExceptionErrors.DataNotFound });
         }
-        if ((vm.Status == (int)BoundStatus.Accept || vm.Status == (int)BoundStatus.Rejected || vm.Status == (int)BoundStatus.Cancel) && referralBound.Status == vm.Status)
+        if ((vm.Status == (int)BoundStatus.Accepted || vm.Status == (int)BoundStatus.Rejected || vm.Status == (int)BoundStatus.Cancelled) && referralBound.Status == vm.Status)
         {
             return BadRequest(new ResponseModel { StatusCode = 400, Errors = $"Request already {(BoundStatus)vm.Status}" });
         }
@@ -445,7 +445,7 @@ public class ReferController(IBackgroundJobClient backgroundJobClient, IReferSer
                 {"NEW_ENTITY",string.Empty},{"REFERRING_REQUEST",string.Empty},{"HELLO_CLIENT",string.Empty},{"REFER_SEND_TO_CUSTOMER_INFO",string.Empty},{"REFER_TO",string.Empty},{"CUSTOMER_NAME",string.Empty},{"CONTACT_NO",string.Empty},{"EMAIL",string.Empty}
                 ,{"COMMENTS",string.Empty},{"VIEW_DETAILS",string.Empty},
             };
-            var language = GeneralHelper.GetLanguageCode(result?.Customer?.PreferredLanguage != null && result.Customer.PreferredLanguage != 0 ? (PreferredLanguage)result.Customer.PreferredLanguage : PreferredLanguage.EN);
+            var language = GeneralHelper.GetLanguageCode(result?.Customer?.PreferredLanguage != null && result.Customer.PreferredLanguage != 0 ? (PreferredLanguage)result.Customer.PreferredLanguage : PreferredLanguage.English);
             await emailService.Send(new EmailTemplateData("ENTITY_REFERRING_REQUEST_SUBJECT", result?.Customer?.Email ?? string.Empty, Path.Combine(
               hostEnvironment.ContentRootPath, "wwwroot", "EmailTemplates"), "referring-request.html", input), language);
             var dictionary = new Dictionary<string, string>

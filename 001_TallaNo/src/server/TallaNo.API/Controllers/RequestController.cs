@@ -220,7 +220,7 @@ namespace TallaNo.Controllers
                 });
             }
 
-            if ((int)EntityRequestType.Specialty != requestType)
+            if ((int)EntityRequestType.Speciality != requestType)
             {
                 return BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Errors = "Invalid Request Type" });
             }
@@ -452,7 +452,7 @@ namespace TallaNo.Controllers
             string statusText = Enum.GetName(typeof(EntityRequestStatus), status)!;
             string requestText = Enum.GetName(typeof(EntityRequestType), requestType)!;
 
-            if (status == (int)EntityRequestStatus.Approved || status == (int)EntityRequestStatus.Rejected)
+            if (status == (int)EntityRequestStatus.Accepted || status == (int)EntityRequestStatus.Rejected)
             {
                 await messageHub.SendNotification(new string[] { userEntity.EntityId }, $"{username} has {statusText} your {requestText} request");
                 await notificationService.Add(new Notification()
@@ -462,8 +462,8 @@ namespace TallaNo.Controllers
                     NotifyToId = userEntity.EntityId /* sendTo */
                 });
 
-                var subject = status == (int)EntityRequestStatus.Approved ? "Entity Approved" : "Entity Rejected";
-                var templateName = status == (int)EntityRequestStatus.Approved ? "entity-approved.html" : "entity-rejected.html";
+                var subject = status == (int)EntityRequestStatus.Accepted ? "Entity Approved" : "Entity Rejected";
+                var templateName = status == (int)EntityRequestStatus.Accepted ? "entity-approved.html" : "entity-rejected.html";
                 await SendEntityRequestEmail($"{userEntity.Entity.FirstName} {userEntity.Entity.LastName}", $"{username}", obj, subject, userEntity?.Entity?.Email ?? string.Empty, templateName, notes.RejectionNotes ?? "");
             }
             else if (status == (int)EntityRequestStatus.Cancelled)

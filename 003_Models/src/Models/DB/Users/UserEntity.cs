@@ -18,6 +18,7 @@ namespace Models.DB.Users
         public required string EntityId { get; set; }
         public User Entity { get; set; }
         public string? EntityLinkId { get; set; }
+        public bool IsSameAddress { get; set; }
         public User? EntityLink { get; set; }
         public required int CategoryId { get; set; }
         public Category Category { get; set; }

@@ -23,6 +23,7 @@ public class EntityVM : IValidatableObject
     public required string CountryCode { get; set; }
 
     public string? LinkEntityId { get; set; }
+    public bool IsSameAddress { get; set; }
     public string[]? LinkEntityAddressSpecialty { get; set; }
     public IFormFile? Photo { get; set; }
 

@@ -8,7 +8,7 @@ public class UserAddressVM
     public int County { get; set; }
     public string? AddressLine1 { get; set; }
     public string? AddressLine2 { get; set; }
-    public decimal? Latitude { get; set; }
-    public decimal? Longitude { get; set; }
-    public int[]? SpecialtyIds { get; set; }
+    public string? Latitude { get; set; }
+    public string? Longitude { get; set; }
+    public int[] SpecialtyIds { get; set; } = [];
 }

@@ -15,5 +15,6 @@ public enum CustomFieldsTypes
     IndividualRequest = 11,
     SpecialityRequest = 12,
     Role = 13,
-    Team = 14
+    Team = 14,
+    Specialty = 15
 }

@@ -5,7 +5,8 @@ namespace Models.Utility.Constants
     public enum ReferralSourceType
     {
         TeamCreated = 1,
-        InboundReferral = 2
+        InboundReferral = 2,
+        WebJotForm = 3
     }
 
 }

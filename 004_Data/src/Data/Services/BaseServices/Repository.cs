@@ -35,11 +35,9 @@ namespace Data.Services.BaseServices
 
         public Task<List<T>> GetAll(Expression<Func<T, bool>> predicate) => _set.Where(predicate).ToListAsync();
 
-        public Task<List<T>> GetAll() => _set.ToListAsync();
+        public IEnumerable<T> GetAll() => _set.ToList();
 
         public IQueryable<T> GetQueryable(Expression<Func<T, bool>> predicate) => _set.Where(predicate);
-
-        public IQueryable<T> GetQueryable() => _set;
 
         public int Count(Expression<Func<T, bool>> predicate) => _set.Count(predicate);
     }

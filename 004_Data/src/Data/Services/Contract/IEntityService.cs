@@ -24,7 +24,7 @@ namespace Data.Services.Contract
         int Count(string userId);
         Task<string> GetColorCodeForEntity(string entityId);
         long? GetUserEntityId(string entityId);
-        string GetUserEntityIdById(int entityId);
+        string GetUserEntityIdById(long entityId);
         string GetUserEntityEmailById(int entityId);
         Task<UserEntityBasicDetails> GetEntityBasicDetailsById(string entityId);
         Task<UserEntityBasicDetails[]> GetEntitiesByIds(string[] entitiesIds);

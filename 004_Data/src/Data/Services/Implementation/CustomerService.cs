@@ -354,18 +354,18 @@ namespace Data.Services.Implementation
                 {
                     case 1:
                         query = query.Where(x => x.FirstName.ToLower().Contains(search.SearchTerm.ToLower()) ||
-                        (x.LastName is not null && x.LastName.ToLower().Contains(search.SearchTerm.ToLower())));
+                        (x.LastName != null && x.LastName.ToLower().Contains(search.SearchTerm.ToLower())));
                         break;
                     case 2:
                         query = query.Where(x => x.Email.ToLower().Contains(search.SearchTerm.ToLower()));
                         break;
                     case 3:
-                        query = query.Where(x => x.PhoneWithCountryCode is not null && x.PhoneWithCountryCode.ToLower().Contains(search.SearchTerm.ToLower()));
+                        query = query.Where(x => x.PhoneWithCountryCode != null && x.PhoneWithCountryCode.ToLower().Contains(search.SearchTerm.ToLower()));
                         break;
                     case 4:
-                        query = query.Where(x => x.CreatedBy is not null &&
+                        query = query.Where(x => x.CreatedBy != null &&
                                             (x.CreatedBy.FirstName.ToLower().Contains(search.SearchTerm.ToLower()) ||
-                                            (x.CreatedBy.LastName is not null &&
+                                            (x.CreatedBy.LastName != null &&
                                             x.CreatedBy.LastName.ToLower().Contains(search.SearchTerm.ToLower()))));
                         break;
                 }
@@ -407,7 +407,7 @@ namespace Data.Services.Implementation
                     .ThenInclude(x => x.Specialties)
                     .AsQueryable();
 
-            var (customerCustomFields, customFields, columns) = await _tableConfigurationService.Get(CustomFieldsTypes.CLIENT, userId, dataList, query, true);
+            var (customerCustomFields, customFields, columns) = await _tableConfigurationService.Get(CustomFieldsTypes.Customer, userId, dataList, query, true);
 
             if (!query.Any())
             {
@@ -419,7 +419,7 @@ namespace Data.Services.Implementation
             {
                 switch (search.FilterBy)
                 {
-                    case CustomerProfileSearchFilter.Name:
+                    case CustomerProfileSearchFilter.CustomerName:
                         query = query.Where(x => x.FirstName.ToLower().Contains(search.SearchTerm.ToLower()) ||
                     (x.LastName != null && x.LastName.ToLower().Contains(search.SearchTerm.ToLower())));
                         break;
@@ -436,7 +436,7 @@ namespace Data.Services.Implementation
                     case CustomerProfileSearchFilter.Phone:
                         query = query.Where(x => x.PhoneWithCountryCode != null && x.PhoneWithCountryCode.ToLower().Contains(search.SearchTerm.ToLower()));
                         break;
-                    case CustomerProfileSearchFilter.ReferralService:
+                    case CustomerProfileSearchFilter.ReferralSource:
                         query = query.Where(x => (x.ReferralSource != null) && (x.ReferralSourceString.ToLower().Contains(search.SearchTerm.ToLower())));
                         break;
                     case CustomerProfileSearchFilter.ServiceSpecialty:
@@ -450,11 +450,11 @@ namespace Data.Services.Implementation
                         query = query
                             .Where(client => client.ServiceIndustry != null && client.ServiceIndustry.Name.ToLower().Contains(search.SearchTerm.ToLower()));
                         break;
-                    case CustomerProfileSearchFilter.PreferedLanguage:
+                    case CustomerProfileSearchFilter.PrefLanguage:
                         query = query
                             .Where(x => x.PreferredLanguage != null && x.PreferredLanguageString.ToLower().Contains(search.SearchTerm.ToLower()));
                         break;
-                    case CustomerProfileSearchFilter.PreferedContact:
+                    case CustomerProfileSearchFilter.PrefMedium:
                         query = query
                             .Where(x => x.PreferredContact != null && x.PreferredContactString.ToLower().Contains(search.SearchTerm.ToLower()));
                         break;

@@ -1,13 +1,10 @@
 using AutoMapper;
 using Data.Services.BaseServices;
-using Data.Services.Configurations;
 using Data.Services.Contract;
-using Data.UnitOfWork;
 using Data.Utility;
 using static Data.Utility.Constants;
 using Data.Utility.EnumModels;
 using Data.Utility.Helpers;
-using Database.Configurations;
 using Microsoft.EntityFrameworkCore;
 using Models;
 using Models.DB;
@@ -18,7 +15,6 @@ using Models.Dto.CategoriesSpecialty;
 using Models.Utility.Constants;
 using Models.VM;
 using Newtonsoft.Json;
-using Models.VM.Notes;
 namespace Data.Services.Implementation
 {
     public class EntityRequestService : BaseService, IEntityRequestService
@@ -46,7 +42,7 @@ namespace Data.Services.Implementation
             return await UnitOfWork.SaveChangesAsync();
         }
         // Counts the requests of a type by status
-        public (int pending, int accepted,int addedTo) GetKPIs(int requestType, string userId, string roleName)
+        public (int pendingCount, int acceptedCount, int rejectCount) GetKPIs(int requestType, string userId, string roleName)
         {
             var query = UnitOfWork.EntityRequest.GetQueryable(x => x.RequestType == requestType);
             if (!roleName.Equals(RolesConstant.EntityRole))
@@ -59,8 +55,8 @@ namespace Data.Services.Implementation
             }
             int pendingRequestsCount = query.Count(x => x.Status == (int)EntityRequestStatus.Pending);
             int acceptedRequestsCount = query.Count(x => x.Status == (int)EntityRequestStatus.Accepted);
-            int addedToRequestsCount = query.Count(x => x.Status == (int)EntityRequestStatus.Completed);
-            return (acceptedRequestsCount, pendingRequestsCount, addedToRequestsCount);
+            int rejectedRequestsCount = query.Count(x => x.Status == (int)EntityRequestStatus.Rejected);
+            return (pendingRequestsCount, acceptedRequestsCount, rejectedRequestsCount);
         }
         public EntityRequestDto Get(int requestId, string userId, string roleName, string timezone, bool isEntity)
         {
@@ -160,7 +156,7 @@ namespace Data.Services.Implementation
                 return search;
             }
 
-            if (search.Status != EntityRequestStatus.All)
+            if (search.Status != (int)EntityRequestStatus.All)
             {
                 baseQuery = baseQuery.Where(x => x.Status == (int) search.Status);
             }
@@ -168,11 +164,11 @@ namespace Data.Services.Implementation
             List<EntityRequest>? entities = baseQuery.ToList();
             CustomFieldsTypes customFieldsTypes = requestType switch
             {
-                EntityRequestType.Category => CustomFieldsTypes.RequestCategoryTable,
-                EntityRequestType.Individual => CustomFieldsTypes.RequestIndividualTable,
-                EntityRequestType.Entity => CustomFieldsTypes.RequestEntityTable,
-                EntityRequestType.Speciality => CustomFieldsTypes.RequestSpecialityTable,
-                _ => CustomFieldsTypes.RequestLocationTable
+                EntityRequestType.Category => CustomFieldsTypes.CategoryRequest,
+                EntityRequestType.Individual => CustomFieldsTypes.IndividualRequest,
+                EntityRequestType.Entity => CustomFieldsTypes.EntityRequest,
+                EntityRequestType.Speciality => CustomFieldsTypes.SpecialityRequest,
+                _ => CustomFieldsTypes.LocationRequest
             };
             await _tableConfigurationService.Get<EntityRequestDto, EntityRequest>(customFieldsTypes, userId
                , dataTable);
@@ -203,7 +199,7 @@ namespace Data.Services.Implementation
                             var obj = JsonConvert.DeserializeObject<CategoriesRequestDto>(entityRequest.JsonObj);
                             if (obj == null)
                                 continue;
-                            if (!string.IsNullOrEmpty(search.SearchTerm) && search.FilterBy != RequestFilter.None)
+                            if (!string.IsNullOrEmpty(search.SearchTerm) && search.FilterBy != RequestFilter.All)
                             {
                                 switch (search.FilterBy)
                                 {
@@ -240,7 +236,7 @@ namespace Data.Services.Implementation
                             var obj = JsonConvert.DeserializeObject<AddSpecialtyRequestDto>(entityRequest.JsonObj);
                             if (obj == null)
                                 continue;
-                            if (!string.IsNullOrEmpty(search.SearchTerm) && search.FilterBy != RequestFilter.None)
+                            if (!string.IsNullOrEmpty(search.SearchTerm) && search.FilterBy != RequestFilter.All)
                             {
                                 switch (search.FilterBy)
                                 {
@@ -274,7 +270,7 @@ namespace Data.Services.Implementation
                             var obj = JsonConvert.DeserializeObject<RequestEntityVM>(entityRequest.JsonObj);
                             if (obj == null)
                                 continue;
-                            if (!string.IsNullOrEmpty(search.SearchTerm) && search.FilterBy != RequestFilter.None)
+                            if (!string.IsNullOrEmpty(search.SearchTerm) && search.FilterBy != RequestFilter.All)
                             {
                                 
                                 if (obj == null)
@@ -422,7 +418,7 @@ namespace Data.Services.Implementation
                 }
             }
 
-            request.Status = (int) EntityRequestStatus.Added;
+            request.Status = (int) EntityRequestStatus.AddedTo;
            
             
             return await UnitOfWork.SaveChangesAsync();

@@ -1,24 +1,20 @@
 using AutoMapper;
 using Data.Services.BaseServices;
-using Data.Services.CategoriesSpecialty;
 using Data.Services.Contract;
-using Data.Services.Surveys;
 using Microsoft.EntityFrameworkCore;
 using Models;
-using Models.Config;
 using Models.DB.CategoriesSpecialty;
 using Models.DB.Users;
 using Models.Dto.User;
 using Models.VM;
 using Newtonsoft.Json;
-using UserService = Data.Services.Users.UserService;
 
 
 namespace Data.Services.Implementation
 {
     public partial class EntityService : BaseService, IEntityService
     {
-        public async  Task<MapSearchPage> GetUserEntity(long userId, string entityId, bool isEntity, MapSearchPage search)
+        public async  Task<MapSearchPage> GetUserEntity(string userId, string entityId, bool isEntity, MapSearchPage search)
         {
             try
             {
@@ -40,9 +36,9 @@ namespace Data.Services.Implementation
                     )
                     SELECT * FROM RecursiveEntities";
 
-                var eIds = _vs.UserEntities.FromSqlRaw(sql,
-                    new Microsoft.Data.SqlClient.SqlParameter("@p0", userId),new Microsoft.Data.SqlClient.SqlParameter("@p1", 1)).AsEnumerable()
-                    .Select(x => x.EntityId)
+                var eIds = _context.UserEntities.FromSqlRaw(sql,
+                    userId, 1).AsEnumerable()
+                    .Select(x => x.Id)
                     .ToList();
 
                 // Base query for user entities with related navigation properties
@@ -142,7 +138,7 @@ namespace Data.Services.Implementation
 
                 // Build the final result
                 var results = new List<Entity_SPMapDetails>();
-                var states = JsonConvert.DeserializeObject<List<State>>(File.ReadAllText(Path.Combine(_environment.WebRootPath, "us countries.json")));
+                var states = JsonConvert.DeserializeObject<List<State>>(File.ReadAllText(Path.Combine(_env.WebRootPath, "us countries.json")));
                 foreach (var item in listofdata)
                 {
                     var map = Mapper.Map<Entity_SPMapDetails>(GetEntityNServiceProviderForMap(item, userId, entityWithSP,

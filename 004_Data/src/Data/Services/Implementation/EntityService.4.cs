@@ -1,7 +1,6 @@
 using AutoMapper;
 using Data.Services.BaseServices;
 using Data.Services.Contract;
-using Data.Utility.DbProcedures;
 using Data.Utility.Helpers;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -25,9 +24,9 @@ public partial class EntityService : BaseService, IEntityService
 	{
 		try
 		{
-			var timezone = _httpContextAccessor.ExtractTimezone();
-			var dateFormat = _httpContextAccessor.ExtractDateFormat();
-			var timeFormat = _httpContextAccessor.ExtractTimeFormat();
+			var timezone = _jwtService.ExtractTimezone();
+			var dateFormat = _jwtService.ExtractDateFormat();
+			var timeFormat = _jwtService.ExtractTimeFormat();
 
 			var commonCfDto = new TableDisplayFieldsDto<UserEntityBasicDetails>();
 
@@ -49,8 +48,8 @@ public partial class EntityService : BaseService, IEntityService
 			if (isEntity)
 				query = query.Where(x => !x.EntityId.Equals(entityId));
 
-			await _customFieldsService.Get<UserEntityBasicDetails, UserEntity>(
-				entityType == Data.Utility.Constants.EntityTypes.Entity ? CustomFieldsTypes.AdminEntity : CustomFieldsTypes.AdminServiceProvider, 
+			await _tableConfigurationService.Get<UserEntityBasicDetails, UserEntity>(
+				entityType == Data.Utility.Constants.EntityTypes.Entity ? CustomFieldsTypes.Entity : CustomFieldsTypes.Individual, 
 				entityId,
 				commonCfDto, query, true);
 
@@ -73,7 +72,7 @@ public partial class EntityService : BaseService, IEntityService
 														 .Contains(searchTerm))));
 							break;
 						}
-					case EntitySPSearchFilter.Specialty:
+					case EntitySPSearchFilter.Category:
 						query = query.Where(x => x.Category != null && x.Category.Name.ToLower().Contains(search.SearchTerm.ToLower()));
 						break;
 				}
@@ -119,7 +118,7 @@ public partial class EntityService : BaseService, IEntityService
 			}
 			else if (entityType == Data.Utility.Constants.EntityTypes.Individual)
 			{
-				serviceProviders = userEntitiesList.Where(x => x.ServiceProviderId != null).Select(x => (long)x.ServiceProviderId).ToArray();
+				serviceProviders = userEntitiesList.Select(x => x.Id).ToArray();
 
 				spLinkedEntityAddress = UnitOfWork.SPLinkedEntityAddress
 					.GetQueryable(x => serviceProviders.Contains(x.ServiceProviderId))
@@ -150,7 +149,7 @@ public partial class EntityService : BaseService, IEntityService
 
 				if (item.EntityType == (int)Data.Utility.Constants.EntityTypes.Entity)
 				{
-					mapped.EntityAddresses = item.EntityAddresses.OrderBy(c => c.Type).Select(x => Mapper.Map<EntityAddressDto>(x)).ToArray();
+					mapped.EntityAddresses = item.EntityAddresses.OrderBy(c => c.Index).Select(x => Mapper.Map<EntityAddressDto>(x)).ToArray();
 					mapped.AddressLine1 = mapped.EntityAddresses.FirstOrDefault(x => x.Type == 1)?.AddressLine1;
 					mapped.AddressLine2 = mapped.EntityAddresses.FirstOrDefault(x => x.Type == 1)?.AddressLine2;
 					mapped.Latitude = mapped.EntityAddresses.FirstOrDefault(x => x.Type == 1)?.Latitude;
@@ -166,10 +165,10 @@ public partial class EntityService : BaseService, IEntityService
 					mapped.EntityLinkId = item.EntityLinkId;
 
 					List<SPEntityAddressSpecialtyVM> SPLinkedEntityEntityAddressSpecialtyList = new();
-					foreach (var linkedItem in spLinkedEntityAddress.Where(x => x.ServiceProviderId.Equals(item.ServiceProviderId)))
+					foreach (var linkedItem in spLinkedEntityAddress.Where(x => x.ServiceProviderId.Equals(item.Id)))
 					{
 						var specialtyIds = spLinkedEntityAddressSpecialty.Where(x => x.SPLinkedEntityAddressId.Equals(linkedItem.Id))
-							.Select(x => x.ServiceProviderSpecialty).Select(x => x.Id).ToArray();
+							.Select(x => x.ServiceProviderSpecialty).Select(x => x.SpecialtyId).ToArray();
 
 						SPLinkedEntityEntityAddressSpecialtyList.Add(new SPEntityAddressSpecialtyVM()
 						{
@@ -180,7 +179,7 @@ public partial class EntityService : BaseService, IEntityService
 
 					mapped.LinkEntityAddressesIds = SPLinkedEntityEntityAddressSpecialtyList.ToArray();
 
-					var eAddress = spLinkedEntityAddress.FirstOrDefault(x => x.ServiceProviderId.Equals(item.ServiceProviderId))?.EntityAddress;
+					var eAddress = spLinkedEntityAddress.FirstOrDefault(x => x.ServiceProviderId.Equals(item.Id))?.EntityAddress;
 
 					if (eAddress != null)
 					{
@@ -213,7 +212,7 @@ public partial class EntityService : BaseService, IEntityService
 				var specialties = spEntityActiveMultipleSpecialties.Where(x => x.UserEntityId == item.Id);
 				if (specialties.Any()) mapped.EntitySpecialties = Mapper.Map<EntitySpecialtyDto[]>(specialties);
 
-				var ratingList = item.CustomerSurvey?.Select(x => x.CustomerSurveyQuestions.FirstOrDefault()).ToList()?.Select(x => x.Rating)
+				var ratingList = item.CustomerSurvey?.Select(x => x.CustomerSurveyQuestions.FirstOrDefault()).ToList()?.Select(x => x.Reviews)
 					.Where(x => x != null).Select(x => (int)x).ToList();
 				var rating = ratingList != null && ratingList.Any() ? Math.Min(ratingList.Average(), 5) : 0;
 				mapped.Rating = rating;

@@ -8,15 +8,10 @@ using MimeKit;
 using MimeKit.Utils;
 using Models;
 using Models.Dto.User;
-using Models.Auth;
 using Models.Dto.CategoriesSpecialty;
-using Models.DB.Whitelabelling;
 using Models.DB.Users;
 using Models.Dto;
 using Models.VM;
-using Model = Models.Auth;
-using Models.VM.DeviceActivity;
-using Models.VM.FaceSheet;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -26,7 +21,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
 using static Data.Utility.Constants;
 using CsvHelper;
-using CsvHelper.Configuration;
 using Microsoft.Data.SqlClient;
 using Models.DB.CategoriesSpecialty;
 
@@ -67,7 +61,7 @@ namespace Data.Services.Implementation
         public EntityKPIsDto GetKPIs(int entityType, string adminId, DateTime? fromDate, DateTime? toDate)
         {
             var userEntityQry = UnitOfWork.UserEntity.GetQueryable(x => x.UserId.Equals(adminId) && x.EntityType == entityType
-            && (fromDate is null && toDate is null || x.Created_at >= fromDate && x.Created_at <= toDate)).Include(x => x.Entity);
+            && (fromDate == null && toDate == null || x.Created_at >= fromDate && x.Created_at <= toDate)).Include(x => x.Entity);
 
             var pendingCount = userEntityQry.Count(x => x.Entity.Status == (int)Constants.UserStatus.Pending);
             var activeCount = userEntityQry.Count(x => x.Entity.Status == (int)Constants.UserStatus.Active);
@@ -113,7 +107,7 @@ namespace Data.Services.Implementation
                 .AsEnumerable().Select(x => x.Id).ToList();
 
             var query = UnitOfWork.UserEntity.GetQueryable(x => eIds.Contains(x.Id)
-            && (fromDate is null && toDate is null || x.Created_at >= fromDate && x.Created_at <= toDate)).Include(x => x.Entity).Include(x => x.EntityLocations);
+            && (fromDate == null && toDate == null || x.Created_at >= fromDate && x.Created_at <= toDate)).Include(x => x.Entity).Include(x => x.EntityLocations);
 
             var userEntitiesId = await query.Select(x => x.Id).ToListAsync();
 
@@ -142,122 +136,9 @@ namespace Data.Services.Implementation
         /// <param name="userId"></param>
         /// <param name="search"></param>
         /// <returns></returns>
-        public async Task<MapSearchPage> MapListing(string userId, bool isEntity, string entityId, MapSearchPage search)
+        public Task<MapSearchPage> MapListing(string userId, bool isEntity, string entityId, MapSearchPage search)
         {
-            var recursiveQuery = @"
-                    WITH RecursiveEntities AS (
-                        SELECT ue.*
-                        FROM UserEntities ue 
-                        WHERE ue.UserId = @p0
-                        
-                        UNION ALL
-                        
-                        SELECT ue.*
-                        FROM UserEntities ue
-                        INNER JOIN RecursiveEntities re ON ue.UserId = re.EntityId
-                        INNER JOIN AspNetUsers e ON ue.EntityId = e.Id
-                        WHERE e.Status = @p1
-                    )
-                    SELECT * FROM RecursiveEntities";
-
-            var eIds = _context.UserEntities
-                .FromSqlRaw(recursiveQuery, new SqlParameter("@p0", userId), new SqlParameter("@p1", (int)UserStatus.Active))
-                .AsEnumerable().Select(x => x.Id).ToList();
-
-            var query = UnitOfWork.UserEntity.GetQueryable(x => eIds.Contains(x.Id)
-            && (search.FromDate is null && search.ToDate is null || x.Created_at >= search.FromDate && x.Created_at <= search.ToDate)).Include(x => x.Entity).Include(x => x.EntityLocations).AsQueryable();
-
-            var Ids = await query.Select(x => x.Id).ToListAsync();
-
-            var mapFilter = search.Filters.Map;
-            if (mapFilter is not null)
-            {
-                var latitude1 = decimal.Parse(mapFilter.Latitude1);
-                var longitude1 = decimal.Parse(mapFilter.Longitude1);
-                var latitude2 = decimal.Parse(mapFilter.Latitude2);
-                var longitude2 = decimal.Parse(mapFilter.Longitude2);
-                query = UnitOfWork.UserEntity.GetQueryable(x => Ids.Contains(x.Id) && x.EntityLocations.Latitude >= latitude1 && x.EntityLocations.Longitude >= longitude1 && x.EntityLocations.Latitude <= latitude2 && x.EntityLocations.Longitude <= longitude2)
-                    .Include(x => x.Entity).Include(x => x.EntityLocations).Include(x => x.Category).Include(x => x.EntitySpecialties).ThenInclude(x => x.Specialty).Include(x => x.CustomerSurvey).ThenInclude(x => x.CustomerSurveyQuestions);
-
-                search.IsValid = true;
-            }
-            search.TotalRecordCount = await query.CountAsync();
-            search.InvalidMessage = "Invalid Filters.";
-            if (search.IsValid)
-            {
-                IQueryable<UserEntity> userEntityQuery;
-                int? state = null;
-                var lat1 = mapFilter.Latitude1;
-                var lat2 = mapFilter.Latitude2;
-                var long1 = mapFilter.Longitude1;
-                var long2 = mapFilter.Longitude2;
-                var remainingCounts = 0;
-                var isCountChanged = false;
-                if (lat1 == lat2 && long1 == long2)
-                {
-                    userEntityQuery = query.Where(x => eIds.Contains(x.Id) && x.EntityType == (int)EntityType.Entity && x.EntityLocations.Latitude == Convert.ToDecimal(mapFilter.Latitude1) && x.EntityLocations.Longitude == Convert.ToDecimal(mapFilter.Longitude1)).Include(x => x.Category)
-                                                .Include(x => x.EntitySpecialties).ThenInclude(x => x.Specialty).Include(x => x.CustomerSurvey).ThenInclude(x => x.CustomerSurveyQuestions);
-                }
-                else
-                {
-                    userEntityQuery = query.Where(x => eIds.Contains(x.Id) && x.EntityType == (int)EntityType.Entity && x.EntityLocations != null).Include(x => x.Category)
-                                                .Include(x => x.EntitySpecialties).ThenInclude(x => x.Specialty).Include(x => x.CustomerSurvey).ThenInclude(x => x.CustomerSurveyQuestions);
-                    var itemLocation = userEntityQuery.FirstOrDefault()?.EntityLocations;
-                    state = itemLocation?.State;
-                    search.MapResults.TotalCounts = 0;
-                }
-                var allUserEntities = await userEntityQuery.ToListAsync();
-                var allRecordCount = allUserEntities.Count;
-                search.MapResults.AllCounts = allRecordCount;
-
-                allUserEntities = allUserEntities.OrderBy(x => (search.Sorting.SortVal.Equals(Constants.EntitySortVal.Distance)) ? (x.EntityLocations != null && (x.EntityLocations.State == state || x.EntityLocations.IsHeadQuarter == true) ? x.EntityLocations.BriefAddress : null)
-                : x.BriefAddress).Skip(search.Paging.CurrentPage * search.Paging.PageSize).ToList();
-
-                search.MapResults.UserEntities = allUserEntities.Take(search.Paging.CurrentPage == 0 ? search.MapResults.AllCounts : (allRecordCount - (search.Paging.PageSize * (search.Paging.CurrentPage)))).Take(allRecordCount < search.Paging.PageSize ? allRecordCount : search.Paging.PageSize);
-
-                search.TotalRecordCount = allRecordCount;
-
-                remainingCounts = (allRecordCount - (search.Paging.PageSize * search.Paging.CurrentPage));
-
-                if (remainingCounts > 0 && remainingCounts < search.Paging.PageSize)
-                {
-                    if (!isCountChanged)
-                    {
-                        search.Paging.PageSize = remainingCounts;
-                        isCountChanged = true;
-                    }
-
-                    var statesQuery = UnitOfWork.UserEntity.GetQueryable(x => eIds.Contains(x.Id) && x.EntityType == (int)EntityType.Entity && x.EntityLocations != null && (state == null || x.EntityLocations.State != state))
-                    .Include(x => x.Category).Include(x => x.EntityLocations)
-                    .Include(x => x.EntitySpecialties).ThenInclude(x => x.Specialty).Include(x => x.CustomerSurvey).ThenInclude(x => x.CustomerSurveyQuestions);
-
-                    var statesUserEntityQuery = statesQuery.Where(x => (mapFilter != null) ? ((x.EntityLocations.Latitude >= Convert.ToDecimal(mapFilter.Latitude1) && x.EntityLocations.Latitude <= Convert.ToDecimal(mapFilter.Latitude2)) ||
-                                                                                            (x.EntityLocations.Longitude >= Convert.ToDecimal(mapFilter.Longitude1) && x.EntityLocations.Longitude <= Convert.ToDecimal(mapFilter.Longitude2)) ||
-                                                                                            (x.EntityLocations.Latitude <= Convert.ToDecimal(mapFilter.Latitude1) && x.EntityLocations.Latitude >= Convert.ToDecimal(mapFilter.Latitude2)) ||
-                                                                                            (x.EntityLocations.Longitude <= Convert.ToDecimal(mapFilter.Longitude1) && x.EntityLocations.Longitude >= Convert.ToDecimal(mapFilter.Longitude2))) : x.EntityLocations != null);
-
-                    search.MapResults.OutSideCounts = await statesUserEntityQuery.CountAsync();
-
-                    var states = await UnitOfWork.State.GetQueryable().Where(x => statesUserEntityQuery.Select(x => x.EntityLocations.State).Contains(x.Id)).ToListAsync();
-
-                    search.StatesList = states.Select(x => new GetStateVM()
-                    {
-                        IsVerified = x.IsVerified,
-                        StateName = x.StateName,
-                    }).ToList();
-                }
-                else
-                {
-                    eIds.Clear();
-                    search.StatesList = new GetStateVM[] { };
-                }
-                search.MapResults.TotalCounts = search.MapResults.UserEntities.Count();
-            }
-
-            search.MapResults.LatLongsList = search.MapResults.UserEntities.Select(x => new { x.EntityLocations, x.Entity, x.EntityType }).
-                                             Select(src => Mapper.Map<Models.Dto.User.EntityMapDetails?>(src)).ToList();
-
-            return search;
+            return GetUserEntity(userId, entityId, isEntity, search);
         }
 
         #region GetEntityNServiceProviderForMap
@@ -271,7 +152,7 @@ namespace Data.Services.Implementation
         /// <param name="states"></param>
         /// <returns></returns>
         private Models.Dto.User.EntityMapDetails GetEntityNServiceProviderForMap(UserEntity item, string userId, List<EntitySpecialty> entitySpecailties,
-                                                                                SPLinkedEntityAddress[] spLinkedAddresses = null, List<State> states = null)
+                                                                                SPLinkedEntityAddress[] spLinkedAddresses = null, List<Models.VM.State> states = null)
         {
             var entityDetail = new Models.Dto.User.EntityMapDetails()
             {
@@ -356,51 +237,9 @@ namespace Data.Services.Implementation
         /// <param name="search"></param>
         /// <param name="adminId"></param>
         /// <returns></returns>
-        public async Task<SearchPage<EntitySPSearchFilter>> TableListing(string adminId, string timezone, bool isEntity, string entityId, SearchPage<EntitySPSearchFilter> search, Constants.EntityTypes entityType, UserStatus? userStatus = null)
+        public Task<SearchPage<EntitySPSearchFilter>> TableListing(string adminId, string timezone, bool isEntity, string entityId, SearchPage<EntitySPSearchFilter> search, Constants.EntityTypes entityType, UserStatus? userStatus = null)
         {
-            var recursiveQuery = @"
-                    WITH RecursiveEntities AS (
-                        SELECT ue.*
-                        FROM UserEntities ue 
-                        WHERE ue.UserId = @p0
-        
-                        UNION ALL
-        
-                        SELECT ue.*
-                        FROM UserEntities ue
-                        INNER JOIN RecursiveEntities re ON ue.UserId = re.EntityId
-                        INNER JOIN AspNetUsers e ON ue.EntityId = e.Id
-                        WHERE e.Status = @p1
-                    )
-                    SELECT * FROM RecursiveEntities";
-
-            var eIds = _context.UserEntities
-                .FromSqlRaw(recursiveQuery, new SqlParameter("@p0", adminId), new SqlParameter("@p1", (int)UserStatus.Active))
-                .AsEnumerable().Select(x => x.Id).ToList();
-
-            var query = UnitOfWork.UserEntity.GetQueryable(x => eIds.Contains(x.Id)
-            && (search.FromDate is null && search.ToDate is null || x.Created_at >= search.FromDate && x.Created_at <= search.ToDate)
-            && x.EntityType == (int)entityType && (userStatus == null ? x.Entity.Status.Equals((int)UserStatus.InActive) || x.Entity.Status.Equals((int)UserStatus.Active) : x.Entity.Status.Equals((int)userStatus)))
-            .Include(x => x.Entity).ThenInclude(x => x.UserZones).ThenInclude(x => x.Zone).ThenInclude(x => x.TimeZone).Include(x => x.Users).Include(x => x.EntityLocations);
-
-            search.IsValid = true;
-            search = query.FilterData(search);
-
-            var results = await query.ToListAsync();
-            search.TotalRecordCount = results.Count;
-
-            var data = results.Select(res =>
-            {
-                var us = res.Entity.UserZones.Select(x => x.Zone.TimeZone.Abbreviation).ToArray();
-                res.Entity.Timezone = GetTimeZone(timezone, us);
-                return res;
-            }).ToList();
-
-            var parentPath = GetEntityTypeLabel(entityType);
-
-            search.Results = data.Select(s => this.CreateMapEntity(s, parentPath)).ToList();
-
-            return search;
+            return SPEntitiesLists(adminId, entityType, (int?)userStatus, entityId, isEntity, search);
         }
         #endregion
 
@@ -701,8 +540,8 @@ namespace Data.Services.Implementation
 
                     UnitOfWork.SPLinkedEntityAddress.AddRange(spLinkEntityAddressesList.ToArray());
                     await UnitOfWork.SaveChangesAsync();
-                    var spLinkedAddresses = await UnitOfWork.SPLinkedEntityAddress.GetQueryable(u => u.ServiceProviderId == result.Id).Include(l => l.ServiceProviderSpecialty).ToListAsync();
-                    UnitOfWork.SPLinkedEntityAddressSpecialty.RemoveRange(spLinkedAddresses.SelectMany(x => x.ServiceProviderSpecialty));
+                    var spLinkedAddresses = await UnitOfWork.SPLinkedEntityAddress.GetQueryable(u => u.ServiceProviderId == result.Id).Include(l => l.SPLinkedEntityAddressSpecialties).ToListAsync();
+                    UnitOfWork.SPLinkedEntityAddressSpecialty.RemoveRange(spLinkedAddresses.SelectMany(x => x.SPLinkedEntityAddressSpecialties));
                     await UnitOfWork.SaveChangesAsync();
 
                     foreach (var item in lstAddrspec)
@@ -741,7 +580,7 @@ namespace Data.Services.Implementation
                     UnitOfWork.SPLinkedEntityAddressSpecialty.AddRange(spLinkedEntityAddressSpecialtyList.ToArray());
                 }
                 await UnitOfWork.SaveChangesAsync();
-                return (isUpdatedPhoneNo, result.Entity?.Customer?.ProviderId ?? 0);
+                return (isUpdatedPhoneNo, result.Id);
             }
             return (isUpdatedPhoneNo, 0);
         }

@@ -451,7 +451,7 @@ namespace Data.Services.Implementation
                 : UnitOfWork.InOutBound.GetQueryable(x => (x.Status != (int)BoundStatus.PendingConnection && x.Status != (int)BoundStatus.Cancelled) && x.ReferToId.Equals(userId)).Include(x => x.Customer).Include(x => x.ReferBy).Include(x => x.ReferTo);
 
             // Fetch and append custom fields
-            await _tableConfigurationService.Get<InboundDto, InOutBound>(CustomFieldsTypes.InboundReferrals, userId, table, includeCustomFields: false);
+            await _tableConfigurationService.Get<InboundDto, InOutBound>(CustomFieldsTypes.Inbound, userId, table, includeCustomFields: false);
 
             if (!baseQuery.Any())
             {
@@ -469,7 +469,7 @@ namespace Data.Services.Implementation
                         baseQuery = baseQuery.Where(x => x.Customer != null && (x.Customer.FirstName.ToLower().Contains(lowerSearchTerm) || (x.Customer.FirstName.ToLower().Contains(lowerSearchTerm) || x.Customer.LastName != null && x.Customer.LastName.ToLower().Contains(search.SearchTerm.ToLower()))));
                         break;
 
-                    case InboundReferralSearchFilter.ReferBy:
+                    case InboundReferralSearchFilter.ReferredBy:
                         baseQuery = baseQuery.Where(x => x.ReferBy != null && (x.ReferBy.FirstName.ToLower().Contains(lowerSearchTerm) || (x.ReferBy.LastName != null && x.ReferBy.LastName.ToLower().Contains(lowerSearchTerm))));
                         break;
 
@@ -653,7 +653,7 @@ namespace Data.Services.Implementation
             IQueryable<InOutBound> nonAcceptedQuery = baseQuery.Where(x => clientIds.Contains(x.CustomerId));
 
             // Fetch and append custom fields
-            await _tableConfigurationService.Get<OutboundDto, InOutBound>(CustomFieldsTypes.OutboundReferrals, userId, table);
+            await _tableConfigurationService.Get<OutboundDto, InOutBound>(CustomFieldsTypes.Outbound, userId, table);
 
             // get total non accepted referral count and pagination base query
             if (!baseQuery.Any())
@@ -663,7 +663,7 @@ namespace Data.Services.Implementation
             }
 
             // checking for search term exist or not
-            if (!string.IsNullOrEmpty(search.SearchTerm) && search.FilterBy != 0 && (search.FilterBy == OutboundReferralSearchFilter.CustomerName || search.FilterBy == OutboundReferralSearchFilter.ReferTo
+            if (!string.IsNullOrEmpty(search.SearchTerm) && search.FilterBy != 0 && (search.FilterBy == OutboundReferralSearchFilter.CustomerName || search.FilterBy == OutboundReferralSearchFilter.ReferredTo
                 || search.FilterBy == OutboundReferralSearchFilter.All))
             {
                 DateTime parsedDate = DateTime.UtcNow;
@@ -1336,7 +1336,7 @@ namespace Data.Services.Implementation
                     query = query.Where(x => x.Customer != null && (x.Customer.FirstName.ToLower().Contains(lowerSearchTerm) || (x.Customer.LastName != null && x.Customer.LastName.ToLower().Contains(lowerSearchTerm))));
                     break;
 
-                case OutboundReferralSearchFilter.ReferTo:
+                case OutboundReferralSearchFilter.ReferredTo:
                     query = query.Where(x => x.ReferTo != null && (x.ReferTo.FirstName.ToLower().Contains(lowerSearchTerm) || (x.ReferTo.LastName != null && x.ReferTo.LastName.ToLower().Contains(lowerSearchTerm))));
                     break;
             }

@@ -1,11 +1,8 @@
 using AutoMapper;
 using CsvHelper;
-using Data.EmailTemplates;
-using Data.Extensions;
 using Data.Services.Contract;
 using Data.Utility;
 using Data.Utility.Helpers;
-using Data.Utility.Salesforce;
 using Database;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Storage.v1;
@@ -29,7 +26,6 @@ using Models;
 using Models.DB;
 using Models.Dto.Dashboard;
 using Models.Dto.User;
-using Models.ReturnModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -65,7 +61,7 @@ namespace Data.Services.Implementation
             var dateFormat = jwtService.ExtractDateFormat();
             var timeFormat = jwtService.ExtractTimeFormat();
 
-            var reports = new List<DashboardReport>();
+            var reports = new List<Models.Dto.Dashboard.DashboardReport>();
 
             var generatedFiles = new List<GeneratedFile>();
             var baseFileName = $"Referral_Report_{req.from.ToString(dateFormat)}_{req.to.ToString(dateFormat)}";
@@ -80,7 +76,7 @@ namespace Data.Services.Implementation
 
             var kpis = await dashboardService.DashboardKPIs(UserIdOrParentId, AdminId, TenantId, UserId, "custom", from: req.from, to: req.to);
 
-            reports.Add(new DashboardReport
+            reports.Add(new Models.Dto.Dashboard.DashboardReport
             {
                 DashboardKPIsDto = kpis
             });
@@ -97,7 +93,7 @@ namespace Data.Services.Implementation
 
                 try
                 {
-                    filePath = await _csvReportGenerator.GenerateAndUploadCsvReport(reports, "", req.reportTypes, $"{baseFileName}.csv", retur: true);
+                    filePath = await _csvReportGenerator.GenerateAndUploadCsvReport(reports, "", req.reportTypes, $"{baseFileName}.csv", fromUser: true);
                 }
                 catch (Exception)
                 {

@@ -11,8 +11,8 @@ namespace Data.Services.Implementation;
 
 public class TableConfigurationService : BaseService, ITableConfigurationService
 {
-    public async Task<(List<CustomerCustomFields> customerFields, List<CustomFields> fields, List<TableDisplayFieldsColumnDto> tableFields)> Get<TDynamic, TEntity>(
-        Constants.CustomFieldsTypes targetType,
+    public async Task<(List<CustomerCustomFields> customerCustomFields, List<CustomFields> customFields, List<TableDisplayFieldsColumnDto> updatedColumns)> Get<TDynamic, TEntity>(
+        CustomFieldsTypes targetType,
         string userId,
         TableDisplayFieldsDto<TDynamic> table,
         IQueryable<TEntity> query = null,
@@ -33,7 +33,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
         switch (targetType)
         {
-            case Constants.CustomFieldsTypes.Inbound:
+            case CustomFieldsTypes.Inbound:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Label = "Customer Name", Key = "name", Id = -1, FilterBy = true });
 
@@ -43,7 +43,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.Outbound:
+            case CustomFieldsTypes.Outbound:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Label = "Customer Name", Key = "name", Id = -1, FilterBy = true });
 
@@ -54,7 +54,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.Category:
+            case CustomFieldsTypes.Category:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Label = "Category Name", Key = "name", Id = -1, FilterBy = true });
 
@@ -64,7 +64,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.Location:
+            case CustomFieldsTypes.Location:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Id = -1, Label = "City/State", Key = "city", FilterBy = true, IsDefault = true });
 
@@ -74,7 +74,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.Entity:
+            case CustomFieldsTypes.Entity:
 
                 if (query is not null)
                 {
@@ -92,7 +92,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.EntityRequest:
+            case CustomFieldsTypes.EntityRequest:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Label = "Entity Name", Key = "name", Id = -1, FilterBy = true });
 
@@ -101,7 +101,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
                      : StaticTableColumns.EntityRequestTableStaticColumns.Where(x => x.IsDefault).ToList();
                 break;
 
-            case Constants.CustomFieldsTypes.ServiceProviderRequest:
+            case CustomFieldsTypes.IndividualRequest:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Label = "Provider Name", Key = "name", Id = -1, FilterBy = true });
 
@@ -111,7 +111,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.CategoryRequest:
+            case CustomFieldsTypes.CategoryRequest:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Label = "Category Name", Key = "name", Id = -1, FilterBy = true });
 
@@ -122,7 +122,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.SpecialityRequest:
+            case CustomFieldsTypes.SpecialityRequest:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Label = "Category Name", Key = "name", Id = -1, FilterBy = true });
 
@@ -132,7 +132,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.RoleRequest:
+            case CustomFieldsTypes.Role:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Label = "Role Name", Key = "name", Id = -1, FilterBy = true });
 
@@ -142,7 +142,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.CustomerLogRequest:
+            case CustomFieldsTypes.Customer:
 
                 if (query is not null)
                 {
@@ -163,7 +163,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.ServiceProviderLogRequest:
+            case CustomFieldsTypes.Individual:
 
                 if (query is not null)
                 {
@@ -184,7 +184,7 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
                 break;
 
-            case Constants.CustomFieldsTypes.Team:
+            case CustomFieldsTypes.Team:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Label = "User", Key = "name", Id = -1, FilterBy = true });
 
@@ -254,21 +254,21 @@ public class TableConfigurationService : BaseService, ITableConfigurationService
 
         switch (targetType)
         {
-            case Constants.CustomFieldsTypes.Inbound:
-            case Constants.CustomFieldsTypes.Outbound:
-            case Constants.CustomFieldsTypes.Category:
-            case Constants.CustomFieldsTypes.Location:
-            case Constants.CustomFieldsTypes.Team:
-            case Constants.CustomFieldsTypes.RoleRequest:
-            case Constants.CustomFieldsTypes.CustomerLogRequest:
-            case Constants.CustomFieldsTypes.Entity:
-            case Constants.CustomFieldsTypes.ServiceProviderLogRequest:
+            case CustomFieldsTypes.Inbound:
+            case CustomFieldsTypes.Outbound:
+            case CustomFieldsTypes.Category:
+            case CustomFieldsTypes.Location:
+            case CustomFieldsTypes.Team:
+            case CustomFieldsTypes.Role:
+            case CustomFieldsTypes.Customer:
+            case CustomFieldsTypes.Entity:
+            case CustomFieldsTypes.Individual:
 
                 table.Columns.Add(new TableDisplayFieldsColumnDto { Id = 0, Key = "action", Label = "Action", Sortable = false });
 
                 break;
         }
 
-        return (customerFields: customerCustomField, fields: customFields, tableFields);
+        return (customerCustomField, customFields, tableFields);
     }
 }

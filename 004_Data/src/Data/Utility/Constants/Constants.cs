@@ -34,10 +34,10 @@ namespace Data.Utility
         }
 
         // Soft-delete state of Location, Category and Specialty (the context filters out Status 2).
-        public enum State
+        public static class State
         {
-            Active = 1,
-            Deleted = 2
+            public const int Active = 1;
+            public const int Deleted = 2;
         }
 
         public enum EntityTypes
@@ -53,7 +53,14 @@ namespace Data.Utility
         {
             ServiceProvider = 1,
             Entity = 2,
-            Employee = 3
+            // A service provider linked to an entity (UserEntity.EntityLinkId).
+            Employee = ServiceProvider
+        }
+
+        public enum UserType
+        {
+            // The user entity of a service provider that an entity assigns referrals to.
+            Tenant = EntityType.ServiceProvider
         }
 
         public enum EntitySortVal
@@ -99,8 +106,9 @@ namespace Data.Utility
             Individual = 3,
             Entity = 4,
             Speciality = 5,
-            EntityLocation = 6,
-            SpLocation = 7
+            // Requests for a new entity or service provider with its location are kept as Entity and Individual requests.
+            EntityLocation = Entity,
+            SpLocation = Individual
         }
 
         public enum EntityRequestStatus

@@ -1,3 +1,4 @@
+using Models.Utility.Constants;
 using AutoMapper.Configuration;
 using Data.Services.BaseServices;
 using Data.Services.Contract;
@@ -44,11 +45,11 @@ namespace Data.Services.Implementation
             string[] entityStatic = { "name", "first name", "last name", "email", "phone", "gender", "martial status", "address line 1", "address line 2" };
             string[] serviceProviderStatic = { "full name", "first name", "last name", "email", "phone", "address line 1", "address line 2", "category", "location", "specialty", "rating" };
             IQueryable<Models.DB.CustomFields.CustomFields> entityCustomeFields;
-            if (type == (int)Constants.CustomFieldsTypes.Customer)
+            if (type == (int)CustomFieldsTypes.Customer)
             {
                 exist = entityStatic.Any(x => x.Equals(name));
             }
-            else if (type == (int)Constants.CustomFieldsTypes.Entity || type == (int)Constants.CustomFieldsTypes.ServiceProvider)
+            else if (type == (int)CustomFieldsTypes.Entity || type == (int)CustomFieldsTypes.Individual)
             {
                 exist = serviceProviderStatic.Any(x => x.Equals(name));
             }
@@ -96,24 +97,24 @@ namespace Data.Services.Implementation
 
             if (!forcefully)
             {
-                if (fields.TargetType == (int)Constants.CustomFieldsTypes.Entity || fields.TargetType == (int)Constants.CustomFieldsTypes.ServiceProvider)
+                if (fields.TargetType == (int)CustomFieldsTypes.Entity || fields.TargetType == (int)CustomFieldsTypes.Individual)
                 {
                     count = UnitOfWork.EntityCustomFields.Count(x => x.CustomFieldsId == fields.Id);
                 }
-                else if (fields.TargetType == (int)Constants.CustomFieldsTypes.Customer)
+                else if (fields.TargetType == (int)CustomFieldsTypes.Customer)
                 {
                     count = UnitOfWork.CustomerCustomFields.Count(x => x.CustomFieldsId == fields.Id);
                 }
             }
             else
             {
-                if (fields.TargetType == (int)Constants.CustomFieldsTypes.Entity || fields.TargetType == (int)Constants.CustomFieldsTypes.ServiceProvider)
+                if (fields.TargetType == (int)CustomFieldsTypes.Entity || fields.TargetType == (int)CustomFieldsTypes.Individual)
                 {
                     var entityCustomFields = await UnitOfWork.EntityCustomFields.GetAll(x => x.CustomFieldsId == fields.Id);
                     UnitOfWork.EntityCustomFields.DeleteRange(entityCustomFields.ToArray());
                 }
 
-                else if (fields.TargetType == (int)Constants.CustomFieldsTypes.Customer)
+                else if (fields.TargetType == (int)CustomFieldsTypes.Customer)
                 {
                     var customerCustomFields = await UnitOfWork.CustomerCustomFields.GetAll(x => x.CustomFieldsId == fields.Id);
                     UnitOfWork.CustomerCustomFields.DeleteRange(customerCustomFields.ToArray());
@@ -129,7 +130,7 @@ namespace Data.Services.Implementation
             }
             else
             {
-                throw new Exception($"This custom field is already associated with {count} {(Constants.CustomFieldsTypes)fields.TargetType}.");
+                throw new Exception($"This custom field is already associated with {count} {(CustomFieldsTypes)fields.TargetType}.");
             }
             return await UnitOfWork.SaveChangesAsync();
         }
@@ -215,20 +216,20 @@ namespace Data.Services.Implementation
 
             int[] targetTypes = targetType switch
             {
-                ((int)Constants.CustomFieldsTypes.Entity) => new[] { (int)Constants.CustomFieldsTypes.Entity },
-                ((int)Constants.CustomFieldsTypes.Customer) => new[] { (int)Constants.CustomFieldsTypes.Customer },
-                ((int)Constants.CustomFieldsTypes.ServiceProvider) => new[] { (int)Constants.CustomFieldsTypes.ServiceProvider },
-                ((int)Constants.CustomFieldsTypes.InboundTransaction) => new[] { (int)Constants.CustomFieldsTypes.InboundTransaction },
-                ((int)Constants.CustomFieldsTypes.OutBoundTransaction) => new[] { (int)Constants.CustomFieldsTypes.OutBoundTransaction },
-                ((int)Constants.CustomFieldsTypes.Category) => new[] { (int)Constants.CustomFieldsTypes.Category },
-                ((int)Constants.CustomFieldsTypes.Location) => new[] { (int)Constants.CustomFieldsTypes.Location },
-                ((int)Constants.CustomFieldsTypes.Specialty) => new[] { (int)Constants.CustomFieldsTypes.Specialty },
-                ((int)Constants.CustomFieldsTypes.EntityRequest) => new[] { (int)Constants.CustomFieldsTypes.EntityRequest },
-                ((int)Constants.CustomFieldsTypes.CategoryRequest) => new[] { (int)Constants.CustomFieldsTypes.CategoryRequest },
-                ((int)Constants.CustomFieldsTypes.ServiceProviderRequest) => new[] { (int)Constants.CustomFieldsTypes.ServiceProviderRequest },
-                ((int)Constants.CustomFieldsTypes.SpecialtyRequest) => new[] { (int)Constants.CustomFieldsTypes.SpecialtyRequest },
-                ((int)Constants.CustomFieldsTypes.Role) => new[] { (int)Constants.CustomFieldsTypes.Role },
-                ((int)Constants.CustomFieldsTypes.Team) => new[] { (int)Constants.CustomFieldsTypes.Team },
+                ((int)CustomFieldsTypes.Entity) => new[] { (int)CustomFieldsTypes.Entity },
+                ((int)CustomFieldsTypes.Customer) => new[] { (int)CustomFieldsTypes.Customer },
+                ((int)CustomFieldsTypes.Individual) => new[] { (int)CustomFieldsTypes.Individual },
+                ((int)CustomFieldsTypes.Inbound) => new[] { (int)CustomFieldsTypes.Inbound },
+                ((int)CustomFieldsTypes.Outbound) => new[] { (int)CustomFieldsTypes.Outbound },
+                ((int)CustomFieldsTypes.Category) => new[] { (int)CustomFieldsTypes.Category },
+                ((int)CustomFieldsTypes.Location) => new[] { (int)CustomFieldsTypes.Location },
+                ((int)CustomFieldsTypes.Specialty) => new[] { (int)CustomFieldsTypes.Specialty },
+                ((int)CustomFieldsTypes.EntityRequest) => new[] { (int)CustomFieldsTypes.EntityRequest },
+                ((int)CustomFieldsTypes.CategoryRequest) => new[] { (int)CustomFieldsTypes.CategoryRequest },
+                ((int)CustomFieldsTypes.IndividualRequest) => new[] { (int)CustomFieldsTypes.IndividualRequest },
+                ((int)CustomFieldsTypes.SpecialityRequest) => new[] { (int)CustomFieldsTypes.SpecialityRequest },
+                ((int)CustomFieldsTypes.Role) => new[] { (int)CustomFieldsTypes.Role },
+                ((int)CustomFieldsTypes.Team) => new[] { (int)CustomFieldsTypes.Team },
                 _ => throw new ArgumentOutOfRangeException(nameof(targetType)),
             };
 
@@ -246,43 +247,43 @@ namespace Data.Services.Implementation
             columns = new List<TableDisplayFieldsColumnDto>();
             switch (targetType)
             {
-                case ((int)Constants.CustomFieldsTypes.Entity):
+                case ((int)CustomFieldsTypes.Entity):
                     columns = StaticTableColumns.EntityTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.ServiceProvider):
+                case ((int)CustomFieldsTypes.Individual):
                     columns = StaticTableColumns.ServiceProviderTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.Customer):
+                case ((int)CustomFieldsTypes.Customer):
                     columns = StaticTableColumns.CustomerTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.InboundTransaction):
+                case ((int)CustomFieldsTypes.Inbound):
                     columns = StaticTableColumns.InboundTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.OutBoundTransaction):
+                case ((int)CustomFieldsTypes.Outbound):
                     columns = StaticTableColumns.OutboundTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.Category):
+                case ((int)CustomFieldsTypes.Category):
                     columns = StaticTableColumns.CategoryTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.Location):
+                case ((int)CustomFieldsTypes.Location):
                     columns = StaticTableColumns.LocationTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.EntityRequest):
+                case ((int)CustomFieldsTypes.EntityRequest):
                     columns = StaticTableColumns.EntityRequestTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.CategoryRequest):
+                case ((int)CustomFieldsTypes.CategoryRequest):
                     columns = StaticTableColumns.CategoryRequestTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.ServiceProviderRequest):
+                case ((int)CustomFieldsTypes.IndividualRequest):
                     columns = StaticTableColumns.ServiceProviderRequestTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.SpecialtyRequest):
+                case ((int)CustomFieldsTypes.SpecialityRequest):
                     columns = StaticTableColumns.SpecialtyRequestTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.Role):
+                case ((int)CustomFieldsTypes.Role):
                     columns = StaticTableColumns.RoleTableStaticColumns;
                     break;
-                case ((int)Constants.CustomFieldsTypes.Team):
+                case ((int)CustomFieldsTypes.Team):
                     columns = StaticTableColumns.TeamTableStaticColumns;
                     break;
 

@@ -3,7 +3,6 @@ using Data.Services.Contract;
 using Data.Utility;
 using Microsoft.AspNetCore.Http;
 using Models.DB.Users;
-using Models.Dto.UserDto;
 using Models.VM;
 using static Data.Utility.Constants;
 using Data.Utility.Helpers;

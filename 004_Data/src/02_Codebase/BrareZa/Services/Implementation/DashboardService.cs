@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore.Metadata;
 using Models;
 using Models.Dto;
 using Models.Dto.Dashboard;
-using Models.Dto.Environment;
 using Models.Dto.User;
 using Models.VM;
 using System.Linq.Expressions;

@@ -1,10 +1,7 @@
-using Data.Repository.Contract;
 using Data.Services.BaseServices;
 using Data.Services.Contract;
-using global::Models.DB.Template;
 using Models;
 using Models.Dto;
-using Models.Dto.Email;
 
 
 namespace Data.Services.Implementation

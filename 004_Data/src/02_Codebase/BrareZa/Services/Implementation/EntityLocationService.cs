@@ -1,4 +1,3 @@
-using Data.Repository.Contract;
 using Data.Services.BaseServices;
 using Data.Services.Contract;
 using Data.Utility;
@@ -16,7 +15,6 @@ using Models.VM;
 using Newtonsoft.Json;
 using System.Linq.Expressions;
 using static Data.Utility.Constants;
-using static Models.Dto.ApplicationConstants;
 using BaseService = Data.Services.BaseServices.BaseService;
 using CustomFieldsTypes = Models.Utility.Constants.CustomFieldsTypes;
 
@@ -113,7 +111,7 @@ namespace Data.Services.Implementation
             var userEntitiesIds = UnitOfWork.UserEntity.GetQueryable(x => x.UserId.Equals(adminId)).Select(x => x.Id).ToArray();
             var query = UnitOfWork.EntityAddress.GetQueryable(x => userEntitiesIds.Contains(x.UserEntityId)).Include(x => x.UserEntity).ThenInclude(x => x.CreatedBy).AsQueryable();
 
-            await tableConfigurationService.Get<UserEntityLocationDto, EntityAddress>(CustomFieldsTypes.UserEntities, userId, table);
+            await tableConfigurationService.Get<UserEntityLocationDto, EntityAddress>(CustomFieldsTypes.Location, userId, table);
 
             if (!query.Any())
             {
@@ -123,18 +121,18 @@ namespace Data.Services.Implementation
             if (!string.IsNullOrEmpty(search.SearchTerm))
                 switch (search.FilterBy)
                 {
-                    case ServiceLocationSearchFilter.City:
+                    case ServiceLocationSearchFilter.CityState:
                         var Cities = Search(search.SearchTerm.ToLower(), SearchStates.City);
                         var States = Search(search.SearchTerm.ToLower(), SearchStates.State);
                         query = query.Where(x => Cities.Contains(x.City) || States.Contains(x.State));
                         break;
-                    case ServiceLocationSearchFilter.Address:
+                    case ServiceLocationSearchFilter.Location:
                         query = query.Where(x => x.AddressLine1.ToLower().Contains(search.SearchTerm.ToLower()));
                         break;
                     case ServiceLocationSearchFilter.CreatedBy:
                         query = query.Where(x => x.UserEntity != null && x.UserEntity.CreatedBy != null && (x.UserEntity.CreatedBy.FirstName.ToLower().Contains(search.SearchTerm.ToLower()) || x.UserEntity.CreatedBy.LastName.ToLower().Contains(search.SearchTerm.ToLower())));
                         break;
-                    case ServiceLocationSearchFilter.Date:
+                    case ServiceLocationSearchFilter.CreatedDate:
                         if (DateTime.TryParse(search.SearchTerm, out DateTime parsedDate))
                         {
                             var startDate = parsedDate.Date;
@@ -225,7 +223,7 @@ namespace Data.Services.Implementation
         {
             // Read and deserialize data.
             var jsonData = File.ReadAllText(Path.Combine(_env.WebRootPath, "us countries.json"));
-            var states = JsonConvert.DeserializeObject<List<State>>(jsonData);
+            var states = JsonConvert.DeserializeObject<List<Models.VM.State>>(jsonData);
             switch (searchState)
             {
                 case SearchStates.State://Search only States

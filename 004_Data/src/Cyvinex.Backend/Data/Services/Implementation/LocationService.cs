@@ -37,7 +37,7 @@ namespace Data.Services.Implementation
 
             if (location is not null)
             {
-                location.Status = State.Deleted;
+                location.Status = Constants.State.Deleted;
                 return await UnitOfWork.SaveChangesAsync();
             }
 
@@ -121,7 +121,7 @@ namespace Data.Services.Implementation
         public async Task GetLocationToAllAssociatedEntities(int id)
         {
             var activeAssociatedEntities = await UnitOfWork.UserEntity.GetAll(x => x.Entity != null
-                                                                              && x.Entity.Status != State.Deleted);
+                                                                              && x.Entity.Status != Constants.State.Deleted);
             if (activeAssociatedEntities == null || (activeAssociatedEntities != null
                 && !activeAssociatedEntities.Any()))
             {

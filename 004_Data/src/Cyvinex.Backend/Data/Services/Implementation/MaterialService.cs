@@ -1,7 +1,6 @@
 using Data.Services.Contract;
 using Data.Services.BaseServices;
 using static Data.Utility.Constants;
-using Data.Utility.Extensions;
 using Data.Utility.Helpers;
 using Microsoft.EntityFrameworkCore;
 using Models;

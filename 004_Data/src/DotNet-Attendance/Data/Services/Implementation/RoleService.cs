@@ -67,10 +67,10 @@ namespace Data.Services.Implementation
 
                 switch (search.FilterBy)
                 {
-                    case RoleSearchFilter.Name:
+                    case RoleSearchFilter.RoleName:
                         query = query.Where(x => x.Name != null && x.DisplayName.ToLower().Contains(search.SearchTerm.ToLower()));
                         break;
-                    case RoleSearchFilter.RoleAccess:
+                    case RoleSearchFilter.Access:
                         if (rolesAccess.Any())
                         {
                             query = query.Where(x => x.RoleAccesses != null && x.RoleAccesses.Any(z => rolesAccess.Contains(z.AccessId)));

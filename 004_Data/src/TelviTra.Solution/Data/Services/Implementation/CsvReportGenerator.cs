@@ -39,7 +39,7 @@ namespace Data.Services.Implementation
             using (var csvWriter = new CsvWriter(streamWriter, config))
             {
 
-                if (reportTypes.Contains(ReportTypes.Dashboard))
+                if (reportTypes.Contains(ReportTypes.CustomerProfiles))
                 {
                     // Customer KPIs section
                     csvWriter.WriteField("Customer Profiles");
@@ -140,7 +140,7 @@ namespace Data.Services.Implementation
                     csvWriter.NextRecord();
                     csvWriter.NextRecord();
                 }
-                if (reportTypes.Contains(ReportTypes.ServiceCategories))
+                if (reportTypes.Contains(ReportTypes.MyNetworkServiceCategories))
                 {
                     // Service Categories section
                     csvWriter.WriteField("My Network - Service Categories");
@@ -161,7 +161,7 @@ namespace Data.Services.Implementation
                     csvWriter.NextRecord();
                     csvWriter.NextRecord();
                 }
-                if (reportTypes.Contains(ReportTypes.ServiceLocations))
+                if (reportTypes.Contains(ReportTypes.MyNetworkServiceLocations))
                 {
                     // Service Locations section
                     csvWriter.WriteField("My Network - Service Locations");
@@ -183,7 +183,7 @@ namespace Data.Services.Implementation
                     csvWriter.NextRecord();
                     csvWriter.NextRecord();
                 }
-                if (reportTypes.Contains(ReportTypes.NetworkStats))
+                if (reportTypes.Contains(ReportTypes.NetworkManagementNetwork))
                 {
                     // Network Stats section
                     csvWriter.WriteField("Network Management - Network");

@@ -1,3 +1,4 @@
+using Models.Utility.Constants;
 using AutoMapper;
 using Data.Services.Contract;
 using static Data.Utility.Constants;
@@ -9,7 +10,6 @@ using Models.Dto.CategoriesSpecialty;
 using Models.Dto.CustomFields;
 using Models.VM;
 using System.Text;
-using Utility.Constants;
 using CategorySearchFilter = Models.CategorySearchFilter;
 namespace Data.Services.Implementation
 {
@@ -119,7 +119,7 @@ namespace Data.Services.Implementation
 
 
             var result = new TableDisplayFieldsDto<CategoryListDto>();
-            var fields = await _tableConfigurationService.Get<CategoryListDto, Models.DB.CategoriesSpecialty.Category>(Models.Utility.Constants.CustomFieldsTypes.CategoryExpList, userId, result);
+            var fields = await _tableConfigurationService.Get<CategoryListDto, Models.DB.CategoriesSpecialty.Category>(Models.Utility.Constants.CustomFieldsTypes.Category, userId, result);
             var categories = UnitOfWork.Category.GetQueryable(x => x.TenantId.Equals(tenantId)).Include(x=>x.CreatedBy).Include(x => x.Specialties).AsQueryable();
             if (!categories.Any())
             {
@@ -130,10 +130,10 @@ namespace Data.Services.Implementation
             {
                 switch (search.FilterBy)
                 {
-                    case CategorySearchFilter.Name:
+                    case CategorySearchFilter.CategoryName:
                         categories = categories.Where(x => x.Name.ToLower().Contains(search.SearchTerm.ToLower()));
                         break;
-                    case CategorySearchFilter.Specialty:
+                    case CategorySearchFilter.Specialties:
                         categories = categories.Where(x => x.Specialties.Any(x => x.Name.ToLower().Contains(search.SearchTerm.ToLower())));
                         break;
                     case CategorySearchFilter.CreatedBy:

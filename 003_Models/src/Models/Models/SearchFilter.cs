@@ -1,0 +1,7 @@
+namespace Models;
+
+public enum SearchFilter
+{
+    All,
+    Name
+}
