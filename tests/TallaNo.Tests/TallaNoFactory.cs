@@ -13,6 +13,37 @@ public class TallaNoFactory : WebApplicationFactory<Program>
 {
     public string DbPath { get; } = Path.Combine(Path.GetTempPath(), $"tallano-test-{Guid.NewGuid():N}.db");
 
+    /// <summary>Where the SMTP stand-in (started by scripts/test.sh) stores each message it receives.</summary>
+    public static string MailFolder { get; } = Path.Combine(RepoRoot(), ".stubs", "mail");
+
+    private static string RepoRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir!.FullName, "TallaNo.sln")))
+        {
+            dir = dir.Parent;
+        }
+        return dir.FullName;
+    }
+
+    /// <summary>Waits for a message the SMTP stand-in stored that contains all of <paramref name="texts"/>.</summary>
+    public static async Task<string> WaitForMailAsync(params string[] texts)
+    {
+        for (var i = 0; i < 50; i++)
+        {
+            foreach (var file in Directory.Exists(MailFolder) ? Directory.GetFiles(MailFolder, "*.eml") : [])
+            {
+                var mail = await File.ReadAllTextAsync(file);
+                if (texts.All(mail.Contains))
+                {
+                    return mail;
+                }
+            }
+            await Task.Delay(200);
+        }
+        throw new Xunit.Sdk.XunitException($"No mail with {string.Join(", ", texts)} in {MailFolder}");
+    }
+
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseEnvironment("Development");

@@ -57,6 +57,8 @@ namespace Data.Services.BaseServices
         Repository<UserRefreshToken> UserRefreshToken { get; }
         Repository<UserSocialLinks> UserSocialLinks { get; }
         Repository<UserTwoFactorAuth> UserTwoFactorAuth { get; }
+        Repository<Visits> Visits { get; }
+        Repository<Tenant> Tenant { get; }
 
         Task<bool> SaveChangesAsync();
         bool SaveChanges();
@@ -113,6 +115,8 @@ namespace Data.Services.BaseServices
         public Repository<UserRefreshToken> UserRefreshToken => new(_context);
         public Repository<UserSocialLinks> UserSocialLinks => new(_context);
         public Repository<UserTwoFactorAuth> UserTwoFactorAuth => new(_context);
+        public Repository<Visits> Visits => new(_context);
+        public Repository<Tenant> Tenant => new(_context);
 
         public async Task<bool> SaveChangesAsync()
         {

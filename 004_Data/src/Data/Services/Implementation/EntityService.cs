@@ -103,7 +103,7 @@ namespace Data.Services.Implementation
                     SELECT * FROM RecursiveEntities";
 
             var eIds = _context.UserEntities
-                .FromSqlRaw(recursiveQuery, new SqlParameter("@p0", adminId), new SqlParameter("@p1", (int)Constants.UserStatus.Active))
+                .FromSqlRaw(recursiveQuery, adminId, (int)Constants.UserStatus.Active)
                 .AsEnumerable().Select(x => x.Id).ToList();
 
             var query = UnitOfWork.UserEntity.GetQueryable(x => eIds.Contains(x.Id)

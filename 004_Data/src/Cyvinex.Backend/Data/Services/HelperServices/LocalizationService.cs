@@ -35,7 +35,7 @@ namespace Data.Services.Implementation
                 foreach (var key in dynamicData.Keys)
                 {
                     var value = _localizer[key];
-                    var body = string.IsNullOrEmpty(dynamicData[key]) ? "" : dynamicData[key];
+                    var body = string.IsNullOrEmpty(dynamicData[key]) ? value.Value : dynamicData[key];
 
                     if (IsAllCaps(key))
                     {
@@ -66,7 +66,7 @@ namespace Data.Services.Implementation
 
         private static bool IsAllCaps(string input)
         {
-            return Regex.IsMatch(input, @"^[A-Z_]+$");
+            return Regex.IsMatch(input, @"^[A-Z0-9_]+$");
         }
 
         private static bool IsCamelCase(string input)
