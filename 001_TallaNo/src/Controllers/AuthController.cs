@@ -3,7 +3,6 @@ using Data.Services.Contract;
 using static Data.Utility.Constants;
 using Data.Utility.EnumModels;
 using Data.Utility.Helpers;
-using TallaNo.Extensions;
 using Hangfire;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
@@ -30,12 +29,10 @@ using System.Net.Mime;
 using System.Security.Claims;
 using System.Text;
 using System.Threading.Tasks;
-using Data.Utility.Enums;
 using Microsoft.AspNetCore.SignalR;
 using System.Linq.Expressions;
 using UAParser;
 using System.IdentityModel.Tokens.Jwt;
-using Models.Validation;
 
 namespace TallaNo.Controllers
 {
@@ -62,6 +59,34 @@ namespace TallaNo.Controllers
         private readonly IAuthService _authService;
         private readonly IConfiguration _config;
         private readonly ISettingService _settingService;
+
+        public AuthController(IBackgroundJobClient backgroundJobClient, IMapper mapper, ITenantService tenantService,
+            ISurveyService questionService, IRoleService roleService, IEntityService entityService,
+            IGoogleCloudStorageService googleCloudStorageService, IMessageHubService messageHubService,
+            IHttpContextAccessor httpContextAccessor, IJwtService jwtService, IHostEnvironment hostEnvironment,
+            IEntityRequestService entityRequestService, IReferService referService, UserManager<User> userManager,
+            IEmailService emailService, IAuthService authService, IConfiguration config, ISettingService settingService)
+            : base(userManager)
+        {
+            _backgroundJobClient = backgroundJobClient;
+            _mapper = mapper;
+            _tenantService = tenantService;
+            _questionService = questionService;
+            _roleService = roleService;
+            _entityService = entityService;
+            _googleCloudStorageService = googleCloudStorageService;
+            _messageHubService = messageHubService;
+            _httpContextAccessor = httpContextAccessor;
+            _jwtService = jwtService;
+            _hostEnvironment = hostEnvironment;
+            _entityRequestService = entityRequestService;
+            _referService = referService;
+            _userManager = userManager;
+            _emailService = emailService;
+            _authService = authService;
+            _config = config;
+            _settingService = settingService;
+        }
 
         /// <summary>
         /// Register new user
@@ -163,7 +188,7 @@ namespace TallaNo.Controllers
                 TenantId = newTenantId,
                 EmailConfirmed = false,
                 Status = (int)UserStatus.Active,
-                SuperAdminApprovalStatus = (int)SuperAdminApprovalStatusEnum.Approved,
+                SuperAdminApprovalStatus = (int)SuperAdminApprovalStatus.Approved,
 
             };
 
@@ -222,7 +247,7 @@ namespace TallaNo.Controllers
                 return BadRequest(new ResponseModel { StatusCode = 400, Title = "Please verify your email address to activate your account. A confirmation email has been resent to your email address.", Errors = "Please verify your email address to activate your account. A confirmation email has been resent to your email address." });
             }
 
-            if (user.SuperAdminApprovalStatus != (int)SuperAdminApprovalStatusEnum.Approved)
+            if (user.SuperAdminApprovalStatus != (int)SuperAdminApprovalStatus.Approved)
             {
                 return BadRequest(new ResponseModel { StatusCode = 400, Title = "Please verify your account from super admin to activate your account", Errors = "Please verify your account from super admin to activate your account" });
             }

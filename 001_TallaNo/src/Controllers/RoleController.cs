@@ -8,7 +8,6 @@ using Models.DB.Roles;
 using Models.DB.Users;
 using Models.Dto;
 using Models.Dto.Roles;
-using Models.RequestModels.Role;
 using Models.VM;
 
 namespace TallaNo.Controllers

@@ -3,8 +3,8 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Models;
 using Models.DB.Customers;
-using Models.ResponseCodes;
 using Models.VM;
+using static Data.Utility.Constants;
 
 namespace TallaNo.Controllers
 {

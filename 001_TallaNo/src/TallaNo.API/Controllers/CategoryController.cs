@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Models;
 using Models.DB;
-using Models.DB.EN;
 using Models.Dto;
 using Models.Dto.CategoriesSpecialty;
 using Models.Dto.CategoriesSpeciality;

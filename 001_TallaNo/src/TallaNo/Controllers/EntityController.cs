@@ -334,7 +334,7 @@ namespace TallaNo.Controllers
                             userId = entityService.GetUserEntityIdById(request.UserEntityId);
                         }
                     }
-                    newUserEntityId = await entityService.Add(vm: vm, userEntityAddresses: entityAddresses, adminId: userId, newEntityUser.Id, UserId);
+                    newUserEntityId = await entityService.Add(vm: vm, entityAddresses: entityAddresses, userId: userId, newEntityUser.Id, UserId);
                     if (requestId != null)
                     {
                         if (request.Notes != null)
@@ -474,7 +474,7 @@ namespace TallaNo.Controllers
 
             await userManager.UpdateAsync(user);
 
-            (bool IsEntityUpdated, long EntityId) = await entityService.Update(vm: vm, userEntityAddresses: entityAddresses, adminId: AdminId, user.Id);
+            (bool IsEntityUpdated, long EntityId) = await entityService.Update(vm: vm, entityAddresses: entityAddresses, userId: AdminId, entityId: user.Id);
 
             var entityType = vm.EntityType == 1 ? "Service Provider" : EntityTypes.OrgnizationSP.ToString();
 
@@ -652,12 +652,12 @@ namespace TallaNo.Controllers
                     await emailService.Send(
                     new(
                         subject: $"New {entityTitle} invitation",
-                        toEmail: user?.Email ?? string.Empty,
-                        folderPath: Path.Combine(hostEnvironment.ContentRootPath, "wwwroot", "EmailTemplates"),
-                        tempFileName: "setup-profile.html",
-                        tempVariables: emailTemplateVariables
+                        to: user?.Email ?? string.Empty,
+                        rootPath: Path.Combine(hostEnvironment.ContentRootPath, "wwwroot", "EmailTemplates"),
+                        templateName: "setup-profile.html",
+                        payload: emailTemplateVariables
                      ),
-                    onEmailQueued: null
+                    language: null
                     );
                 }
                 catch (Exception ex)
@@ -685,12 +685,12 @@ namespace TallaNo.Controllers
             await emailService.Send(
                     new(
                         subject: $"Request to Delete Entity Verification OTP",
-                        toEmail: adminEmail ?? string.Empty,
-                        folderPath: Path.Combine(hostEnvironment.ContentRootPath, "wwwroot", "EmailTemplates"),
-                        tempFileName: "delete-entity-otp.html",
-                        tempVariables: emailTemplateVariables
+                        to: adminEmail ?? string.Empty,
+                        rootPath: Path.Combine(hostEnvironment.ContentRootPath, "wwwroot", "EmailTemplates"),
+                        templateName: "delete-entity-otp.html",
+                        payload: emailTemplateVariables
                      ),
-                    onEmailQueued: null
+                    language: null
                     );
 
         }

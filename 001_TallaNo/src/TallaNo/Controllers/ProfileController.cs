@@ -3,9 +3,7 @@ using Database;
 using Data.Services;
 using Data.Services.Contract;
 using Data.Utility;
-using TallaNo.Common;
 using Hangfire.Common;
-using Data.Events;
 using static Data.Utility.Constants;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
@@ -17,9 +15,7 @@ using Models;
 using Models.Dto;
 using Models.DB.Users;
 using Models.Dto.User;
-using Models.Integration;
 using Models.VM;
-using Models.VM.User;
 using System;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
@@ -30,14 +26,10 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using System.Dynamic;
 using UAParser;
-using Location = Models.VM.Location;
 using Microsoft.AspNetCore.Hosting;
 using System.IO;
 using Database.Migrations;
-using Subscriptions = Models.DB.Users.Subscriptions;
 using Microsoft.Extensions.Options;
-using Transaction = Models.DB.Staging.Transaction;
-using Models.DB.Billing;
 
 namespace TallaNo.Controllers
 {
@@ -299,7 +291,7 @@ namespace TallaNo.Controllers
 
                 if (!string.IsNullOrEmpty(user.ProfileImage))
                 {
-                    await googleCloudStorageService.DeleteFileAsync(user.ProfileImage, isPublic: false);
+                    await googleCloudStorageService.DeleteFileAsync(user.ProfileImage, isPrivate: true);
                 }
 
                 string googleFileUrl = string.Empty;

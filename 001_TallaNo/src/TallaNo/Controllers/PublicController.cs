@@ -54,7 +54,7 @@ namespace TallaNo.Controllers
                     {
                         foreach (var material in item.Materials)
                         {
-                            material.Link = await googleCloudStorageService.GetSignedUrlAsync(material.Path, isPublic: true, expirationMinutes: 30);
+                            material.Link = await googleCloudStorageService.GetSignedUrlAsync(material.Path, isPrivate: true, timeOutInMinutes: 30);
                         }
                     }
 

@@ -128,7 +128,9 @@ namespace Models.Dto
         public long Id { get; set; }
         public required string Message { get; set; }
         public string? NotifyById { get; set; }
+        public UserBasicDetails? NotifyBy { get; set; }
         public string? NotifyToId { get; set; }
+        public UserBasicDetails? NotifyTo { get; set; }
         public bool IsSeen { get; set; }
         public int? NotificationType { get; set; }
         public string? Route { get; set; }

@@ -2,7 +2,6 @@ using AutoMapper;
 using Data.Services.Contract;
 using static Data.Utility.Constants;
 using Data.Utility.EnumModels;
-using TallaNo.Extensions;
 using Hangfire;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -15,7 +14,6 @@ using Models.DB;
 using Models.Dto.CategoriesSpeciality;
 using Models.Dto.User;
 using Models.VM;
-using Models.VM.Response;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -536,15 +534,15 @@ namespace TallaNo.Controllers
             }
 
             //Send total pending request count of specific service (Location, Category, Specialty, Sp Location, Entity Location) to both user and admin
-            var specificPendingTotalAdmin = entityRequestService.GetTotalPendingRequest(userIdOrParentId, isParent: true, requestType: requestType);
+            var specificPendingTotalAdmin = entityRequestService.GetTotalPendingRequest(userIdOrParentId, isReferral: true, requestType: requestType);
             await messageHub.TotalPendingRequests(new string[] { adminId }, specificPendingTotalAdmin, requestType);
-            var specificPendingTotalUser = entityRequestService.GetTotalPendingRequest(userIdOrParentId, isParent: false, requestType: requestType);
+            var specificPendingTotalUser = entityRequestService.GetTotalPendingRequest(userIdOrParentId, isReferral: false, requestType: requestType);
             await messageHub.TotalPendingRequests(entitiesIds.ToArray(), specificPendingTotalUser, requestType);
 
             //Send all pending request count to both user and admin
-            var totalPendingCountAdmin = entityRequestService.GetTotalPendingRequest(userIdOrParentId, isParent: true);
+            var totalPendingCountAdmin = entityRequestService.GetTotalPendingRequest(userIdOrParentId, isReferral: true);
             await messageHub.TotalPendingRequests(new string[] { adminId }, totalPendingCountAdmin, (int)EntityRequestType.All);
-            var totalPendingCountUser = entityRequestService.GetTotalPendingRequest(userIdOrParentId, isParent: false);
+            var totalPendingCountUser = entityRequestService.GetTotalPendingRequest(userIdOrParentId, isReferral: false);
             await messageHub.TotalPendingRequests(entitiesIds.ToArray(), totalPendingCountUser, (int)EntityRequestType.All);
         }
     }

@@ -12,3 +12,8 @@ public class LoginVM
 
     public bool RememberMe { get; set; }
 }
+
+public class ValidationModel
+{
+    public List<string> Login { get; set; } = new();
+}

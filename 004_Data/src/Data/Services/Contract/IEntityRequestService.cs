@@ -15,7 +15,7 @@ namespace Data.Services.Contract
         Task<Models.DB.EntityRequest> ChangeStatus(long requestId, int status, string userId, long? noteId = null, long? rejectionNoteId = null);
         Task<string> CheckAndGetEntityId(int requestId, string userId);
         Task<bool> UpdateIsAddedStatus(int requestId, string userId);
-        int GetTotalPendingRequest(string userId, bool isAdmin);
+        int GetTotalPendingRequest(string userId, bool isReferral);
         int GetTotalPendingRequest(string userId, bool isReferral, int requestType);
         Task<EntityRequestKPIDto> GetAllKPIs(string userId, bool isEntity);
 

@@ -13,5 +13,6 @@ namespace Data.Services.Contract
         Task<string> GetByName(string loc, string userId);
         Task<bool> IsExist(string newTitle, int id, string userId);
         Task GetLocationToAllAssociatedEntities(int id);
+        Task<bool> Delete(int id, string userId);
     }
 }

@@ -1,3 +1,4 @@
+using Models.Dto.User;
 using Data.Services.BaseServices;
 using Data.Services.Contract;
 using Data.Utility.Helpers;
@@ -39,7 +40,9 @@ namespace Data.Services.Implementation
                     Message = x.Message,
                     NotificationType = x.NotificationType,
                     NotifyById = x.NotifyById,
+                    NotifyBy = x.NotifyBy == null ? null : new UserBasicDetails { FirstName = x.NotifyBy.FirstName, LastName = x.NotifyBy.LastName, Email = x.NotifyBy.Email, ProfileImage = x.NotifyBy.ProfileImage },
                     NotifyToId = x.NotifyToId,
+                    NotifyTo = x.NotifyTo == null ? null : new UserBasicDetails { FirstName = x.NotifyTo.FirstName, LastName = x.NotifyTo.LastName, Email = x.NotifyTo.Email, ProfileImage = x.NotifyTo.ProfileImage },
                     Route = x.Route,
                     Type = x.Type,
                 }).ToListAsync();
