@@ -34,6 +34,11 @@ public class JobsTests(TallaNoFactory factory)
             Assert.Equal("CheckAndSendReminders", recurring.Job.Method.Name);
         }
         factory.Services.GetRequiredService<IRecurringJobManager>().Trigger("survey-reminders");
+        using (var connection = Storage.GetConnection())
+        {
+            var run = connection.GetRecurringJobs().Single(j => j.Id == "survey-reminders").LastJobId;
+            Assert.Equal("Succeeded", await WaitForFinalState(run));
+        }
 
         // CheckAndSendReminders enqueues this on ReferService itself; a failed activation is retried (Scheduled).
         var jobId = factory.Services.GetRequiredService<IBackgroundJobClient>()

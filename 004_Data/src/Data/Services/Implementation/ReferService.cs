@@ -1482,7 +1482,8 @@ namespace Data.Services.Implementation
 
 
                 // Check for customers needing reminders
-                var trackers = await _unitOfWork.CustomerSurveyTracker.GetQueryable(tracker => tracker.IsActive == true && tracker.NextReminderDueAt <= DateTimeOffset.UtcNow).ToListAsync();
+                var now = DateTimeOffset.UtcNow; // a parameter: SQLite can't evaluate DateTimeOffset.UtcNow
+                var trackers = await _unitOfWork.CustomerSurveyTracker.GetQueryable(tracker => tracker.IsActive == true && tracker.NextReminderDueAt <= now).ToListAsync();
 
                 foreach (var tracker in trackers)
                 {
