@@ -30,11 +30,15 @@ namespace Data.Services.BaseServices
 
     public static class BaseServiceRegistration
     {
-        /// <summary>Registers a scoped service whose base service reaches the scope's unit of work.</summary>
+        /// <summary>
+        /// Registers a scoped service whose base service reaches the scope's unit of work, under its contract and
+        /// under its class (Hangfire resolves a job that a service enqueues on itself by the service's class).
+        /// </summary>
         public static IServiceCollection AddService<TService, TImplementation>(this IServiceCollection services)
             where TService : class where TImplementation : BaseService, TService
         {
-            return services.AddScoped<TService>(provider => BaseService.Create<TImplementation>(provider));
+            services.AddScoped(provider => BaseService.Create<TImplementation>(provider));
+            return services.AddScoped<TService>(provider => provider.GetRequiredService<TImplementation>());
         }
     }
 }
