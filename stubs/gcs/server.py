@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for Google Cloud Storage (and its OAuth token endpoint) on localhost.
+"""Stand-in for Google Cloud Storage on localhost.
 
 Keeps objects as files under a folder and answers what Google.Cloud.Storage.V1's StorageClient
 and UrlSigner use: resumable uploads, object metadata and media, delete, rewrite (copy), and reads
@@ -72,20 +72,15 @@ class Handler(BaseHTTPRequestHandler):
     def error(self, status, message):
         self.reply(status, {"error": {"code": status, "message": message, "errors": [{"message": message}]}})
 
-    def body(self):
-        if not hasattr(self, "_body"):
-            self._body = self.rfile.read(int(self.headers.get("Content-Length") or 0))
-            if self.headers.get("Content-Encoding") == "gzip":
-                self._body = gzip.decompress(self._body)
-        return self._body
-
     def parts(self):
-        self.__dict__.pop("_body", None)  # one handler serves every request of a kept-alive connection
+        """The request's path segments and query; reads its body (always, so a kept-alive connection stays in step)."""
+        self.body = self.rfile.read(int(self.headers.get("Content-Length") or 0))
+        if self.headers.get("Content-Encoding") == "gzip":
+            self.body = gzip.decompress(self.body)
         url = urllib.parse.urlsplit(self.path)
         return [urllib.parse.unquote(p) for p in url.path.split("/")[1:]], dict(urllib.parse.parse_qsl(url.query))
 
     def authorised(self):
-        self.body()
         try:
             payload = self.headers.get("Authorization", "").removeprefix("Bearer ").split(".")[1]
             claims = json.loads(base64.urlsafe_b64decode(payload + "=" * (-len(payload) % 4)))
@@ -96,16 +91,15 @@ class Handler(BaseHTTPRequestHandler):
         self.error(401, "Invalid Credentials")
         return False
 
-    def log_message(self, fmt, *args):
-        if os.environ.get('GCS_LOG'):
-            sys.stderr.write(fmt % args + '\n')
+    def log_message(self, *args):
+        pass
 
     def do_POST(self):
         p, q = self.parts()
         if not self.authorised():
             return
         if p[:4] == ["upload", "storage", "v1", "b"] and len(p) == 6 and q.get("uploadType") == "resumable":
-            meta = json.loads(self.body() or b"{}")
+            meta = json.loads(self.body or b"{}")
             upload_id = secrets.token_hex(8)
             UPLOADS[upload_id] = (p[4], meta.get("name") or q.get("name"), meta.get("contentType") or self.headers.get("X-Upload-Content-Type"), q.get("predefinedAcl"), bytearray())
             location = f"http://localhost:{PORT}/upload/storage/v1/b/{p[4]}/o?uploadType=resumable&upload_id={upload_id}"
@@ -121,12 +115,11 @@ class Handler(BaseHTTPRequestHandler):
 
     def do_PUT(self):
         p, q = self.parts()
-        self.body()
         upload = UPLOADS.get(q.get("upload_id", ""))
         if upload is None:
             return self.error(404, "No such upload")
         bucket, name, content_type, acl, buffer = upload
-        buffer.extend(self._body)
+        buffer.extend(self.body)
         total = self.headers.get("Content-Range", "").rpartition("/")[2]
         if total not in ("", "*") and len(buffer) < int(total):
             return self.reply(308, b"", headers={"Range": f"bytes=0-{len(buffer) - 1}"})
