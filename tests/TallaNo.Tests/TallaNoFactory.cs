@@ -1,4 +1,6 @@
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.RegularExpressions;
 using Data.Services.Contract;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Identity;
@@ -33,7 +35,8 @@ public class TallaNoFactory : WebApplicationFactory<Program>
         {
             foreach (var file in Directory.Exists(MailFolder) ? Directory.GetFiles(MailFolder, "*.eml") : [])
             {
-                var mail = await File.ReadAllTextAsync(file);
+                // The headers as sent, then the decoded HTML body.
+                var mail = await File.ReadAllTextAsync(file) + "\n" + MimeKit.MimeMessage.Load(file).HtmlBody;
                 if (texts.All(mail.Contains))
                 {
                     return mail;
@@ -42,6 +45,38 @@ public class TallaNoFactory : WebApplicationFactory<Program>
             await Task.Delay(200);
         }
         throw new Xunit.Sdk.XunitException($"No mail with {string.Join(", ", texts)} in {MailFolder}");
+    }
+
+    /// <summary>The token query parameter of the first link in <paramref name="mail"/> to <paramref name="path"/>.</summary>
+    public static string LinkToken(string mail, string path) =>
+        Uri.UnescapeDataString(Regex.Match(mail, Regex.Escape(path) + @"\?token=([^""&\s<]+)").Groups[1].Value);
+
+    /// <summary>Registers an organisation over HTTP, confirms it through the e-mailed link and logs in.</summary>
+    public async Task<(string Email, string Token)> RegisterAsync(string password = "Passw0rd!")
+    {
+        var client = CreateClient();
+        var email = $"admin{Guid.NewGuid():N}@example.test";
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent(email), "Email" }, { new StringContent(password), "Password" },
+            { new StringContent("Ada"), "FirstName" }, { new StringContent("Lovelace"), "LastName" },
+            { new StringContent("2"), "AccountType" }, { new StringContent("Acme Care"), "OrganizationName" },
+            { new StringContent("1 Main St"), "OrganizationAddress" }, { new StringContent("40.71"), "Latitude" },
+        };
+        var register = await client.PostAsync("/api/auth/register", form);
+        Assert.Equal(System.Net.HttpStatusCode.OK, register.StatusCode);
+        var mail = await WaitForMailAsync($"To: {email}", "Subject: Email Confirmation");
+        var verify = await client.PutAsJsonAsync("/api/auth/verify-account", new { token = LinkToken(mail, "/auth/verify-account") });
+        Assert.Equal(System.Net.HttpStatusCode.OK, verify.StatusCode);
+        return (email, await LoginAsync(email, password));
+    }
+
+    public async Task<string> LoginAsync(string email, string password)
+    {
+        var login = await CreateClient().PostAsJsonAsync("/api/auth/login", new { email, password });
+        var body = await login.Content.ReadFromJsonAsync<System.Text.Json.JsonElement>();
+        Assert.True(login.IsSuccessStatusCode, body.ToString());
+        return body.GetProperty("data").GetProperty("token").GetString()!;
     }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)

@@ -260,7 +260,7 @@ namespace TallaNo.Controllers
             var result = await _userManager.CheckPasswordAsync(user, vm.Password);
             if (result)
             {
-                var twoFactorAuth = user.UserTwoFactorAuth;
+                var twoFactorAuth = (await _authService.GetUser(user.Id)).UserTwoFactorAuth;
 
                 if (twoFactorAuth != null && twoFactorAuth.EmailEnable)
                 {
@@ -887,7 +887,7 @@ namespace TallaNo.Controllers
             if (user == null)
                 return BadRequest(new ResponseModel { StatusCode = 400, Title = Data.Utility.Constants.ExceptionErrors.UserNotFound, Errors = Data.Utility.Constants.ExceptionErrors.UserNotFound });
 
-            var twoFactorAuth = user.UserTwoFactorAuth;
+            var twoFactorAuth = (await _authService.GetUser(user.Id)).UserTwoFactorAuth;
             if (twoFactorAuth != null)
             {
                 if (type == 1 && !string.IsNullOrEmpty(twoFactorAuth.EmailOTP))
@@ -948,7 +948,7 @@ namespace TallaNo.Controllers
                 }
 
 
-                var token = await GenerateJwtToken(user);
+                var token = await _jwtService.GetJwt(user.Id);
                 return Ok(new ResponseModel { StatusCode = 200, Title = $"{(TwoFactorAuthenticationTypes)type} two factor authentication is verified successfully", Data = token });
             }
             return BadRequest(new ResponseModel { StatusCode = 400, Title = "Two Factor is not enabled", Errors = "Two Factor is not enabled" });
