@@ -49,7 +49,7 @@ public class TallaNoFactory : WebApplicationFactory<Program>
 
     /// <summary>The token query parameter of the first link in <paramref name="mail"/> to <paramref name="path"/>.</summary>
     public static string LinkToken(string mail, string path) =>
-        Uri.UnescapeDataString(Regex.Match(mail, Regex.Escape(path) + @"\?token=([^""&\s<]+)").Groups[1].Value);
+        Uri.UnescapeDataString(Regex.Match(mail, Regex.Escape(path) + @"\?[^""\s<]*?token=([^""&\s<]+)").Groups[1].Value);
 
     /// <summary>Registers an organisation over HTTP, confirms it through the e-mailed link and logs in.</summary>
     public async Task<(string Email, string Token)> RegisterAsync(string password = "Passw0rd!")
@@ -87,12 +87,16 @@ public class TallaNoFactory : WebApplicationFactory<Program>
     }
 
     /// <summary>Makes a user with UserManager and signs its token with the program's own JwtService.</summary>
-    public async Task<(User User, string Token)> CreateUserAsync(string? role = "Admin", string? parentId = null)
+    public async Task<(User User, string Token)> CreateUserAsync(string? role = "Admin", string? parentId = null, Guid? tenantId = null)
     {
         using var scope = Services.CreateScope();
         var userManager = scope.ServiceProvider.GetRequiredService<UserManager<User>>();
         var email = $"user{Guid.NewGuid():N}@example.test";
-        var user = new User { UserName = email, Email = email, FirstName = "Test", LastName = "User", ParentId = parentId, Status = 1 };
+        if (tenantId != null && parentId == null)
+        {
+            await scope.ServiceProvider.GetRequiredService<ITenantService>().Add(new Models.DB.Users.Tenant { Id = tenantId.Value, Name = "Test Org", Phone = "555", Address = "1 Test St" });
+        }
+        var user = new User { UserName = email, Email = email, FirstName = "Test", LastName = "User", ParentId = parentId, TenantId = tenantId, Status = 1 };
         var created = await userManager.CreateAsync(user, "Passw0rd!");
         Assert.True(created.Succeeded, string.Join(", ", created.Errors.Select(e => e.Description)));
         if (role != null)
@@ -113,3 +117,18 @@ public class TallaNoFactory : WebApplicationFactory<Program>
 
 [CollectionDefinition("app")]
 public class AppCollection : ICollectionFixture<TallaNoFactory> { }
+
+public static class ResponseExtensions
+{
+    public static async Task<System.Text.Json.JsonElement> Json(this HttpResponseMessage response) =>
+        await response.Content.ReadFromJsonAsync<System.Text.Json.JsonElement>();
+
+    public static async Task<System.Text.Json.JsonElement> Json(this Task<HttpResponseMessage> response) => await (await response).Json();
+
+    /// <summary>The scope's database, for what a test sets up or checks behind the API.</summary>
+    public static async Task<T> Db<T>(this TallaNoFactory factory, Func<Database.ApplicationDbContext, Task<T>> query)
+    {
+        using var scope = factory.Services.CreateScope();
+        return await query(scope.ServiceProvider.GetRequiredService<Database.ApplicationDbContext>());
+    }
+}
