@@ -5,6 +5,8 @@ using Data.Services.Contract;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Models.DB.Users;
 
@@ -69,6 +71,53 @@ public class TallaNoFactory : WebApplicationFactory<Program>
         var verify = await client.PutAsJsonAsync("/api/auth/verify-account", new { token = LinkToken(mail, "/auth/verify-account") });
         Assert.Equal(System.Net.HttpStatusCode.OK, verify.StatusCode);
         return (email, await LoginAsync(email, password));
+    }
+
+    /// <summary>An admin's category with one specialty: its id and the specialty's.</summary>
+    public static async Task<(int CategoryId, int SpecialtyId)> AddCategoryAsync(HttpClient admin, string name)
+    {
+        Assert.Equal(System.Net.HttpStatusCode.OK, (await admin.PostAsJsonAsync("/api/categories", new { name, color = "#336699" })).StatusCode);
+        var id = (await admin.GetAsync("/api/categories/ddl").Json()).GetProperty("data").EnumerateArray().Single(c => c.GetProperty("name").GetString() == name).GetProperty("id").GetInt32();
+        await admin.PostAsJsonAsync("/api/categories/speciality", new { categoryId = id, specialties = new[] { new { name = name + " care" } } });
+        var specialty = (await admin.GetAsync($"/api/categories/{id}").Json()).GetProperty("data").GetProperty("specialties")[0].GetProperty("id").GetInt32();
+        return (id, specialty);
+    }
+
+    /// <summary>
+    /// Adds an entity over HTTP as the admin does, accepts the e-mailed invitation, has it approved as the
+    /// super admin (another program) does, and logs it in.
+    /// </summary>
+    public async Task<(string UserId, string Email, string Token)> AddEntityAsync(HttpClient admin, int categoryId, int specialtyId, int city = 1)
+    {
+        var email = $"entity{Guid.NewGuid():N}@example.test";
+        var address = $"[{{\"city\":{city},\"state\":1,\"county\":1,\"addressLine1\":\"{city} Broadway\",\"latitude\":\"40.7\",\"longitude\":\"-74\",\"specialtyIds\":[{specialtyId}]}}]";
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent("Northside"), "FirstName" }, { new StringContent("Clinic"), "LastName" }, { new StringContent(email), "Email" },
+            { new StringContent("2"), "EntityType" }, { new StringContent(categoryId.ToString()), "CategoryId" }, { new StringContent("5550101"), "Phone" },
+            { new StringContent("+1"), "CountryCode" }, { new StringContent(address), "entityAddresses" },
+        };
+        var added = await admin.PostAsync("/api/entities", form);
+        var body = await added.Json();
+        Assert.True(added.IsSuccessStatusCode, body.ToString());
+        var mail = await WaitForMailAsync($"To: {email}", "invitation");
+        var accept = await CreateClient().PostAsJsonAsync("/api/auth/invitation-accept", new { password = "Entity0rd!", confirmPassword = "Entity0rd!", token = LinkToken(mail, "/auth/invitation-accepted") });
+        Assert.Equal(System.Net.HttpStatusCode.OK, accept.StatusCode);
+        await this.Db(db => db.Users.Where(u => u.Email == email).ExecuteUpdateAsync(u => u.SetProperty(x => x.SuperAdminApprovalStatus, 1)));
+        return (body.GetProperty("data").GetProperty("userId").GetString()!, email, await LoginAsync(email, "Entity0rd!"));
+    }
+
+    /// <summary>A client of the SignalR hub, signed in with <paramref name="token"/>.</summary>
+    public async Task<HubConnection> ConnectHubAsync(string token)
+    {
+        var hub = new HubConnectionBuilder().WithUrl(new Uri(Server.BaseAddress, "hubs/message"), options =>
+        {
+            options.AccessTokenProvider = () => Task.FromResult<string?>(token);
+            options.HttpMessageHandlerFactory = _ => Server.CreateHandler();
+            options.Transports = Microsoft.AspNetCore.Http.Connections.HttpTransportType.LongPolling;
+        }).Build();
+        await hub.StartAsync();
+        return hub;
     }
 
     public async Task<string> LoginAsync(string email, string password)

@@ -161,7 +161,7 @@ namespace TallaNo.Controllers
 
                         if (addableEntities.Any())
                         {
-                            await specialityService.AddRange(addableEntities, id, AdminId);
+                            await specialityService.AddRange(vm.Specialties, id, AdminId);
                         }
                     }
 

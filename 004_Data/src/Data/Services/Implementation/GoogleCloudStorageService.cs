@@ -139,7 +139,8 @@ namespace Data.Services.Implementation
         {
             if (!isPrivate)
             {
-                return PublicUrl(fileNameToRead);
+                // Public files are kept by their URL (User.ProfileImage), or by their object name.
+                return Uri.IsWellFormedUriString(fileNameToRead, UriKind.Absolute) ? fileNameToRead : PublicUrl(fileNameToRead);
             }
             var options = UrlSigner.Options.FromDuration(TimeSpan.FromMinutes(timeOutInMinutes))
                 .WithScheme(_publicUrl.Scheme).WithHost(_publicUrl.Host).WithPort(_publicUrl.IsDefaultPort ? null : _publicUrl.Port);
