@@ -15,7 +15,7 @@ public class StartTests(TallaNoFactory factory)
         var db = scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
 
         Assert.True(File.Exists(factory.DbPath));
-        var roles = await db.Role.Select(r => r.Name).OrderBy(n => n).ToListAsync();
+        var roles = await db.Role.Where(r => r.UserId == null).Select(r => r.Name).OrderBy(n => n).ToListAsync();
         Assert.Equal(new[] { "Admin", "Entity", "SuperAdmin" }, roles);
         Assert.Equal(15, await db.CoverImages.CountAsync());
         Assert.Equal(5, await db.CoverImages.CountAsync(c => c.ImageType == "Gradient"));

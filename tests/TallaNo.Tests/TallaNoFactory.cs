@@ -90,7 +90,7 @@ public class TallaNoFactory : WebApplicationFactory<Program>
     public async Task<(string UserId, string Email, string Token)> AddEntityAsync(HttpClient admin, int categoryId, int specialtyId, int city = 1)
     {
         var email = $"entity{Guid.NewGuid():N}@example.test";
-        var address = $"[{{\"city\":{city},\"state\":1,\"county\":1,\"addressLine1\":\"{city} Broadway\",\"latitude\":\"40.7\",\"longitude\":\"-74\",\"specialtyIds\":[{specialtyId}]}}]";
+        var address = $"[{{\"city\":{city},\"state\":1,\"county\":{city},\"addressLine1\":\"{city} Broadway\",\"latitude\":\"40.7\",\"longitude\":\"-74\",\"specialtyIds\":[{specialtyId}]}}]";
         var form = new MultipartFormDataContent
         {
             { new StringContent("Northside"), "FirstName" }, { new StringContent("Clinic"), "LastName" }, { new StringContent(email), "Email" },

@@ -482,7 +482,7 @@ namespace Data.Services.Implementation
 
         public async Task<RequestDto> Get(long requestId)
         {
-            var request = await UnitOfWork.EntityRequest.Get(x => x.Id == requestId);
+            var request = await UnitOfWork.EntityRequest.GetQueryable(x => x.Id == requestId).Include(x => x.Notes).Include(x => x.RejectionNotes).FirstOrDefaultAsync();
             return Mapper.Map<RequestDto>(request);
         }
     }

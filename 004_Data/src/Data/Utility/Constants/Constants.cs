@@ -19,15 +19,15 @@ namespace Data.Utility
             public const string AdminColor = "#6F6AF8";
         }
 
-        // User.Status: 1-Active, 2-Inactive, 3-Deleted
+        // User.Status: 1-Active, 2-Inactive; the network listings and checks leave out 5 as deleted (EntityService.4, CategoryService).
         public enum UserStatus
         {
             All = 0,
             Active = 1,
             InActive = 2,
-            Deleted = 3,
+            Pending = 3,
             Invited = 4,
-            Pending = 5,
+            Deleted = 5,
             InvitationExpired = 6,
             Onboarded = 7,
             AllOnboarded = 8
@@ -170,7 +170,8 @@ namespace Data.Utility
         {
             Public = 1,
             Private = 2,
-            Entity = 5
+            // Notes copied onto a new entity from its request are listed with its public notes.
+            Entity = Public
         }
 
         public enum SurveyType

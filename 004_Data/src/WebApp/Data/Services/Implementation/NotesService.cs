@@ -65,7 +65,7 @@ namespace Data.Services.Implementation
             {
                 return search;
             }
-            var entities = await query.Include(x => x.CreatedBy).OrderByDescending(x => x.CreatedBy)
+            var entities = await query.Include(x => x.CreatedBy).OrderByDescending(x => x.Created_at)
                 .Skip((search.CurrentPage - 1) * search.PageSize)
                 .Take(search.PageSize).ToListAsync();
 
@@ -105,7 +105,7 @@ namespace Data.Services.Implementation
                     return search;
                 }
 
-                var entities = await query.Include(x => x.CreatedBy).OrderByDescending(x => x.CreatedBy)
+                var entities = await query.Include(x => x.CreatedBy).OrderByDescending(x => x.Created_at)
                    .Skip((search.CurrentPage - 1) * search.PageSize)
                    .Take(search.PageSize).ToListAsync();
 
@@ -138,7 +138,7 @@ namespace Data.Services.Implementation
                     return search;
                 }
 
-                var entities = await query.Include(x => x.CreatedBy).OrderByDescending(x => x.CreatedBy)
+                var entities = await query.Include(x => x.CreatedBy).OrderByDescending(x => x.Created_at)
                    .Skip((search.CurrentPage - 1) * search.PageSize)
                    .Take(search.PageSize).ToListAsync();
 
