@@ -107,6 +107,25 @@ public class TallaNoFactory : WebApplicationFactory<Program>
         return (body.GetProperty("data").GetProperty("userId").GetString()!, email, await LoginAsync(email, "Entity0rd!"));
     }
 
+    /// <summary>Adds a customer over HTTP as the admin does; returns its id.</summary>
+    public static async Task<Guid> AddCustomerAsync(HttpClient admin, string email, int? specialty = null, string firstName = "Cora")
+    {
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent(firstName), "FirstName" }, { new StringContent("Client"), "LastName" }, { new StringContent("1990-04-01"), "DOB" },
+            { new StringContent("5550142"), "Phone" }, { new StringContent("1"), "CountryCode" }, { new StringContent(email), "Email" },
+            { new StringContent("3 Elm St"), "AddressLine1" }, { new StringContent("1"), "PreferredLanguage" }, { new StringContent("1"), "PreferredContact" },
+        };
+        if (specialty != null)
+        {
+            form.Add(new StringContent(specialty.ToString()!), "ServiceSpecialty");
+        }
+        var added = await admin.PostAsync("/api/customers", form);
+        var body = await added.Json();
+        Assert.True(added.IsSuccessStatusCode, body.ToString());
+        return body.GetProperty("data").GetProperty("id").GetGuid();
+    }
+
     /// <summary>A client of the SignalR hub, signed in with <paramref name="token"/>.</summary>
     public async Task<HubConnection> ConnectHubAsync(string token)
     {

@@ -244,6 +244,9 @@ namespace Data.Services.Implementation
                 UnitOfWork.Notes.DeleteRange(notes.ToArray());
             }
 
+            // The customer's specialties (CustomerVM.ServiceSpecialty) go with it.
+            UnitOfWork.EntitySpecialty.DeleteRange((await UnitOfWork.EntitySpecialty.GetAll(x => x.CustomerId == id)).ToArray());
+
             UnitOfWork.Client.Delete(model);
             await UnitOfWork.SaveChangesAsync();
 
