@@ -1050,7 +1050,7 @@ namespace Data.Services.Implementation
             }
 
             // chekcing if referral exceed 72 hours
-            if (data.Created_at.AddHours(72) < DateTime.UtcNow)
+            if (data.Created_at.AddHours(72) > DateTime.UtcNow)
             {
                 return;
             }

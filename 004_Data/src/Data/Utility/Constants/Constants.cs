@@ -142,7 +142,8 @@ namespace Data.Utility
             Booking = 2,
             Visit = 3,
             CProfile = 4,
-            Customer = 5,
+            // "Customer Referred": the refer step of the referral path.
+            Customer = Refer,
             Referral = 6
         }
 
