@@ -13,53 +13,10 @@ public class ReferralTests(TallaNoFactory factory)
 {
     private static JsonElement Rows(JsonElement page) => page.GetProperty("data").GetProperty("data").GetProperty("data");
 
-    private record Network(HttpClient Admin, string AdminEmail, string AdminToken, HttpClient Entity, string EntityId, string EntityToken, Guid Customer, string CustomerEmail, long ReferralId, Guid GroupId);
-
-    /// <summary>Runs now the jobs the program scheduled for later with <paramref name="argument"/>, as Hangfire would when they are due.</summary>
-    private void RunScheduled(string method, string argument)
-    {
-        var client = factory.Services.GetRequiredService<IBackgroundJobClient>();
-        foreach (var job in factory.Services.GetRequiredService<JobStorage>().GetMonitoringApi().ScheduledJobs(0, 1000)
-                     .Where(j => j.Value.Job.Method.Name == method && j.Value.Job.Args.Any(a => a?.ToString() == argument)))
-        {
-            client.Requeue(job.Key);
-        }
-    }
-
-    private async Task Eventually(Func<Task<bool>> condition)
-    {
-        for (var i = 0; i < 50 && !await condition(); i++)
-        {
-            await Task.Delay(200);
-        }
-        Assert.True(await condition());
-    }
-
-    private async Task<Network> ReferAsync(int language = 1, int entities = 1)
-    {
-        var (adminEmail, token) = await factory.RegisterAsync();
-        var admin = factory.CreateClient(token);
-        var (category, specialty) = await TallaNoFactory.AddCategoryAsync(admin, "Therapy");
-        var added = new List<(string Id, string Token)>();
-        for (var i = 1; i <= entities; i++)
-        {
-            var (id, _, entityToken) = await factory.AddEntityAsync(admin, category, specialty, city: i);
-            added.Add((id, entityToken));
-        }
-        var customerEmail = $"client{Guid.NewGuid():N}@example.test";
-        var customer = await TallaNoFactory.AddCustomerAsync(admin, customerEmail, firstName: "Rita");
-        await factory.Db(db => db.Customers.Where(c => c.Id == customer).ExecuteUpdateAsync(c => c.SetProperty(x => x.PreferredLanguage, (Models.Utility.Constants.PreferredLanguage)language)));
-        var targets = added.Select((e, i) => new { id = e.Id, pathOrder = i }).ToArray();
-        var refer = await admin.PostAsJsonAsync("/api/refers/entity-to-customer", new { customerId = customer, entitiesIdAddress = targets, customerNotes = "Needs ramp", notes = "Urgent", pathType = entities > 1 ? 1 : 0 });
-        Assert.Equal(HttpStatusCode.OK, refer.StatusCode);
-        var row = await factory.Db(db => db.InOutBounds.Where(r => r.CustomerId == customer).OrderBy(r => r.PathOrder).FirstAsync());
-        return new Network(admin, adminEmail, token, factory.CreateClient(added[0].Token), added[0].Id, added[0].Token, customer, customerEmail, row.Id, row.GroupId);
-    }
-
     [Fact]
     public async Task Referral_reaches_customer_and_entity_by_email_and_is_listed_both_ways()
     {
-        var n = await ReferAsync(language: 2);
+        var n = await factory.ReferAsync(language: 2);
         var toCustomer = await TallaNoFactory.WaitForMailAsync($"To: {n.CustomerEmail}", "Subject: Ha sido referido");
         Assert.Contains("Needs ramp", toCustomer);
         await TallaNoFactory.WaitForMailAsync("Subject: Nueva solicitud de referencia", "Rita Client");
@@ -80,7 +37,7 @@ public class ReferralTests(TallaNoFactory factory)
     [Fact]
     public async Task Status_changes_write_trails_notify_the_referrer_live_and_completion_sends_the_survey()
     {
-        var n = await ReferAsync();
+        var n = await factory.ReferAsync();
         await using var hub = await factory.ConnectHubAsync(n.AdminToken);
         var changed = new TaskCompletionSource<bool>();
         hub.On<bool>("OnChangeRequestStatus", c => changed.TrySetResult(c));
@@ -98,14 +55,14 @@ public class ReferralTests(TallaNoFactory factory)
         }
         Assert.Equal(1, (await n.Entity.GetAsync("/api/refers/inbound/kpis").Json()).GetProperty("data").GetProperty("serviceCompleted").GetInt32());
 
-        await Eventually(async () => (await n.Admin.GetAsync($"/api/trail/{n.Customer}?pageSize=50").Json()).GetProperty("data").GetProperty("data").GetArrayLength() >= 9);
+        await Scenarios.Eventually(async () => (await n.Admin.GetAsync($"/api/trail/{n.Customer}?pageSize=50").Json()).GetProperty("data").GetProperty("data").GetArrayLength() >= 9);
         var trail = (await n.Admin.GetAsync($"/api/trail/{n.Customer}?pageSize=50").Json()).GetProperty("data").GetProperty("data").EnumerateArray().Select(t => t.GetProperty("title").GetString()).ToList();
         Assert.Contains("Customer Referred", trail);
         Assert.Contains("Service Completed", trail);
         Assert.Equal("Service Accepted", trail.Last(t => t!.StartsWith("Service")));
         Assert.Contains((await n.Admin.GetAsync("/api/notifications").Json()).GetProperty("data").GetProperty("data").EnumerateArray(), x => x.GetProperty("message").GetString() == "Refer has been ServiceCompleted successfully");
 
-        RunScheduled("SendReferCompleteEmail", n.ReferralId.ToString());
+        factory.RunScheduled("SendReferCompleteEmail", n.ReferralId.ToString());
         var survey = await TallaNoFactory.WaitForMailAsync($"To: {n.CustomerEmail}", "Subject: How was your service?");
         Assert.Contains("/customer-survey?token=", survey);
     }
@@ -113,7 +70,7 @@ public class ReferralTests(TallaNoFactory factory)
     [Fact]
     public async Task Visits_and_appointments_join_the_timeline_in_the_callers_timezone()
     {
-        var n = await ReferAsync();
+        var n = await factory.ReferAsync();
         var visit = await n.Entity.PostAsJsonAsync("/api/visit", new { customerId = n.Customer, visitDateTime = "2026-12-11T10:00:00", notes = "First visit", referId = n.ReferralId });
         Assert.Equal(HttpStatusCode.OK, visit.StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await n.Entity.PostAsJsonAsync("/api/appointment", new { customerId = n.Customer, appointmentDateTime = "2026-12-12T10:00:00", referId = n.ReferralId })).StatusCode);
@@ -133,7 +90,7 @@ public class ReferralTests(TallaNoFactory factory)
     [Fact]
     public async Task Defined_path_referral_is_assigned_escalated_reinitiated_and_shown_publicly()
     {
-        var n = await ReferAsync(entities: 2);
+        var n = await factory.ReferAsync(entities: 2);
         var statuses = await factory.Db(db => db.InOutBounds.Where(r => r.GroupId == n.GroupId).OrderBy(r => r.PathOrder).Select(r => r.Status).ToListAsync());
         Assert.Equal(2, statuses.Count);
 
@@ -155,8 +112,8 @@ public class ReferralTests(TallaNoFactory factory)
         Assert.Equal(HttpStatusCode.BadRequest, (await n.Admin.PatchAsJsonAsync($"/api/refers/changeStatus/{n.ReferralId}", new { id = n.ReferralId, status = 6, boundType = 2 })).StatusCode);
 
         await factory.Db(db => db.InOutBounds.Where(r => r.GroupId == n.GroupId).ExecuteUpdateAsync(r => r.SetProperty(x => x.Status, 3).SetProperty(x => x.Created_at, DateTime.UtcNow.AddHours(-73))));
-        RunScheduled("ExpiredReferralRequestExceed72Hours", n.ReferralId.ToString());
-        await Eventually(() => factory.Db(db => db.InOutBounds.AnyAsync(r => r.Id == n.ReferralId && r.Status == 16)));
+        factory.RunScheduled("ExpiredReferralRequestExceed72Hours", n.ReferralId.ToString());
+        await Scenarios.Eventually(() => factory.Db(db => db.InOutBounds.AnyAsync(r => r.Id == n.ReferralId && r.Status == 16)));
         Assert.False(await factory.Db(db => db.Customers.Where(c => c.Id == n.Customer).Select(c => c.IsReferred).SingleAsync()));
 
         Assert.Equal(HttpStatusCode.OK, (await n.Admin.GetAsync($"/api/refers/reinitiate?referralGroupId={n.GroupId}")).StatusCode);

@@ -229,7 +229,7 @@ namespace Data.Services.Implementation
             foreach (var item in dto.Surveys)
             {
                 var surveyQuestions = item.Questions.Select(question =>
-                    JsonSerializer.Serialize(new { question.Title, question.QuesAns }))
+                    JsonSerializer.Serialize(new { question.Title, Questions = question.QuesAns }))
                     .ToList();
                 var surveyQuestion = new CustomerSurveyQuestion
                 {
