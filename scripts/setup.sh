@@ -4,8 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 command -v dotnet >/dev/null || { echo "the .NET 10 SDK is required" >&2; exit 1; }
-if ! /usr/bin/python3 -c 'import aiosmtpd' 2>/dev/null || ! command -v openssl >/dev/null || ! fc-list 2>/dev/null | grep -qi 'DejaVuSans.ttf'; then
-  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq python3-aiosmtpd openssl ca-certificates fonts-dejavu-core fontconfig >/dev/null
+if ! /usr/bin/python3 -c 'import aiosmtpd' 2>/dev/null || ! command -v openssl >/dev/null || ! fc-list 2>/dev/null | grep -qi 'DejaVuSans.ttf' || ! command -v pdftotext >/dev/null; then
+  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq python3-aiosmtpd openssl ca-certificates fonts-dejavu-core fontconfig poppler-utils >/dev/null
 fi
 mkdir -p .stubs
 if [ ! -f .stubs/smtp.crt ]; then

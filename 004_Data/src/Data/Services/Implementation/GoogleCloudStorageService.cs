@@ -45,7 +45,7 @@ namespace Data.Services.Implementation
             string.IsNullOrEmpty(filePath) ? fileName : $"{filePath.TrimEnd('/')}/{fileName}";
 
         private string PublicUrl(string objectName) =>
-            new Uri(_publicUrl, $"{_publicBucket}/{string.Join("/", objectName.Split('/').Select(Uri.EscapeDataString))}").ToString();
+            new Uri(_publicUrl, $"{_publicBucket}/{string.Join("/", objectName.Split('/').Select(Uri.EscapeDataString))}").AbsoluteUri;
 
         private static ExpandoObject Result(int status, string message, string? url = null)
         {

@@ -45,9 +45,14 @@ namespace Data.Services.Implementation
         private readonly IDashboardService dashboardService;
         private readonly ICsvReportGenerator _csvReportGenerator;
         private readonly IPdfReportGenerator _pdfReportGenerator;
+        private readonly IEmailService _emailService;
+        private readonly Microsoft.Extensions.Hosting.IHostEnvironment _hostEnvironment;
 
-        public ReportService(ApplicationDbContext _context, IGoogleCloudStorageService _objectStorageService, IJwtService jwtService, IDashboardService dashboardService, ICsvReportGenerator _csvReportGenerator, IPdfReportGenerator _pdfReportGenerator)
+        public ReportService(ApplicationDbContext _context, IGoogleCloudStorageService _objectStorageService, IJwtService jwtService, IDashboardService dashboardService, ICsvReportGenerator _csvReportGenerator, IPdfReportGenerator _pdfReportGenerator,
+            IEmailService emailService, Microsoft.Extensions.Hosting.IHostEnvironment hostEnvironment)
         {
+            _emailService = emailService;
+            _hostEnvironment = hostEnvironment;
             this._context = _context;
             this._objectStorageService = _objectStorageService;
             this.jwtService = jwtService;
@@ -258,8 +263,20 @@ namespace Data.Services.Implementation
         {
             try
             {
-                await _context.Users.FindAsync(userId);
+                var user = await _context.Users.FindAsync(userId.ToString());
+                if (user == null)
+                {
+                    return false;
+                }
 
+                await _emailService.Send(new Models.Dto.EmailTemplateData("Your report is ready", user.Email ?? string.Empty,
+                    Path.Combine(_hostEnvironment.ContentRootPath, "wwwroot", "EmailTemplates"), "report-generated.html", new Dictionary<string, string>
+                    {
+                        { "userName", $"{user.FirstName} {user.LastName}" },
+                        { "reportName", baseFileName },
+                        { "reportTypes", string.Join(", ", reportTypes) },
+                        { "generatedAt", generatedAt }
+                    }));
                 return true;
             }
             catch (Exception)
@@ -299,8 +316,8 @@ namespace Data.Services.Implementation
                     };
                 }
 
-                dynamic res0 = await _objectStorageService.RenameObject("", report.Title + ".pdf", updateReportDto.Title + ".pdf");
-                dynamic csvRes = await _objectStorageService.RenameObject("", report.Title + ".csv", updateReportDto.Title + ".csv");
+                dynamic res0 = await _objectStorageService.RenameObject("", report.Title + ".pdf", updateReportDto.Title + ".pdf", isPublic: true);
+                dynamic csvRes = await _objectStorageService.RenameObject("", report.Title + ".csv", updateReportDto.Title + ".csv", isPublic: true);
 
                 if (res0?.StatusCode != 200 || csvRes?.StatusCode != 200)
                 {

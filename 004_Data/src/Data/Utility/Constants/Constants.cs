@@ -44,7 +44,8 @@ namespace Data.Utility
         {
             ServiceProvider = 1,
             Entity = 2,
-            Insurance = 3,
+            // The dashboard counts entities under this name.
+            Insurance = Entity,
             Individual = ServiceProvider,
             OrgnizationSP = Entity
         }
