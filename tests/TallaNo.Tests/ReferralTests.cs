@@ -90,9 +90,9 @@ public class ReferralTests(TallaNoFactory factory)
     [Fact]
     public async Task Defined_path_referral_is_assigned_escalated_reinitiated_and_shown_publicly()
     {
-        var n = await factory.ReferAsync(entities: 2);
+        var n = await factory.ReferAsync(entities: 2, pathType: 1);
         var statuses = await factory.Db(db => db.InOutBounds.Where(r => r.GroupId == n.GroupId).OrderBy(r => r.PathOrder).Select(r => r.Status).ToListAsync());
-        Assert.Equal(2, statuses.Count);
+        Assert.Equal([3, 13], statuses);
 
         await n.Admin.PostAsync($"/api/materials/entity/{n.EntityId}", new MultipartFormDataContent { { new ByteArrayContent([4, 2]), "Material", "leaflet.pdf" } });
         var anonymous = factory.CreateClient();
@@ -118,5 +118,14 @@ public class ReferralTests(TallaNoFactory factory)
 
         Assert.Equal(HttpStatusCode.OK, (await n.Admin.GetAsync($"/api/refers/reinitiate?referralGroupId={n.GroupId}")).StatusCode);
         Assert.Equal(2, await factory.Db(db => db.InOutBounds.Select(r => r.GroupId).Distinct().CountAsync(g => db.InOutBounds.Any(r => r.GroupId == g && r.CustomerId == n.Customer))));
+    }
+
+    [Fact]
+    public async Task Multiple_path_referral_opens_its_first_request_after_a_day()
+    {
+        var n = await factory.ReferAsync(entities: 2, pathType: 2);
+        Assert.Equal([13, 13], await factory.Db(db => db.InOutBounds.Where(r => r.GroupId == n.GroupId).Select(r => r.Status).ToListAsync()));
+        factory.RunScheduled("SendFirstReferralRequestExceed24Hours", n.GroupId.ToString());
+        await Scenarios.Eventually(() => factory.Db(db => db.InOutBounds.AnyAsync(r => r.GroupId == n.GroupId && r.Status == 3)));
     }
 }

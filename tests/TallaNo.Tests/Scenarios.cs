@@ -31,7 +31,7 @@ public static class Scenarios
         Assert.True(await condition());
     }
 
-    public static async Task<Network> ReferAsync(this TallaNoFactory factory, int language = 1, int entities = 1)
+    public static async Task<Network> ReferAsync(this TallaNoFactory factory, int language = 1, int entities = 1, int pathType = 0)
     {
         var (adminEmail, token) = await factory.RegisterAsync();
         var admin = factory.CreateClient(token);
@@ -46,7 +46,7 @@ public static class Scenarios
         var customer = await TallaNoFactory.AddCustomerAsync(admin, customerEmail, firstName: "Rita");
         await factory.Db(db => db.Customers.Where(c => c.Id == customer).ExecuteUpdateAsync(c => c.SetProperty(x => x.PreferredLanguage, (Models.Utility.Constants.PreferredLanguage)language)));
         var targets = added.Select((e, i) => new { id = e.Id, pathOrder = i }).ToArray();
-        var refer = await admin.PostAsJsonAsync("/api/refers/entity-to-customer", new { customerId = customer, entitiesIdAddress = targets, customerNotes = "Needs ramp", notes = "Urgent", pathType = entities > 1 ? 1 : 0 });
+        var refer = await admin.PostAsJsonAsync("/api/refers/entity-to-customer", new { customerId = customer, entitiesIdAddress = targets, customerNotes = "Needs ramp", notes = "Urgent", pathType });
         Assert.Equal(HttpStatusCode.OK, refer.StatusCode);
         var row = await factory.Db(db => db.InOutBounds.Where(r => r.CustomerId == customer).OrderBy(r => r.PathOrder).FirstAsync());
         return new Network(admin, adminEmail, token, factory.CreateClient(added[0].Token), added[0].Id, added[0].Token, customer, customerEmail, row.Id, row.GroupId);
