@@ -3,13 +3,13 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.SignalR.Client;
 
+using static TallaNo.Tests.ResponseExtensions;
+
 namespace TallaNo.Tests;
 
 [Collection("app")]
 public class CatalogTests(TallaNoFactory factory)
 {
-    private static JsonElement Rows(JsonElement page) => page.GetProperty("data").GetProperty("data").GetProperty("data");
-
     [Fact]
     public async Task Categories_and_specialties_are_added_updated_searched_and_deleted()
     {

@@ -2,20 +2,13 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 
+using static TallaNo.Tests.ResponseExtensions;
+
 namespace TallaNo.Tests;
 
 [Collection("app")]
 public class NetworkTests(TallaNoFactory factory)
 {
-    private static JsonElement Rows(JsonElement page) => page.GetProperty("data").GetProperty("data").GetProperty("data");
-
-    private static MultipartFormDataContent EntityForm(string email, int category, string addresses, string firstName = "Westside") => new()
-    {
-        { new StringContent(firstName), "FirstName" }, { new StringContent("Clinic"), "LastName" }, { new StringContent(email), "Email" },
-        { new StringContent("2"), "EntityType" }, { new StringContent(category.ToString()), "CategoryId" }, { new StringContent("5550102"), "Phone" },
-        { new StringContent("+1"), "CountryCode" }, { new StringContent(addresses), "entityAddresses" },
-    };
-
     private async Task<(HttpClient Admin, int Category, int Specialty, string EntityId, string EntityToken)> NetworkAsync()
     {
         var (_, token) = await factory.RegisterAsync();
@@ -34,13 +27,13 @@ public class NetworkTests(TallaNoFactory factory)
         Assert.Equal(0, details.GetProperty("totalInBound").GetInt32());
 
         var email = $"west{Guid.NewGuid():N}@example.test";
-        Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/api/entities", EntityForm(email, category, ""))).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/api/entities", EntityForm(email, 999999, "[{\"addressLine1\":\"x\"}]"))).StatusCode);
-        var photo = EntityForm(email, category, "[{\"addressLine1\":\"x\"}]");
+        Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/api/entities", TallaNoFactory.EntityForm(email, category, ""))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/api/entities", TallaNoFactory.EntityForm(email, 999999, "[{\"addressLine1\":\"x\"}]"))).StatusCode);
+        var photo = TallaNoFactory.EntityForm(email, category, "[{\"addressLine1\":\"x\"}]");
         photo.Add(new ByteArrayContent([1]), "Photo", "photo.exe");
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync("/api/entities", photo)).StatusCode);
         var existing = (await admin.GetAsync($"/api/entities/{entityId}").Json()).GetProperty("data").GetProperty("entity").GetProperty("email").GetString()!;
-        Assert.Contains("already exist", (await admin.PostAsync("/api/entities", EntityForm(existing, category, "[{\"addressLine1\":\"x\"}]")).Json()).GetProperty("title").GetString());
+        Assert.Contains("already exist", (await admin.PostAsync("/api/entities", TallaNoFactory.EntityForm(existing, category, "[{\"addressLine1\":\"x\"}]")).Json()).GetProperty("title").GetString());
     }
 
     [Fact]
@@ -55,7 +48,7 @@ public class NetworkTests(TallaNoFactory factory)
         var requestId = Rows(await admin.GetAsync("/api/requests/all?requestType=4").Json())[0].GetProperty("id").GetInt32();
         await admin.PutAsJsonAsync($"/api/requests/changeStatus/{requestId}/2", new { notes = "Referred by Northside" });
 
-        var added = await admin.PostAsync($"/api/entities?requestId={requestId}", EntityForm(email, category, address, "Southside"));
+        var added = await admin.PostAsync($"/api/entities?requestId={requestId}", TallaNoFactory.EntityForm(email, category, address, "Southside"));
         var newId = (await added.Json()).GetProperty("data").GetProperty("userId").GetString();
         var copied = await factory.Db(db => Task.FromResult(db.Notes.Where(n => n.UserEntity!.EntityId == newId).Select(n => n.Note).ToList()));
         Assert.Equal(["Referred by Northside"], copied);
@@ -67,7 +60,7 @@ public class NetworkTests(TallaNoFactory factory)
     {
         var (admin, category, specialty, entityId, _) = await NetworkAsync();
         var email = (await admin.GetAsync($"/api/entities/{entityId}").Json()).GetProperty("data").GetProperty("entity").GetProperty("email").GetString()!;
-        var update = EntityForm(email, category, $"[{{\"city\":3,\"state\":1,\"county\":3,\"addressLine1\":\"9 State St\",\"specialtyIds\":[{specialty}]}}]", "Renamed");
+        var update = TallaNoFactory.EntityForm(email, category, $"[{{\"city\":3,\"state\":1,\"county\":3,\"addressLine1\":\"9 State St\",\"specialtyIds\":[{specialty}]}}]", "Renamed");
         Assert.Equal(HttpStatusCode.OK, (await admin.PutAsync($"/api/entities/{entityId}", update)).StatusCode);
         var details = (await admin.GetAsync($"/api/entities/{entityId}").Json()).GetProperty("data");
         Assert.Equal("Renamed", details.GetProperty("entity").GetProperty("firstName").GetString());

@@ -6,13 +6,13 @@ using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
+using static TallaNo.Tests.ResponseExtensions;
+
 namespace TallaNo.Tests;
 
 [Collection("app")]
 public class ReferralTests(TallaNoFactory factory)
 {
-    private static JsonElement Rows(JsonElement page) => page.GetProperty("data").GetProperty("data").GetProperty("data");
-
     [Fact]
     public async Task Referral_reaches_customer_and_entity_by_email_and_is_listed_both_ways()
     {

@@ -83,6 +83,14 @@ public class TallaNoFactory : WebApplicationFactory<Program>
         return (id, specialty);
     }
 
+    /// <summary>The form the admin adds (POST) or updates (PUT) an entity with.</summary>
+    public static MultipartFormDataContent EntityForm(string email, int category, string addresses, string firstName = "Northside") => new()
+    {
+        { new StringContent(firstName), "FirstName" }, { new StringContent("Clinic"), "LastName" }, { new StringContent(email), "Email" },
+        { new StringContent("2"), "EntityType" }, { new StringContent(category.ToString()), "CategoryId" }, { new StringContent("5550101"), "Phone" },
+        { new StringContent("+1"), "CountryCode" }, { new StringContent(addresses), "entityAddresses" },
+    };
+
     /// <summary>
     /// Adds an entity over HTTP as the admin does, accepts the e-mailed invitation, has it approved as the
     /// super admin (another program) does, and logs it in.
@@ -91,13 +99,7 @@ public class TallaNoFactory : WebApplicationFactory<Program>
     {
         var email = $"entity{Guid.NewGuid():N}@example.test";
         var address = $"[{{\"city\":{city},\"state\":1,\"county\":{city},\"addressLine1\":\"{city} Broadway\",\"latitude\":\"40.7\",\"longitude\":\"-74\",\"specialtyIds\":[{specialtyId}]}}]";
-        var form = new MultipartFormDataContent
-        {
-            { new StringContent("Northside"), "FirstName" }, { new StringContent("Clinic"), "LastName" }, { new StringContent(email), "Email" },
-            { new StringContent("2"), "EntityType" }, { new StringContent(categoryId.ToString()), "CategoryId" }, { new StringContent("5550101"), "Phone" },
-            { new StringContent("+1"), "CountryCode" }, { new StringContent(address), "entityAddresses" },
-        };
-        var added = await admin.PostAsync("/api/entities", form);
+        var added = await admin.PostAsync("/api/entities", EntityForm(email, categoryId, address));
         var body = await added.Json();
         Assert.True(added.IsSuccessStatusCode, body.ToString());
         var mail = await WaitForMailAsync($"To: {email}", "invitation");
@@ -188,6 +190,9 @@ public class AppCollection : ICollectionFixture<TallaNoFactory> { }
 
 public static class ResponseExtensions
 {
+    /// <summary>The rows of a listing the API pages as ResponseModel.Data (SearchPage) .Data (table) .Data (rows).</summary>
+    public static System.Text.Json.JsonElement Rows(System.Text.Json.JsonElement page) => page.GetProperty("data").GetProperty("data").GetProperty("data");
+
     public static async Task<System.Text.Json.JsonElement> Json(this HttpResponseMessage response) =>
         await response.Content.ReadFromJsonAsync<System.Text.Json.JsonElement>();
 

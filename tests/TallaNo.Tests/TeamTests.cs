@@ -3,14 +3,14 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 
+using static TallaNo.Tests.ResponseExtensions;
+
 namespace TallaNo.Tests;
 
 [Collection("app")]
 public class TeamTests(TallaNoFactory factory)
 {
     private static readonly object[] Access = [new { id = 8, isView = true, isCreate = true, isUpdate = true, isDelete = true }];
-
-    private static JsonElement Rows(JsonElement page) => page.GetProperty("data").GetProperty("data").GetProperty("data");
 
     private static async Task<string> RoleId(HttpClient client, string name) =>
         (await client.GetAsync("/api/roles/ddl").Json()).GetProperty("data").EnumerateArray()
