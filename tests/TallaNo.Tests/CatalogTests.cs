@@ -115,6 +115,7 @@ public class CatalogTests(TallaNoFactory factory)
         Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync($"/api/requests/changeStatus/{locationId}/3", new { rejectionNotes = "Out of area" })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PutAsJsonAsync("/api/requests/changeStatus/999999/2", new { })).StatusCode);
         await TallaNoFactory.WaitForMailAsync($"To: {entityEmail}", "Subject: Entity Rejected", "Out of area");
+        Assert.Equal("Out of area", (await admin.GetAsync($"/api/requests/{locationId}").Json()).GetProperty("data").GetProperty("rejectionNotes").GetProperty("note").GetString());
         Assert.Equal(1, (await admin.GetAsync("/api/requests/kpis/1").Json()).GetProperty("data").GetProperty("rejectedCount").GetInt32());
         var entityNotes = (await entity.GetAsync("/api/notifications").Json()).GetProperty("data").GetProperty("data");
         Assert.Contains(entityNotes.EnumerateArray(), n => n.GetProperty("message").GetString()!.Contains("Rejected"));

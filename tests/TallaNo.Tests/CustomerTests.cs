@@ -26,6 +26,7 @@ public class CustomerTests(TallaNoFactory factory)
         {
             { new StringContent("Cora"), "FirstName" }, { new StringContent("Renamed"), "LastName" }, { new StringContent("1990-04-01"), "DOB" },
             { new StringContent("5550142"), "Phone" }, { new StringContent("1"), "CountryCode" }, { new StringContent(Email()), "Email" }, { new StringContent("4 Oak St"), "AddressLine1" },
+            { new StringContent("2026-01-15T12:00:00Z"), "InquiryDate" },
         };
         Assert.Equal(HttpStatusCode.OK, (await admin.PutAsync($"/api/customers/{id}", update)).StatusCode);
         Assert.Equal("Renamed", (await admin.GetAsync($"/api/customers/{id}").Json()).GetProperty("data").GetProperty("lastName").GetString());
@@ -38,6 +39,8 @@ public class CustomerTests(TallaNoFactory factory)
         Assert.Equal("Dan", Assert.Single(list.GetProperty("data").EnumerateArray()).GetProperty("firstName").GetString());
         var table = (await admin.GetAsync("/api/customers/table/all").Json()).GetProperty("data");
         Assert.Equal(2, table.GetProperty("totalCount").GetInt32());
+        var inquiryDate = table.GetProperty("data").GetProperty("columns").EnumerateArray().Single(c => c.GetProperty("label").GetString() == "Inquiry Date").GetProperty("key").GetString()!;
+        Assert.Contains("2026", table.GetProperty("data").GetProperty("data").EnumerateArray().Single(r => r.GetProperty("id").GetGuid() == id).GetProperty(inquiryDate).GetString());
         Assert.Equal(JsonValueKind.Object, (await admin.GetAsync("/api/customers/kpis").Json()).GetProperty("data").ValueKind);
         Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync($"/api/customers/surveys?customerId={id}&surveyType=1")).StatusCode);
 

@@ -24,6 +24,7 @@ public class NetworkTests(TallaNoFactory factory)
         var (admin, category, specialty, entityId, _) = await NetworkAsync();
         var details = (await admin.GetAsync($"/api/entities/{entityId}").Json()).GetProperty("data");
         Assert.Equal("1 Broadway", details.GetProperty("entityAddresses")[0].GetProperty("addressLine1").GetString());
+        Assert.Equal(specialty, Assert.Single(details.GetProperty("entitySpecialties").EnumerateArray()).GetProperty("specialtyId").GetInt32());
         Assert.Equal(0, details.GetProperty("totalInBound").GetInt32());
 
         var email = $"west{Guid.NewGuid():N}@example.test";
@@ -60,11 +61,40 @@ public class NetworkTests(TallaNoFactory factory)
     {
         var (admin, category, specialty, entityId, _) = await NetworkAsync();
         var email = (await admin.GetAsync($"/api/entities/{entityId}").Json()).GetProperty("data").GetProperty("entity").GetProperty("email").GetString()!;
-        var update = TallaNoFactory.EntityForm(email, category, $"[{{\"city\":3,\"state\":1,\"county\":3,\"addressLine1\":\"9 State St\",\"specialtyIds\":[{specialty}]}}]", "Renamed");
+        var addresses = $"[{{\"city\":3,\"state\":1,\"county\":3,\"addressLine1\":\"9 State St\",\"specialtyIds\":[{specialty}]}},{{\"city\":1,\"state\":1,\"county\":1,\"addressLine1\":\"1 Broadway\",\"specialtyIds\":[]}}]";
+        var update = TallaNoFactory.EntityForm(email, category, addresses, "Renamed");
+        update.Add(new ByteArrayContent([137, 80, 78, 71]), "Photo", "logo.png");
         Assert.Equal(HttpStatusCode.OK, (await admin.PutAsync($"/api/entities/{entityId}", update)).StatusCode);
         var details = (await admin.GetAsync($"/api/entities/{entityId}").Json()).GetProperty("data");
         Assert.Equal("Renamed", details.GetProperty("entity").GetProperty("firstName").GetString());
         Assert.Equal("9 State St", details.GetProperty("entityAddresses")[0].GetProperty("addressLine1").GetString());
+
+        // A service provider linked to both addresses, then to one: the removed link goes.
+        var addressIds = details.GetProperty("entityAddresses").EnumerateArray().Select(a => a.GetProperty("id").GetInt64()).ToArray();
+        MultipartFormDataContent Provider(string spEmail, params long[] links)
+        {
+            var form = new MultipartFormDataContent
+            {
+                { new StringContent("Sam"), "FirstName" }, { new StringContent(spEmail), "Email" }, { new StringContent("1"), "EntityType" }, { new StringContent(category.ToString()), "CategoryId" },
+                { new StringContent("5550102"), "Phone" }, { new StringContent("+1"), "CountryCode" }, { new StringContent(entityId), "LinkEntityId" },
+            };
+            foreach (var link in links)
+            {
+                form.Add(new StringContent($"{{\"linkEntityAddressId\":{link},\"specialtyId\":[{specialty}]}}"), "LinkEntityAddressSpecialty");
+            }
+            return form;
+        }
+        var spEmail = $"sp{Guid.NewGuid():N}@example.test";
+        var providerId = (await admin.PostAsync("/api/entities", Provider(spEmail, addressIds)).Json()).GetProperty("data").GetProperty("userId").GetString();
+        Assert.Equal(HttpStatusCode.OK, (await admin.PutAsync($"/api/entities/{providerId}", Provider(spEmail, addressIds[0]))).StatusCode);
+        Assert.Equal([addressIds[0]], await factory.Db(db => Task.FromResult(db.SPLinkedEntityAddress.Where(l => l.ServiceProvider.EntityId == providerId).Select(l => l.EntityAddressId).ToList())));
+
+        // The entity is updated again, without a new photo, while the provider is linked to it.
+        var photo = details.GetProperty("entity").GetProperty("profileImage").GetString()!;
+        var again = TallaNoFactory.EntityForm(email, category, addresses, "Renamed");
+        again.Add(new StringContent(photo), "ProfileImage");
+        Assert.Equal(HttpStatusCode.OK, (await admin.PutAsync($"/api/entities/{entityId}", again)).StatusCode);
+        Assert.Equal(photo, (await admin.GetAsync($"/api/entities/{entityId}").Json()).GetProperty("data").GetProperty("entity").GetProperty("profileImage").GetString());
 
         Assert.Equal(HttpStatusCode.OK, (await admin.PatchAsync($"/api/entities/{entityId}/2", null)).StatusCode);
         Assert.Equal(1, (await admin.GetAsync("/api/entities/kpis/2").Json()).GetProperty("data").GetProperty("inActiveCount").GetInt32());

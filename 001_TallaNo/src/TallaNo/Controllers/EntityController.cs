@@ -461,8 +461,11 @@ namespace TallaNo.Controllers
             user.Email = vm.Email;
             user.FirstName = vm.FirstName;
             user.LastName = vm.LastName;
-            user.ProfileImagePath = googleFilePath;
-            user.ProfileImage = googleFileUrl;
+            if (vm.Photo != null || deleteExistingFile)
+            {
+                user.ProfileImagePath = googleFilePath;
+                user.ProfileImage = googleFileUrl;
+            }
 
             switch (vm.Status)
             {

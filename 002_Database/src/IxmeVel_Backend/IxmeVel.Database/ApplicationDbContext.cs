@@ -76,7 +76,7 @@ namespace Database
 
             modelBuilder.Entity<UserEntity>()
                 .HasMany(r => r.EntitySpecialties)
-                .WithOne()
+                .WithOne(r => r.UserEntity)
                 .HasForeignKey(r => r.UserEntityId)
                 .OnDelete(DeleteBehavior.SetNull);
 
@@ -173,7 +173,7 @@ namespace Database
 
             modelBuilder.Entity<EntitySpecialty>()
                 .HasOne(r => r.UserEntity)
-                .WithMany()
+                .WithMany(r => r.EntitySpecialties)
                 .HasForeignKey(r => r.UserEntityId)
                 .OnDelete(DeleteBehavior.SetNull);
 

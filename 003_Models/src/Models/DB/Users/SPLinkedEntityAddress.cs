@@ -7,7 +7,7 @@ namespace Models.DB.Users
     {
         public required long ServiceProviderId { get; set; }
         public UserEntity ServiceProvider { get; set; }
-        public required long EntityAddressId { get; set; }
+        public required long? EntityAddressId { get; set; }
         public EntityAddress EntityAddress { get; set; }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace Data.Services.Implementation
             timezone = _jwtService.ExtractTimezone();
             string dateFormat = _jwtService.ExtractDateFormat();
             string timeFormat = _jwtService.ExtractTimeFormat();
-            var query = UnitOfWork.EntityRequest.GetQueryable(x => x.Id == requestId);
+            var query = UnitOfWork.EntityRequest.GetQueryable(x => x.Id == requestId).Include(x => x.RejectionNotes).Include(x => x.Notes).AsQueryable();
             if (!roleName.Equals(RolesConstant.EntityRole))
             {
                 query = query.Where(x => x.UserEntity != null && x.UserEntity.UserId.Equals(userId));

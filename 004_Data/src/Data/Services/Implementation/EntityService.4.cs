@@ -172,7 +172,7 @@ public partial class EntityService : BaseService, IEntityService
 
 						SPLinkedEntityEntityAddressSpecialtyList.Add(new SPEntityAddressSpecialtyVM()
 						{
-							LinkEntityAddressId = linkedItem.EntityAddressId,
+							LinkEntityAddressId = linkedItem.EntityAddressId ?? 0,
 							SpecialtyId = specialtyIds.ToArray()
 						});
 					}

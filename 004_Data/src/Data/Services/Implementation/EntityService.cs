@@ -538,10 +538,11 @@ namespace Data.Services.Implementation
                         EntityAddressId = val.LinkEntityAddressId
                     }).ToList();
 
-                    UnitOfWork.SPLinkedEntityAddress.AddRange(spLinkEntityAddressesList.ToArray());
-                    await UnitOfWork.SaveChangesAsync();
-                    var spLinkedAddresses = await UnitOfWork.SPLinkedEntityAddress.GetQueryable(u => u.ServiceProviderId == result.Id).Include(l => l.SPLinkedEntityAddressSpecialties).ToListAsync();
+                    var spLinkedAddresses = await UnitOfWork.SPLinkedEntityAddress.GetQueryable(u => u.ServiceProviderId == result.Id).Include(l => l.SPLinkedEntityAddressSpecialties).ThenInclude(s => s.ServiceProviderSpecialty).ToListAsync();
+                    UnitOfWork.EntitySpecialty.RemoveRange(spLinkedAddresses.SelectMany(x => x.SPLinkedEntityAddressSpecialties).Select(s => s.ServiceProviderSpecialty));
                     UnitOfWork.SPLinkedEntityAddressSpecialty.RemoveRange(spLinkedAddresses.SelectMany(x => x.SPLinkedEntityAddressSpecialties));
+                    UnitOfWork.SPLinkedEntityAddress.RemoveRange(spLinkedAddresses);
+                    UnitOfWork.SPLinkedEntityAddress.AddRange(spLinkEntityAddressesList.ToArray());
                     await UnitOfWork.SaveChangesAsync();
 
                     foreach (var item in lstAddrspec)

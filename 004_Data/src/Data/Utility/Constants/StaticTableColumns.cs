@@ -15,7 +15,7 @@ namespace Data.Utility
             new TableDisplayFieldsColumnDto { Id = -5, Label = "Gender", FilterBy = false, IsDefault = false},
             new TableDisplayFieldsColumnDto { Id= -6, Label = "Pref. Language", Key = "preferredLanguage", FilterBy = true, IsDefault = true},
             new TableDisplayFieldsColumnDto { Id = -7, Label = "Pref. Medium", Key = "preferredContact", FilterBy = true, IsDefault = true},
-            new TableDisplayFieldsColumnDto { Id = -8, Label = "Inquiry Date", FilterBy = false,IsDefault = true},
+            new TableDisplayFieldsColumnDto { Id = -8, Label = "Inquiry Date", Key = "inquiryDate", FilterBy = false,IsDefault = true},
             new TableDisplayFieldsColumnDto { Id = -9, Label = "Service Industry", Key = "serviceIndustry", FilterBy = true, IsDefault = true},
             new TableDisplayFieldsColumnDto { Id = -10, Label = "Service Specialty", Key = "serviceSpecialty", FilterBy = true, IsDefault = true},
             new TableDisplayFieldsColumnDto { Id = -11, Label = "Inquiry Details", Key = "inquiryDetails", FilterBy = false, IsDefault = true},
