@@ -25,6 +25,7 @@ public class ReferralTests(TallaNoFactory factory)
 
         var outbound = await n.Admin.GetAsync("/api/refers/outbound?searchTerm=rita&filterBy=1").Json();
         Assert.Equal("Urgent", Assert.Single(Rows(outbound).EnumerateArray()).GetProperty("note").GetString());
+        Assert.Equal("Pending", Rows(outbound)[0].GetProperty("status").GetString());
         Assert.Equal(0, Rows(await n.Admin.GetAsync("/api/refers/outbound?searchTerm=nobody&filterBy=1").Json()).GetArrayLength());
         var inbound = Rows(await n.Entity.GetAsync("/api/refers/inbound").Json());
         Assert.Equal(n.ReferralId, Assert.Single(inbound.EnumerateArray()).GetProperty("id").GetInt64());
@@ -32,6 +33,14 @@ public class ReferralTests(TallaNoFactory factory)
         Assert.Equal(1, (await n.Admin.GetAsync("/api/refers/outbound/kpis").Json()).GetProperty("data").GetProperty("totalCount").GetInt32());
         Assert.Contains((await n.Admin.GetAsync("/api/refers/all/status").Json()).GetProperty("data").EnumerateArray(), s => s.GetProperty("name").GetString() == "ServiceCompleted");
         Assert.Contains((await n.Entity.GetAsync("/api/notifications").Json()).GetProperty("data").GetProperty("data").EnumerateArray(), x => x.GetProperty("message").GetString()!.Contains("referred you customer"));
+
+        // The entity refers a customer to its organisation: the e-mails name the organisation.
+        var adminId = await factory.Db(db => db.Users.Where(u => u.Email == n.AdminEmail).Select(u => u.Id).SingleAsync());
+        var ownEmail = $"own{Guid.NewGuid():N}@example.test";
+        var own = await TallaNoFactory.AddCustomerAsync(n.Admin, ownEmail, firstName: "Olga");
+        Assert.Equal(HttpStatusCode.OK, (await n.Entity.PostAsJsonAsync("/api/refers/entity-to-customer", new { customerId = own, adminId = new[] { adminId }, entitiesIdAddress = Array.Empty<object>() })).StatusCode);
+        Assert.Contains("<strong>Acme Care", await TallaNoFactory.WaitForMailAsync($"To: {ownEmail}", "Olga Client"));
+        await TallaNoFactory.WaitForMailAsync($"To: {n.AdminEmail}", "Hello Acme Care");
     }
 
     [Fact]
@@ -53,7 +62,11 @@ public class ReferralTests(TallaNoFactory factory)
         {
             Assert.Equal(HttpStatusCode.OK, (await Change(status)).StatusCode);
         }
-        Assert.Equal(1, (await n.Entity.GetAsync("/api/refers/inbound/kpis").Json()).GetProperty("data").GetProperty("serviceCompleted").GetInt32());
+        var kpis = (await n.Entity.GetAsync("/api/refers/inbound/kpis").Json()).GetProperty("data");
+        Assert.Equal(1, kpis.GetProperty("serviceCompleted").GetInt32());
+        Assert.Equal(100, kpis.GetProperty("serviceCompletedPercentage").GetDouble());
+        await factory.Db(db => db.InOutBounds.Where(r => r.Id == n.ReferralId).ExecuteUpdateAsync(r => r.SetProperty(x => x.Created_at, DateTime.UtcNow.AddHours(-73))));
+        Assert.Equal(10, Rows(await n.Entity.GetAsync("/api/refers/inbound").Json())[0].GetProperty("status").GetInt32());
 
         await Scenarios.Eventually(async () => (await n.Admin.GetAsync($"/api/trail/{n.Customer}?pageSize=50").Json()).GetProperty("data").GetProperty("data").GetArrayLength() >= 9);
         var trail = (await n.Admin.GetAsync($"/api/trail/{n.Customer}?pageSize=50").Json()).GetProperty("data").GetProperty("data").EnumerateArray().Select(t => t.GetProperty("title").GetString()).ToList();
@@ -125,6 +138,7 @@ public class ReferralTests(TallaNoFactory factory)
     {
         var n = await factory.ReferAsync(entities: 2, pathType: 2);
         Assert.Equal([13, 13], await factory.Db(db => db.InOutBounds.Where(r => r.GroupId == n.GroupId).Select(r => r.Status).ToListAsync()));
+        Assert.Equal(2, (await n.Admin.GetAsync("/api/refers/outbound/kpis").Json()).GetProperty("data").GetProperty("pendingConnection").GetInt32());
         factory.RunScheduled("SendFirstReferralRequestExceed24Hours", n.GroupId.ToString());
         await Scenarios.Eventually(() => factory.Db(db => db.InOutBounds.AnyAsync(r => r.GroupId == n.GroupId && r.Status == 3)));
     }

@@ -44,7 +44,7 @@ public static class Scenarios
         }
         var customerEmail = $"client{Guid.NewGuid():N}@example.test";
         var customer = await TallaNoFactory.AddCustomerAsync(admin, customerEmail, firstName: "Rita");
-        await factory.Db(db => db.Customers.Where(c => c.Id == customer).ExecuteUpdateAsync(c => c.SetProperty(x => x.PreferredLanguage, (Models.Utility.Constants.PreferredLanguage)language)));
+        await factory.Db(db => db.Customers.Where(c => c.Id == customer).ExecuteUpdateAsync(c => c.SetProperty(x => x.PreferredLanguage, (Models.Utility.Constants.PreferredLanguage)language).SetProperty(x => x.ServiceIndustryId, category)));
         var targets = added.Select((e, i) => new { id = e.Id, pathOrder = i }).ToArray();
         var refer = await admin.PostAsJsonAsync("/api/refers/entity-to-customer", new { customerId = customer, entitiesIdAddress = targets, customerNotes = "Needs ramp", notes = "Urgent", pathType });
         Assert.Equal(HttpStatusCode.OK, refer.StatusCode);

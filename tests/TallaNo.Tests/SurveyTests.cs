@@ -75,6 +75,7 @@ public class SurveyTests(TallaNoFactory factory)
         var survey = await n.Admin.GetStringAsync($"/api/survey/customer-survey/{id}");
         Assert.Contains("Was the provider helpful?", survey);
         Assert.Contains("Very helpful", survey);
+        Assert.Contains("Great", survey);
         var kpis = (await n.Admin.GetAsync("/api/survey/customer-survey/kpis").Json()).GetProperty("data");
         Assert.Equal(1, kpis.GetProperty("totalReviews").GetInt32());
         Assert.Equal(1, kpis.GetProperty("fiveStarReviews").GetInt32());

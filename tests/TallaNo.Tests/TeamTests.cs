@@ -101,6 +101,7 @@ public class TeamTests(TallaNoFactory factory)
         var profile = (await client.GetAsync("/api/profile").Json()).GetProperty("data");
         Assert.Equal("King", profile.GetProperty("lastName").GetString());
         Assert.Equal("Acme Health", profile.GetProperty("organizationName").GetString());
+        Assert.Equal("https://acme.example", profile.GetProperty("userSocialLinks").GetProperty("webLink").GetString());
         Assert.NotEmpty(await factory.LoginAsync(email, "Changed0rd!"));
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsJsonAsync("/api/profile", new { firstName = "Ada", organizationName = "A", organizationPhone = "1", organizationAddress = "" })).StatusCode);
 

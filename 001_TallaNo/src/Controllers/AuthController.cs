@@ -547,7 +547,7 @@ namespace TallaNo.Controllers
             // Get user timezone
             if (appUser.Settings != null && appUser.Settings.Timezone != null)
             {
-                var timeZone = Data.Utility.Constants.TimezoneData.Timezones.FirstOrDefault(x => x.Language.Equals(appUser.Settings.Timezone));
+                var timeZone = Data.Utility.Constants.TimezoneData.Timezones.FirstOrDefault(x => x.Name.Equals(appUser.Settings.Timezone) || x.Language.Equals(appUser.Settings.Timezone));
                 if (timeZone != null)
                 {
                     res.TimeZone = timeZone;
@@ -769,7 +769,7 @@ namespace TallaNo.Controllers
             if (!Enum.IsDefined(typeof(TwoFactorAuthenticationTypes), type))
                 return BadRequest(new ResponseModel { StatusCode = 400, Title = Data.Utility.Constants.ExceptionErrors.InvalidInputData, Errors = Data.Utility.Constants.ExceptionErrors.InvalidInputData });
 
-            var user = await _userManager.FindByIdAsync(UserId);
+            var user = await _userManager.Users.Include(u => u.UserTwoFactorAuth).FirstOrDefaultAsync(u => u.Id == UserId);
 
             if (user != null)
             {

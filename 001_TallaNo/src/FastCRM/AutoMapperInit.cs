@@ -38,7 +38,7 @@ namespace TallaNo
                 AddMap<Specialty, SpecialtyVM>(cfg);
 
                 AddMap<EmergencyContact, EmergencyContactDto>(cfg);
-                AddMap<Customer, CustomerDto>(cfg);
+                AddMap<Customer, CustomerDto>(cfg, map => map.ForMember(dest => dest.ServiceIndustry, opt => opt.MapFrom(src => src.ServiceIndustryId)));
                 AddMap<Customer, CustomerVM>(cfg);
 
                 AddMap<User, Me>(cfg);

@@ -116,7 +116,8 @@ namespace TallaNo.Controllers
                 OrganizationState = user.Tenant.State,
                 OrganizationZipCode = user.Tenant.ZipCode,
                 OrganizationCountry = user.Tenant.Country,
-                OrganizationWebsite = user.Tenant.CompanyWebsite
+                OrganizationWebsite = user.Tenant.CompanyWebsite,
+                UserSocialLinks = mapper.Map<UserSocialLinksDto>(user.UserSocialLinks) ?? new UserSocialLinksDto()
             };
 
             bool isAdminOrEntity

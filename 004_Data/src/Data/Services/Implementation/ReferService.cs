@@ -426,7 +426,7 @@ namespace Data.Services.Implementation
                 AcceptanceRate = query.Count(x => x.Status == (int)BoundStatus.Accepted),
                 EscalatedReferrals = query.Count(x => x.Status == (int)BoundStatus.Escalated),
                 ServiceCompleted = query.Count(x => x.Status == (int)BoundStatus.ServiceCompleted),
-                ServiceCompletedPercentage = query.Where(x => x.Status == (int)BoundStatus.ServiceCompleted).Any() ? query.Where(x => x.Status == (int)BoundStatus.ServiceCompleted).Average(x => x.Status) : 0
+                ServiceCompletedPercentage = query.Any() ? query.Count(x => x.Status == (int)BoundStatus.ServiceCompleted) * 100.0 / query.Count() : 0
             };
 
             return dto;
@@ -486,7 +486,7 @@ namespace Data.Services.Implementation
 
             // escalating referrals older than 72 hours
             InOutBound[] expiredReferrals = nonAccepted
-              .Where(x => x.Created_at.AddHours(72) < DateTime.UtcNow)
+              .Where(x => x.Status == (int)BoundStatus.Pending && x.Created_at.AddHours(72) < DateTime.UtcNow)
               .ToArray();
 
             foreach (var referral in expiredReferrals)
@@ -554,7 +554,7 @@ namespace Data.Services.Implementation
                     }
 
                     // Assigning enum status
-                    referral.EnumStatusModel = new EnumStatusModel((BoundType)referral.Status);
+                    referral.EnumStatusModel = new EnumStatusModel((BoundStatus)referral.Status);
 
                     // Assigning category or admin color
                     var category = entityCategory.Where(x => x.EntityId.Equals(referral.ReferById)).Select(x => x.Category).FirstOrDefault();
@@ -607,12 +607,12 @@ namespace Data.Services.Implementation
             {
                 TotalCount = query.Count(),
                 PendingReferrals = query.Count(x => x.Status == (int)BoundStatus.Pending),
-                PendingConnection = query.Count(x => x.Status == (int)BoundStatus.Connected),
+                PendingConnection = query.Count(x => x.Status == (int)BoundStatus.PendingConnection),
                 LateAcceptance = query.Count(x => x.AcceptanceDate != null && x.AcceptanceDate > x.Created_at.AddHours(48) && x.Status == (int)BoundStatus.Accepted),
                 AcceptanceRate = query.Count(x => x.Status == (int)BoundStatus.Accepted),
                 EscalatedReferrals = query.Count(x => x.Status == (int)BoundStatus.Escalated),
                 ServiceCompletedCount = query.Count(x => x.Status == (int)BoundStatus.ServiceCompleted),
-                ServiceCompletedPercentage = query.Where(x => x.Status == (int)BoundStatus.ServiceCompleted).Any() ? query.Where(x => x.Status == (int)BoundStatus.ServiceCompleted).Average(x => x.Status) : 0
+                ServiceCompletedPercentage = query.Any() ? query.Count(x => x.Status == (int)BoundStatus.ServiceCompleted) * 100.0 / query.Count() : 0
             };
 
             return dto;
@@ -716,7 +716,7 @@ namespace Data.Services.Implementation
                     }
 
                     // createing enum data
-                    item.EnumStatusModel = new EnumStatusModel((BoundType)item.Status);
+                    item.EnumStatusModel = new EnumStatusModel((BoundStatus)item.Status);
 
                     // Assigning category or admin color
                     Category? category = entityCategory.Where(x => x.EntityId.Equals(item.ReferToId)).Select(x => x.Category).FirstOrDefault();
@@ -987,7 +987,7 @@ namespace Data.Services.Implementation
             // getting tenant
             List<string> notEntities = referralToIds.Where(x => !entitiesIds.Contains(x)).ToList();
 
-            List<User> users = await UnitOfWork.User.GetAll(x => notEntities.Contains(x.Id));
+            List<User> users = await UnitOfWork.User.GetQueryable(x => notEntities.Contains(x.Id)).Include(x => x.Tenant).ToListAsync();
 
             foreach (User user in users)
             {

@@ -16,6 +16,7 @@ namespace Data.Services.Implementation
                  .Include(x => x.Settings)
                  .Include(x => x.UserTwoFactorAuth)
                  .Include(x => x.CoverImages)
+                 .Include(x => x.UserSocialLinks)
                  .FirstOrDefaultAsync();
         }
         public async Task<long> AddOrUpdateTwoFactorAuth(UserTwoFactorAuth model)

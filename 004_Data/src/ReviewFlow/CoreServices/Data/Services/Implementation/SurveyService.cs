@@ -276,6 +276,7 @@ namespace Data.Services.Implementation
                     Questions = TransformSurveyQuestions(c.SurveyQuestions),
                     SurveyType = c.SurveyType,
                     Reviews = c.Reviews,
+                    Feedback = c.Feedback,
                 }).ToList(),
             };
         }
