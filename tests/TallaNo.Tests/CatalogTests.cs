@@ -25,6 +25,7 @@ public class CatalogTests(TallaNoFactory factory)
         Assert.Equal("Dentistry", category.GetProperty("name").GetString());
         Assert.Equal(["Orthodontics", "Perio"], category.GetProperty("specialties").EnumerateArray().Select(s => s.GetProperty("name").GetString()).Order());
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsJsonAsync($"/api/categories/{id}", new { name = "Dentistry", specialties = Array.Empty<object>() })).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsJsonAsync("/api/categories/999999", new { name = "Nowhere", specialties = new object[] { new { name = "Perio" } } })).StatusCode);
 
         var found = Rows(await client.GetAsync("/api/categories?searchTerm=dentis&filterBy=1").Json());
         Assert.Equal("Dentistry", Assert.Single(found.EnumerateArray()).GetProperty("name").GetString());
@@ -114,7 +115,6 @@ public class CatalogTests(TallaNoFactory factory)
 
         Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync($"/api/requests/changeStatus/{locationId}/3", new { rejectionNotes = "Out of area" })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PutAsJsonAsync("/api/requests/changeStatus/999999/2", new { })).StatusCode);
-        await TallaNoFactory.WaitForMailAsync($"To: {entityEmail}", "Subject: Entity Rejected", "Out of area");
         Assert.Equal("Out of area", (await admin.GetAsync($"/api/requests/{locationId}").Json()).GetProperty("data").GetProperty("rejectionNotes").GetProperty("note").GetString());
         Assert.Equal(1, (await admin.GetAsync("/api/requests/kpis/1").Json()).GetProperty("data").GetProperty("rejectedCount").GetInt32());
         var entityNotes = (await entity.GetAsync("/api/notifications").Json()).GetProperty("data").GetProperty("data");
@@ -126,5 +126,7 @@ public class CatalogTests(TallaNoFactory factory)
         var entityRequest = Rows(await admin.GetAsync("/api/requests/all?requestType=4").Json())[0].GetProperty("id").GetInt32();
         Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync($"/api/requests/changeStatus/{entityRequest}/2", new { notes = "Welcome" })).StatusCode);
         await TallaNoFactory.WaitForMailAsync($"To: {entityEmail}", "Subject: Entity Approved", "Eastside");
+        // The rejected location request sent no entity e-mail.
+        Assert.DoesNotContain(Directory.GetFiles(TallaNoFactory.MailFolder, "*.eml"), f => File.ReadAllText(f).Contains($"To: {entityEmail}") && File.ReadAllText(f).Contains("Subject: Entity Rejected"));
     }
 }

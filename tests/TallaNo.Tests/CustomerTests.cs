@@ -43,6 +43,8 @@ public class CustomerTests(TallaNoFactory factory)
         Assert.Contains("2026", table.GetProperty("data").GetProperty("data").EnumerateArray().Single(r => r.GetProperty("id").GetGuid() == id).GetProperty(inquiryDate).GetString());
         Assert.Equal(JsonValueKind.Object, (await admin.GetAsync("/api/customers/kpis").Json()).GetProperty("data").ValueKind);
         Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync($"/api/customers/surveys?customerId={id}&surveyType=1")).StatusCode);
+        var stranger = factory.CreateClient((await factory.RegisterAsync()).Token);
+        Assert.Equal(JsonValueKind.Null, (await stranger.GetAsync($"/api/customers/{id}").Json()).GetProperty("data").ValueKind);
 
         Assert.Equal(HttpStatusCode.OK, (await admin.DeleteAsync($"/api/customers/{id}")).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.DeleteAsync($"/api/customers/{id}")).StatusCode);

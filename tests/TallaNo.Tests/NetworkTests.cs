@@ -44,10 +44,12 @@ public class NetworkTests(TallaNoFactory factory)
         var entity = factory.CreateClient(entityToken);
         var email = $"south{Guid.NewGuid():N}@example.test";
         var address = $"[{{\"city\":2,\"state\":1,\"county\":2,\"addressLine1\":\"7 South St\",\"specialtyIds\":[{specialty}]}}]";
-        var request = new { firstName = "Southside", lastName = "Care", email, phone = "555", countryCode = "+1", entityType = 2, categoryId = category, specialtyIds = new[] { specialty }, addressLine1 = "7 South St", userAddress = new[] { new { city = 2, state = 1, county = 2, addressLine1 = "7 South St", specialtyIds = new[] { specialty } } } };
+        var request = new { firstName = "Southside", lastName = "Care", email, phone = "555", countryCode = "+1", entityType = 2, categoryId = category, specialtyIds = new[] { specialty }, addressLine1 = "7 South St", addressLine2 = "<b>Suite 4</b>", userAddress = new[] { new { city = 2, state = 1, county = 2, addressLine1 = "7 South St", specialtyIds = new[] { specialty } } } };
         Assert.Equal(HttpStatusCode.OK, (await entity.PostAsJsonAsync("/api/requests/entity/4", request)).StatusCode);
         var requestId = Rows(await admin.GetAsync("/api/requests/all?requestType=4").Json())[0].GetProperty("id").GetInt32();
+        Assert.Contains("&lt;b&gt;Suite 4", await TallaNoFactory.WaitForMailAsync("Subject: New Entity Request", email));
         await admin.PutAsJsonAsync($"/api/requests/changeStatus/{requestId}/2", new { notes = "Referred by Northside" });
+        Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync("/api/entities?requestId=999999", TallaNoFactory.EntityForm($"x{email}", category, address, "Westside"))).StatusCode);
 
         var added = await admin.PostAsync($"/api/entities?requestId={requestId}", TallaNoFactory.EntityForm(email, category, address, "Southside"));
         var newId = (await added.Json()).GetProperty("data").GetProperty("userId").GetString();
@@ -162,6 +164,7 @@ public class NetworkTests(TallaNoFactory factory)
         MultipartFormDataContent Material(string name, byte[] content) => new() { { new ByteArrayContent(content), "Material", name }, { new StringContent("Brochure"), "Description" } };
         Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync($"/api/materials/entity/{entityId}", Material("brochure.pdf", [37, 80, 68, 70]))).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync($"/api/materials/entity/{entityId}", Material("run.exe", [1]))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync($"/api/materials/entity/{entityId}", Material("run", [1]))).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync($"/api/materials/entity/{entityId}", Material("big.pdf", new byte[16 * 1024 * 1024]))).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PostAsync($"/api/materials/entity/{Guid.NewGuid()}", Material("a.pdf", [1]))).StatusCode);
         var (_, otherToken) = await factory.RegisterAsync();

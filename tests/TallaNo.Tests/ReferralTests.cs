@@ -88,6 +88,9 @@ public class ReferralTests(TallaNoFactory factory)
         Assert.Equal(HttpStatusCode.OK, visit.StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await n.Entity.PostAsJsonAsync("/api/appointment", new { customerId = n.Customer, appointmentDateTime = "2026-12-12T10:00:00", referId = n.ReferralId })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await n.Entity.PostAsJsonAsync("/api/visit", new { customerId = n.Customer, visitDateTime = "2026-12-11T10:00:00", referId = 999999 })).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await n.Entity.PostAsJsonAsync("/api/appointment", new { customerId = n.Customer, appointmentDateTime = "2026-12-12T10:00:00", referId = 999999 })).StatusCode);
+        Assert.Equal(1, await factory.Db(db => db.Appointments.CountAsync(a => a.CustomerId == n.Customer)));
+        Assert.Equal(1, await factory.Db(db => db.Visits.CountAsync(v => v.CustomerId == n.Customer)));
 
         var settings = await n.Admin.PostAsJsonAsync("/api/settings", new { timezone = "(UTC+13:00) Samoa", dateFormat = "yyyy-MM-dd", timeFormat = "HH:mm" });
         var admin = factory.CreateClient((await settings.Json()).GetProperty("data").GetString()!);
@@ -139,6 +142,10 @@ public class ReferralTests(TallaNoFactory factory)
         var n = await factory.ReferAsync(entities: 2, pathType: 2);
         Assert.Equal([13, 13], await factory.Db(db => db.InOutBounds.Where(r => r.GroupId == n.GroupId).Select(r => r.Status).ToListAsync()));
         Assert.Equal(2, (await n.Admin.GetAsync("/api/refers/outbound/kpis").Json()).GetProperty("data").GetProperty("pendingConnection").GetInt32());
+        foreach (var email in await factory.Db(db => db.InOutBounds.Where(r => r.GroupId == n.GroupId).Select(r => db.Users.Single(u => u.Id == r.ReferToId).Email).ToListAsync()))
+        {
+            await TallaNoFactory.WaitForMailAsync($"To: {email}", "Subject: New referral request");
+        }
         factory.RunScheduled("SendFirstReferralRequestExceed24Hours", n.GroupId.ToString());
         await Scenarios.Eventually(() => factory.Db(db => db.InOutBounds.AnyAsync(r => r.GroupId == n.GroupId && r.Status == 3)));
     }

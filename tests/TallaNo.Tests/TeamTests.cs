@@ -75,6 +75,16 @@ public class TeamTests(TallaNoFactory factory)
         Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync($"/api/teams/{memberId}", new { firstName = "Mia", lastName = "Lead", roleId = await RoleId(admin, "Viewer") })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.PutAsJsonAsync($"/api/teams/{memberId}", new { firstName = "Mia", lastName = "Lead", roleId = "missing" })).StatusCode);
         Assert.Equal("Viewer", Rows(await admin.GetAsync("/api/teams?searchTerm=lead&filterBy=1").Json())[0].GetProperty("roles").GetProperty("name").GetString());
+        var stranger = factory.CreateClient((await factory.RegisterAsync()).Token);
+        Assert.Equal(HttpStatusCode.BadRequest, (await stranger.PutAsJsonAsync($"/api/teams/{memberId}", new { firstName = "Eve", lastName = "Stranger", roleId = "missing" })).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await stranger.DeleteAsync($"/api/teams/{memberId}")).StatusCode);
+        Assert.Equal("Mia", await factory.Db(db => db.Users.Where(u => u.Id == memberId).Select(u => u.FirstName).SingleAsync()));
+        // A member with no role yet gets the role it is given.
+        var adminId = await factory.Db(db => db.Users.Where(u => u.Id == memberId).Select(u => u.ParentId).SingleAsync());
+        var (bare, _) = await factory.CreateUserAsync(role: null, parentId: adminId);
+        Assert.Equal(HttpStatusCode.OK, (await admin.PutAsJsonAsync($"/api/teams/{bare.Id}", new { firstName = "Bo", lastName = "Bare", roleId = await RoleId(admin, "Viewer") })).StatusCode);
+        Assert.Equal(1, await factory.Db(db => db.UserRoles.CountAsync(r => r.UserId == bare.Id)));
+        Assert.Equal(HttpStatusCode.OK, (await admin.DeleteAsync($"/api/teams/{bare.Id}")).StatusCode);
 
         Assert.Equal(HttpStatusCode.OK, (await admin.PostAsync($"/api/teams/resend-invite?Email={second}", null)).StatusCode);
         await TallaNoFactory.WaitForMailAsync($"To: {second}", "Invitation to Join");
@@ -107,10 +117,12 @@ public class TeamTests(TallaNoFactory factory)
 
         MultipartFormDataContent Image(string name) => new() { { new ByteArrayContent([1, 2, 3, 4]), "Photo", name } };
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsync("/api/profile/update-image", Image("me.exe"))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsync("/api/profile/update-image", Image("me"))).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsync("/api/profile/update-image", Image("me.png"))).StatusCode);
         var photo = (await client.GetAsync("/api/auth/me").Json()).GetProperty("data").GetProperty("photo").GetString()!;
         using var http = new HttpClient();
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, await http.GetByteArrayAsync(photo));
+        Assert.DoesNotContain("user_profile/me.png", photo);
 
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync("/api/profile/update-cover", new { coverPhoto = gradient.GetProperty("id").GetInt32() })).StatusCode);
         Assert.Equal("Gradient", (await client.GetAsync("/api/auth/me").Json()).GetProperty("data").GetProperty("coverType").GetString());

@@ -121,7 +121,7 @@ namespace TallaNo.Controllers
                 string googleFileUrl = string.Empty;
                 if (vm.OrganizationLogo != null)
                 {
-                    googleFilePath = $"user_profile/{vm.OrganizationLogo.FileName}";
+                    googleFilePath = $"user_profile/{Guid.NewGuid():N}{Path.GetExtension(vm.OrganizationLogo.FileName)}";
                     dynamic fileUpload = await _googleCloudStorageService.UploadPublicFileAsync(vm.OrganizationLogo, googleFilePath);
 
                     if (fileUpload.Status == 200)
@@ -385,7 +385,7 @@ namespace TallaNo.Controllers
                         {
                             res.EntityType = entityDetails.EntityType;
                         }
-                        if (entityDetails.EntityType == (int)EntityType.Employee)
+                        if (entityDetails?.EntityType == (int)EntityType.Employee)
                         {
                             res.LinkedEntityName = new[] { await _entityService.GetLinkedEntityNameForSP(entityDetails.EntityId) };
 
@@ -1055,6 +1055,7 @@ namespace TallaNo.Controllers
             await SendEmailConfirmation(user);
         }
 
+        [NonAction]
         public async Task<string> GenerateJwtToken(User user)
         {
             var key = _config["Jwt:Key"] ?? "";

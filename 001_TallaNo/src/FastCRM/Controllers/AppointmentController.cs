@@ -32,19 +32,19 @@ namespace TallaNo.Controllers
         [Route("")]
         public async Task<IActionResult> Add(AppointmentVM vm)
         {
+            var existingReferral = await referService.Get(vm.ReferId);
+            if(existingReferral == null)
+            {
+                return BadRequest(new ResponseModel
+                {
+                    StatusCode = ResponseCode.BAD_REQUEST,
+                    Errors = "Refer is not found"
+                });
+            }
             var res = await appointmentService.Add(vm);
 
             if (res)
             {
-                var existingReferral = await referService.Get(vm.ReferId);
-                if(existingReferral == null)
-                {
-                    return BadRequest(new ResponseModel
-                    {
-                        StatusCode = ResponseCode.BAD_REQUEST,
-                        Errors = "Refer is not found"
-                    });
-                }
                 var traildescri = $"Appointment confirmed for {existingReferral?.Customer?.FirstName} {existingReferral?.Customer?.LastName} on " +
                     $"{vm.AppointmentDateTime.Date}, referred by {existingReferral?.ReferBy?.FirstName} {existingReferral?.ReferBy?.LastName}.";
                 await trailService.Add(new Trail()

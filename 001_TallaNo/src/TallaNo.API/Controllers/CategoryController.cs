@@ -168,7 +168,8 @@ namespace TallaNo.Controllers
                     await notificationService.Add(new Notification { Message = $"Category {vm.Name} is successfully updated", NotifyById = UserId });
                 }
 
-                return Ok(new ResponseModel() { StatusCode = 200, Title = $"Category {vm.Name} is successfully updated", Data = true });
+                return !res ? BadRequest(new ResponseModel() { StatusCode = 400, Title = ExceptionErrors.CategoryNotFound, Errors = ExceptionErrors.CategoryNotFound })
+                    : Ok(new ResponseModel() { StatusCode = 200, Title = $"Category {vm.Name} is successfully updated", Data = true });
             }
             catch (Exception ex)
             {
@@ -218,7 +219,8 @@ namespace TallaNo.Controllers
             var res = await specialityService.Delete(specialtyId, id, AdminId);
 
 
-            return Ok(new ResponseModel() { StatusCode = 200, Title = ResponseText.DeletedSuccessfully, Data = res });
+            return !res ? BadRequest(new ResponseModel() { StatusCode = 400, Title = ExceptionErrors.DeleteFailed })
+                : Ok(new ResponseModel() { StatusCode = 200, Title = ResponseText.DeletedSuccessfully, Data = res });
         }
 
 

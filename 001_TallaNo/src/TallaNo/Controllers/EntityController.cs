@@ -243,7 +243,7 @@ namespace TallaNo.Controllers
             if (vm.Photo != null)
             {
                 string fileExtension = Path.GetExtension(vm.Photo.FileName).ToLower();
-                if (!AllowedFileExtensions.ImageExtensions.Any(x => x.Contains(fileExtension)))
+                if (!AllowedFileExtensions.ImageExtensions.Any(x => x.Equals(fileExtension)))
                 {
                     return BadRequest(new ResponseModel { StatusCode = 400, Title = "Only image file extension is allowed " + string.Join(",", AllowedFileExtensions.ImageExtensions) });
                 }
@@ -266,7 +266,7 @@ namespace TallaNo.Controllers
 
             if (vm.Photo != null)
             {
-                googleFilePath = "user_profile/" + vm.Photo.FileName;
+                googleFilePath = $"user_profile/{Guid.NewGuid():N}{Path.GetExtension(vm.Photo.FileName)}";
                 dynamic googleFileUploadResult = await googleCloudStorageService.UploadPublicFileAsync(vm.Photo, googleFilePath);
                 if (googleFileUploadResult.Status == 200)
                     googleFileUrl = googleFileUploadResult.Url;
@@ -337,7 +337,7 @@ namespace TallaNo.Controllers
                     newUserEntityId = await entityService.Add(vm: vm, entityAddresses: entityAddresses, userId: userId, newEntityUser.Id, UserId);
                     if (requestId != null)
                     {
-                        if (request.Notes != null)
+                        if (request?.Notes != null)
                         {
                             await notesService.AddNotes(new NotesEntityVM
                             {
@@ -346,7 +346,7 @@ namespace TallaNo.Controllers
                                 NoteType = (int)NoteTypeEnum.Entity
                             }, UserIdOrParentId, newUserEntityId, UserId);
                         }
-                        if (request.RejectionNotes != null)
+                        if (request?.RejectionNotes != null)
                         {
                             await notesService.AddNotes(new NotesEntityVM
                             {
@@ -448,12 +448,12 @@ namespace TallaNo.Controllers
             if (vm.Photo != null)
             {
                 string fileExtension = Path.GetExtension(vm.Photo.FileName).ToLower();
-                if (!AllowedFileExtensions.ImageExtensions.Any(x => x.Contains(fileExtension)))
+                if (!AllowedFileExtensions.ImageExtensions.Any(x => x.Equals(fileExtension)))
                 {
                     return BadRequest(new ResponseModel { StatusCode = 400, Title = "Only image file extension is allowed " + string.Join(",", AllowedFileExtensions.ImageExtensions) });
                 }
 
-                googleFilePath = "user_profile/" + vm.Photo.FileName;
+                googleFilePath = $"user_profile/{Guid.NewGuid():N}{Path.GetExtension(vm.Photo.FileName)}";
                 dynamic googleFileUploadResult = await googleCloudStorageService.UploadPublicFileAsync(vm.Photo, googleFilePath);
                 googleFileUrl = googleFileUploadResult.Url;
             }
@@ -475,7 +475,11 @@ namespace TallaNo.Controllers
                     break;
             }
 
-            await userManager.UpdateAsync(user);
+            var updateUser = await userManager.UpdateAsync(user);
+            if (!updateUser.Succeeded)
+            {
+                return BadRequest(new ResponseModel { StatusCode = 400, Title = ExceptionErrors.UpdatingDataHasBeenFailed, Errors = CustomValidationModelBinding.IdentityValidationModelBinding(updateUser) });
+            }
 
             (bool IsEntityUpdated, long EntityId) = await entityService.Update(vm: vm, entityAddresses: entityAddresses, userId: AdminId, entityId: user.Id);
 

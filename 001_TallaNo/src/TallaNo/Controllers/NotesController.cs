@@ -55,7 +55,7 @@ public class NotesController : BaseController
     [Route("entity/{entityId}/{noteType}")]
     public async Task<IActionResult> Get([FromRoute] string entityId, [FromRoute] int noteType, int pageNo = 1, int pageSize = 5)
     {
-        if (Guid.Empty.Equals(entityId))
+        if (Guid.Empty.ToString().Equals(entityId))
         {
             return BadRequest(new ResponseModel { StatusCode = StatusCodes.Status400BadRequest, Errors = ExceptionErrors.CustomerIsRequired, Title = ExceptionErrors.CustomerIsRequired });
         }

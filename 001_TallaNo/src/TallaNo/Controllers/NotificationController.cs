@@ -41,7 +41,7 @@ public class NotificationController : BaseController
                     }
                     else
                     {
-                        var nameAvtar = item.NotifyBy.FirstName != null && item.NotifyBy.LastName != null ? item.NotifyBy.FirstName + "+" + item.NotifyBy.LastName : item.NotifyBy?.Email?.Split("@")[0];
+                        var nameAvtar = item.NotifyBy.FirstName != null && item.NotifyBy.LastName != null ? Uri.EscapeDataString(item.NotifyBy.FirstName) + "+" + Uri.EscapeDataString(item.NotifyBy.LastName) : Uri.EscapeDataString(item.NotifyBy?.Email?.Split("@")[0] ?? string.Empty);
                         item.NotifyBy.ProfileImage = "https://ui-avatars.com/api/?name=" + nameAvtar + "&size=330";
                     }
                 }
@@ -53,7 +53,7 @@ public class NotificationController : BaseController
                     }
                     else
                     {
-                        var nameAvtar = item.NotifyTo.FirstName != null && item.NotifyTo.LastName != null ? item.NotifyTo.FirstName + "+" + item.NotifyTo.LastName : item.NotifyTo?.Email?.Split("@")[0];
+                        var nameAvtar = item.NotifyTo.FirstName != null && item.NotifyTo.LastName != null ? Uri.EscapeDataString(item.NotifyTo.FirstName) + "+" + Uri.EscapeDataString(item.NotifyTo.LastName) : Uri.EscapeDataString(item.NotifyTo?.Email?.Split("@")[0] ?? string.Empty);
                         item.NotifyTo.ProfileImage = "https://ui-avatars.com/api/?name=" + nameAvtar + "&size=330";
                     }
                 }

@@ -240,8 +240,11 @@ namespace TallaNo.Controllers
             }
 
 
-            await userManager.UpdateAsync(user);
-
+            var updateUser = await userManager.UpdateAsync(user);
+            if (!updateUser.Succeeded)
+            {
+                return BadRequest(new ResponseModel() { StatusCode = 400, Title = ExceptionErrors.ProfileUpdateFailed, Errors = CustomValidationModelBinding.IdentityValidationModelBinding(updateUser) });
+            }
 
             if (!string.IsNullOrEmpty(vm.CurrentPassword))
             {
@@ -278,7 +281,7 @@ namespace TallaNo.Controllers
             if (vm.Photo != null)
             {
                 string fileExtension = Path.GetExtension(vm.Photo.FileName).ToLower();
-                if (!AllowedFileExtensions.ImageExtensions.Any(x => { return x.Contains(fileExtension); }))
+                if (!AllowedFileExtensions.ImageExtensions.Any(x => { return x.Equals(fileExtension); }))
                 {
                     return BadRequest(new ResponseModel() { StatusCode = 400, Errors = "Only image file extension is allowed " + string.Join(",", AllowedFileExtensions.ImageExtensions) });
                 }
@@ -296,15 +299,16 @@ namespace TallaNo.Controllers
                 }
 
                 string googleFileUrl = string.Empty;
-                string googleFilePath = "user_profile/" + vm.Photo.FileName;
+                string googleFilePath = $"user_profile/{Guid.NewGuid():N}{Path.GetExtension(vm.Photo.FileName)}";
 
 
                 //upload public access
                 dynamic uploadResponse = await googleCloudStorageService.UploadPublicFileAsync(vm.Photo, googleFilePath);
-                if (uploadResponse.Status == 200)
+                if (uploadResponse.Status != 200)
                 {
-                    googleFileUrl = uploadResponse.Url;
+                    return BadRequest(new ResponseModel() { StatusCode = 400, Errors = ExceptionErrors.ProfileUpdateFailed });
                 }
+                googleFileUrl = uploadResponse.Url;
 
                 user.ProfileImage = googleFileUrl;
                 user.ProfileImagePath = googleFilePath;

@@ -60,7 +60,7 @@ namespace TallaNo.Controllers
 
                     if (string.IsNullOrEmpty(item.Entity.ProfileImage))
                     {
-                       string fName = item.Entity.FirstName != null ? item.Entity.FirstName + "+" + (item.Entity.LastName ?? string.Empty) : item.Entity?.Email?.Split("@")[0];
+                       string fName = item.Entity.FirstName != null ? Uri.EscapeDataString(item.Entity.FirstName) + "+" + Uri.EscapeDataString(item.Entity.LastName ?? string.Empty) : Uri.EscapeDataString(item.Entity?.Email?.Split("@")[0] ?? string.Empty);
                         item.Entity.ProfileImage = "https://ui-avatars.com/api/?name=" + fName + "&size=330";
                     }
                 }

@@ -152,7 +152,14 @@ public class ReferController(IBackgroundJobClient backgroundJobClient, IReferSer
     [Route("outbound")]
     public async Task<IActionResult> Outbound([FromQuery] SearchPage<OutboundReferralSearchFilter> searchPage, string? customerId = null)
     {
-        var res = await referralService.GetAllOutBound(UserIdOrParentId, AdminId, searchPage, Timezone, string.IsNullOrEmpty(customerId) ? (Guid?)null : Guid.Parse(customerId));
+        Guid? customer = null;
+        if (!string.IsNullOrEmpty(customerId))
+        {
+            if (!Guid.TryParse(customerId, out var parsedCustomerId))
+                return BadRequest(new ResponseModel { StatusCode = 400, Errors = ExceptionErrors.InvalidInputData });
+            customer = parsedCustomerId;
+        }
+        var res = await referralService.GetAllOutBound(UserIdOrParentId, AdminId, searchPage, Timezone, customer);
         return Ok(new ResponseModel { StatusCode = 200, Data = res });
     }
 
@@ -190,6 +197,10 @@ public class ReferController(IBackgroundJobClient backgroundJobClient, IReferSer
         catch (Exception ex)
         {
             return BadRequest(new ResponseModel { StatusCode = 400, Errors = ex.Message });
+        }
+        if (!res)
+        {
+            return BadRequest(new ResponseModel { StatusCode = 400, Title = ExceptionErrors.SomethingGoesWrong });
         }
 
         var status = 0;
@@ -448,20 +459,23 @@ public class ReferController(IBackgroundJobClient backgroundJobClient, IReferSer
             var language = GeneralHelper.GetLanguageCode(result?.Customer?.PreferredLanguage != null && result.Customer.PreferredLanguage != 0 ? (PreferredLanguage)result.Customer.PreferredLanguage : PreferredLanguage.English);
             await emailService.Send(new EmailTemplateData("ENTITY_REFERRING_REQUEST_SUBJECT", result?.Customer?.Email ?? string.Empty, Path.Combine(
               hostEnvironment.ContentRootPath, "wwwroot", "EmailTemplates"), "referring-request.html", input), language);
-            var dictionary = new Dictionary<string, string>
+            foreach (var referralUser in result.ReferralUsers)
             {
-                {"userNameTo", result.ReferralUsers.FirstOrDefault()?.Entity?.FirstName + " " + result.ReferralUsers.FirstOrDefault()?.Entity?.LastName},
-                {"userNameFrom", username},
-                {"customerName",$"{result?.Customer?.FirstName ?? string.Empty} {result?.Customer?.LastName ?? string.Empty}"},
-                {"phone",result?.Customer?.Phone ?? string.Empty},
-                {"email",result?.Customer?.Email ?? string.Empty},
-                {"language",result?.Customer?.PreferredLanguage == null? string.Empty : Enum.GetName(typeof(PreferredLanguage),result?.Customer?.PreferredLanguage??0) ?? ""},
-                {"notes",string.Empty},
-                {"interest",string.Empty},{"href",$"{configuration["AppBaseUrl"]}/public/network?groupId={groupId}"}
-            };
-            //here we send email to referral provider
-            await emailService.Send(new EmailTemplateData("New_Referral_Request_Subject", result?.ReferralUsers.FirstOrDefault()?.Entity?.Email ?? string.Empty, Path.Combine(
-                   hostEnvironment.ContentRootPath, "wwwroot", "EmailTemplates"), "referring-request-to-entity.html", dictionary), language);
+                var dictionary = new Dictionary<string, string>
+                {
+                    {"userNameTo", referralUser.Entity?.FirstName + " " + referralUser.Entity?.LastName},
+                    {"userNameFrom", username},
+                    {"customerName",$"{result?.Customer?.FirstName ?? string.Empty} {result?.Customer?.LastName ?? string.Empty}"},
+                    {"phone",result?.Customer?.Phone ?? string.Empty},
+                    {"email",result?.Customer?.Email ?? string.Empty},
+                    {"language",result?.Customer?.PreferredLanguage == null? string.Empty : Enum.GetName(typeof(PreferredLanguage),result?.Customer?.PreferredLanguage??0) ?? ""},
+                    {"notes",string.Empty},
+                    {"interest",string.Empty},{"href",$"{configuration["AppBaseUrl"]}/public/network?groupId={groupId}"}
+                };
+                //here we send email to referral provider
+                await emailService.Send(new EmailTemplateData("New_Referral_Request_Subject", referralUser.Entity?.Email ?? string.Empty, Path.Combine(
+                       hostEnvironment.ContentRootPath, "wwwroot", "EmailTemplates"), "referring-request-to-entity.html", dictionary), language);
+            }
         }
 
     }

@@ -200,7 +200,12 @@ namespace TallaNo.Controllers
             else
             {
                 bool res = await locationService.Delete(id, AdminId);
-                return Ok(new ResponseModel()
+                return !res ? BadRequest(new ResponseModel()
+                {
+                    StatusCode = (int)ResponseCodes.FailureBadRequest,
+                    Title = ExceptionErrors.DeleteFailed,
+                    Data = false
+                }) : Ok(new ResponseModel()
                 {
                     StatusCode = (int)ResponseCodes.Success,
                     Title = "Location " + location.Title + " is successfully deleted",

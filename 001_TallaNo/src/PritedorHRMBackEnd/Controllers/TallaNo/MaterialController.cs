@@ -158,9 +158,9 @@ namespace TallaNo.Controllers
                 if (vm.Material != null)
                 {
                     var fileExtension = Path.GetExtension(vm.Material.FileName).ToLower();
-                    if (!AllowedFileExtensions.ImageExtensions.Any(x => x.Contains(fileExtension)) &&
-                        !AllowedFileExtensions.OtherExtensions.Any(x => x.Contains(fileExtension)) &&
-                        !AllowedFileExtensions.OfficeExtensions.Any(x => x.Contains(fileExtension)))
+                    if (!AllowedFileExtensions.ImageExtensions.Any(x => x.Equals(fileExtension)) &&
+                        !AllowedFileExtensions.OtherExtensions.Any(x => x.Equals(fileExtension)) &&
+                        !AllowedFileExtensions.OfficeExtensions.Any(x => x.Equals(fileExtension)))
                     {
                         var allAllowedExtensions = AllowedFileExtensions.ImageExtensions.Concat(AllowedFileExtensions.OfficeExtensions).Concat(AllowedFileExtensions.OtherExtensions);
                         return BadRequest(new ResponseModel()
@@ -368,9 +368,9 @@ namespace TallaNo.Controllers
                 if (vm.Material != null)
                 {
                     var fileExtension = Path.GetExtension(vm.Material.FileName).ToLower();
-                    if (!AllowedFileExtensions.ImageExtensions.Any(x => x.Contains(fileExtension)) &&
-                        !AllowedFileExtensions.OtherExtensions.Any(x => x.Contains(fileExtension)) &&
-                        !AllowedFileExtensions.OfficeExtensions.Any(x => x.Contains(fileExtension)))
+                    if (!AllowedFileExtensions.ImageExtensions.Any(x => x.Equals(fileExtension)) &&
+                        !AllowedFileExtensions.OtherExtensions.Any(x => x.Equals(fileExtension)) &&
+                        !AllowedFileExtensions.OfficeExtensions.Any(x => x.Equals(fileExtension)))
                     {
                         var allAllowedExtensions = AllowedFileExtensions.ImageExtensions.Concat(AllowedFileExtensions.OfficeExtensions).Concat(AllowedFileExtensions.OtherExtensions);
                         return BadRequest(new ResponseModel()

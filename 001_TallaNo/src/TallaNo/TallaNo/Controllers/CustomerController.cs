@@ -58,7 +58,7 @@ namespace TallaNo.Controllers
         public async Task<object> GetSurveys(Guid customerId, int surveyType, int pageNo = 1, int pageSize = 10)
         {
             var page = new SearchPage<int>() { CurrentPage = pageNo, PageSize = pageSize };
-            var surveys = await surveyService.GetSurveysByCustomer(customerId, surveyType, page, Timezone);
+            var surveys = clientService.IsExist(customerId, UserIdOrParentId) ? await surveyService.GetSurveysByCustomer(customerId, surveyType, page, Timezone) : page;
             
             return Ok( new  ResponseModel
             {
@@ -89,7 +89,7 @@ namespace TallaNo.Controllers
         public async Task<IActionResult> Detail(Guid id)
         {
            
-            var customer = await clientService.Details(id);
+            var customer = clientService.IsExist(id, UserIdOrParentId) ? await clientService.Details(id) : null;
 
             return Ok(new ResponseModel
             {

@@ -462,7 +462,8 @@ namespace TallaNo.Controllers
 
                 var subject = status == (int)EntityRequestStatus.Accepted ? "Entity Approved" : "Entity Rejected";
                 var templateName = status == (int)EntityRequestStatus.Accepted ? "entity-approved.html" : "entity-rejected.html";
-                await SendEntityRequestEmail($"{userEntity.Entity.FirstName} {userEntity.Entity.LastName}", $"{username}", obj, subject, userEntity?.Entity?.Email ?? string.Empty, templateName, notes.RejectionNotes ?? "");
+                if (requestType == (int)EntityRequestType.EntityLocation || requestType == (int)EntityRequestType.SpLocation)
+                    await SendEntityRequestEmail($"{userEntity.Entity.FirstName} {userEntity.Entity.LastName}", $"{username}", obj, subject, userEntity?.Entity?.Email ?? string.Empty, templateName, notes.RejectionNotes ?? "");
             }
             else if (status == (int)EntityRequestStatus.Cancelled)
             {
@@ -509,16 +510,16 @@ namespace TallaNo.Controllers
                         {"userNameTo", userNameTo},
                         {"button", string.Empty},
                         {"userNameFrom", userNameFrom},
-                        {"newEntityName", vm.FirstName + " " + vm.LastName},
-                        {"phone", vm.Phone},
-                        {"email", vm.Email},
-                        {"address", vm.AddressLine1},
-                        {"address1", vm.AddressLine2 ?? ""},
+                        {"newEntityName", System.Net.WebUtility.HtmlEncode(vm.FirstName + " " + vm.LastName)},
+                        {"phone", System.Net.WebUtility.HtmlEncode(vm.Phone)},
+                        {"email", System.Net.WebUtility.HtmlEncode(vm.Email)},
+                        {"address", System.Net.WebUtility.HtmlEncode(vm.AddressLine1)},
+                        {"address1", System.Net.WebUtility.HtmlEncode(vm.AddressLine2 ?? "")},
                         {"address1PlaceHolder", !string.IsNullOrEmpty(vm.AddressLine2) ? $@"<div style=""margin-top: 6px; text-align: left;"">
                     <span class=""address-number"">2</span>
-                    <span class=""bold"">{vm.AddressLine2}</span>
+                    <span class=""bold"">{System.Net.WebUtility.HtmlEncode(vm.AddressLine2)}</span>
                 </div>" :  "" },
-                        {"rejectionNotes", rejectionNotes},
+                        {"rejectionNotes", System.Net.WebUtility.HtmlEncode(rejectionNotes)},
                         {"entityType", entityType},
                     };
             await emailService.Send(new EmailTemplateData(subject, receiverEmail ?? string.Empty,
