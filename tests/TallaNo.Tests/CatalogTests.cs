@@ -62,6 +62,10 @@ public class CatalogTests(TallaNoFactory factory)
         var (category, specialty) = await TallaNoFactory.AddCategoryAsync(client, "Physio");
         await fresh.AddEntityAsync(client, category, specialty);
         Assert.Contains("associated", (await client.DeleteAsync($"/api/locations/{uptown}").Json()).GetProperty("title").GetString());
+        var other = fresh.CreateClient((await fresh.RegisterAsync()).Token);
+        await other.PostAsJsonAsync("/api/locations", new { title = "Harbor", mapLocation = "Harbor, NY" });
+        var harbor = (await other.GetAsync("/api/locations/ddl").Json()).GetProperty("data")[0].GetProperty("id").GetInt32();
+        Assert.Equal(HttpStatusCode.OK, (await other.DeleteAsync($"/api/locations/{harbor}")).StatusCode);
     }
 
     [Fact]

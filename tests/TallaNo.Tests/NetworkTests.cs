@@ -64,11 +64,13 @@ public class NetworkTests(TallaNoFactory factory)
         var (admin, category, specialty, entityId, _) = await NetworkAsync();
         var email = (await admin.GetAsync($"/api/entities/{entityId}").Json()).GetProperty("data").GetProperty("entity").GetProperty("email").GetString()!;
         var addresses = $"[{{\"city\":3,\"state\":1,\"county\":3,\"addressLine1\":\"9 State St\",\"specialtyIds\":[{specialty}]}},{{\"city\":1,\"state\":1,\"county\":1,\"addressLine1\":\"1 Broadway\",\"specialtyIds\":[]}}]";
-        var update = TallaNoFactory.EntityForm(email, category, addresses, "Renamed");
+        var (otherCategory, _) = await TallaNoFactory.AddCategoryAsync(admin, "Neuro");
+        var update = TallaNoFactory.EntityForm(email, otherCategory, addresses, "Renamed");
         update.Add(new ByteArrayContent([137, 80, 78, 71]), "Photo", "logo.png");
         Assert.Equal(HttpStatusCode.OK, (await admin.PutAsync($"/api/entities/{entityId}", update)).StatusCode);
         var details = (await admin.GetAsync($"/api/entities/{entityId}").Json()).GetProperty("data");
         Assert.Equal("Renamed", details.GetProperty("entity").GetProperty("firstName").GetString());
+        Assert.Equal(otherCategory, await factory.Db(db => Task.FromResult(db.UserEntities.Where(e => e.EntityId == entityId).Select(e => e.CategoryId).Single())));
         Assert.Equal("9 State St", details.GetProperty("entityAddresses")[0].GetProperty("addressLine1").GetString());
 
         // A service provider linked to both addresses, then to one: the removed link goes.

@@ -53,7 +53,9 @@ public class ReferralTests(TallaNoFactory factory)
 
         async Task<HttpResponseMessage> Change(int status, long? id = null) =>
             await n.Entity.PatchAsJsonAsync($"/api/refers/changeStatus/{id ?? n.ReferralId}", new { id = id ?? n.ReferralId, status, boundType = 1 });
+        await n.Admin.PostAsJsonAsync("/api/notes/customer", new { note = "Prefers mornings", customerId = n.Customer, noteType = 1 });
         Assert.Equal(HttpStatusCode.OK, (await Change(1)).StatusCode);
+        Assert.Equal(["Prefers mornings"], await factory.Db(db => db.Notes.Where(x => x.Customer!.UserId == n.EntityId).Select(x => x.Note).ToListAsync()));
         Assert.True(await changed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         Assert.Contains("already Accepted", (await (await Change(1)).Json()).GetProperty("errors").GetString());
         Assert.Equal(HttpStatusCode.BadRequest, (await Change(0)).StatusCode);

@@ -76,6 +76,8 @@ public class SurveyTests(TallaNoFactory factory)
         Assert.Contains("Was the provider helpful?", survey);
         Assert.Contains("Very helpful", survey);
         Assert.Contains("Great", survey);
+        var stranger = factory.CreateClient((await factory.RegisterAsync()).Token);
+        Assert.DoesNotContain("Very helpful", await stranger.GetStringAsync($"/api/survey/customer-survey/{id}"));
         var kpis = (await n.Admin.GetAsync("/api/survey/customer-survey/kpis").Json()).GetProperty("data");
         Assert.Equal(1, kpis.GetProperty("totalReviews").GetInt32());
         Assert.Equal(1, kpis.GetProperty("fiveStarReviews").GetInt32());

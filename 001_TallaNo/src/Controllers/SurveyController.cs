@@ -38,7 +38,7 @@ namespace TallaNo.Controllers
         [HttpGet("customer-survey/{id:long}")]
         public async Task<ActionResult> GetCustomerSurvey(long Id)
         {
-            var result = await this.surveyService.GetCustomerSurvey(Id, this.Timezone);
+            var result = await this.surveyService.GetCustomerSurvey(Id, this.Timezone, this.TenantId);
 
             return Ok(new ResponseModel
             {

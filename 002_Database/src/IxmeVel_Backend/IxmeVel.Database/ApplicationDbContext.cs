@@ -338,6 +338,7 @@ namespace Database
 
         private void SeedData(ModelBuilder builder)
         {
+            var seededAt = new DateTime(2025, 10, 2, 0, 0, 0, DateTimeKind.Utc);
             // Seed roles
             builder.Entity<Role>().HasData(
                 new
@@ -345,7 +346,7 @@ namespace Database
                     Id = "a2cbd6671c55",
                     Name = "Admin",
                     NormalizedName = "ADMIN",
-                    Created_at = DateTime.UtcNow,
+                    Created_at = seededAt,
                     DisplayName = "Admin",
                 },
                 new
@@ -353,7 +354,7 @@ namespace Database
                     Id = "9a1156c092d4",
                     Name = "Entity",
                     NormalizedName = "ENTITY",
-                    Created_at = DateTime.UtcNow,
+                    Created_at = seededAt,
                     DisplayName = "Entity",
                 },
                 new
@@ -361,7 +362,7 @@ namespace Database
                     Id = "qQepZRgd1GFY",
                     Name = "SuperAdmin",
                     NormalizedName = "SUPERADMIN",
-                    Created_at = DateTime.UtcNow,
+                    Created_at = seededAt,
                     DisplayName = "Super Admin",
                 }
             );
@@ -374,7 +375,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Solid.ToString(),
                     Color = "#6F6AF8",
                     Path = null,
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -382,7 +383,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Solid.ToString(),
                     Color = "#BCBFD2",
                     Path = null,
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -390,7 +391,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Solid.ToString(),
                     Color = "#F06548",
                     Path = null,
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -398,7 +399,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Solid.ToString(),
                     Color = "#FFAE01",
                     Path = null,
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -406,7 +407,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Solid.ToString(),
                     Color = "#26BF94",
                     Path = null,
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -414,7 +415,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Texture.ToString(),
                     Color = null,
                     Path = "CoverImages/cover-1.png",
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -422,7 +423,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Texture.ToString(),
                     Color = null,
                     Path = "CoverImages/cover-2.png",
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -430,7 +431,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Texture.ToString(),
                     Color = null,
                     Path = "CoverImages/cover-3.png",
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -438,7 +439,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Texture.ToString(),
                     Color = null,
                     Path = "CoverImages/cover-4.png",
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -446,7 +447,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Texture.ToString(),
                     Color = null,
                     Path = "CoverImages/cover-5.png",
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -454,7 +455,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Gradient.ToString(),
                     Color = null,
                     Path = "CoverImages/gradient-1.png",
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -462,7 +463,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Gradient.ToString(),
                     Color = null,
                     Path = "CoverImages/gradient-2.png",
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -470,7 +471,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Gradient.ToString(),
                     Color = null,
                     Path = "CoverImages/gradient-3.png",
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -478,7 +479,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Gradient.ToString(),
                     Color = null,
                     Path = "CoverImages/gradient-4.png",
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 },
                 new()
                 {
@@ -486,7 +487,7 @@ namespace Database
                     ImageType = AppVariables.CoverImageType.Gradient.ToString(),
                     Color = null,
                     Path = "CoverImages/gradient-5.png",
-                    Created_at = DateTime.UtcNow
+                    Created_at = seededAt
                 });
 
             builder.Entity<CategoryColor>().HasData(

@@ -10,7 +10,7 @@ namespace Models.DB.CustomFields
         public CustomFields? CustomFields { get; set; }
         public string? Value { get; set; }
 
-        [ForeignKey("UserEntity")]
+        [ForeignKey("Entity")]
         public required string EntityId { get; set; }
         public User? Entity { get; set; }
     }

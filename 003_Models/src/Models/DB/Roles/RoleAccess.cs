@@ -4,7 +4,7 @@ namespace Models.DB.Roles
 {
     public class RoleAccess: BaseModel<int>
     {
-        [ForeignKey("Roles")]
+        [ForeignKey("Role")]
         public required string RoleId { get; set; }
         public Role? Role { get; set; }
         public required int AccessId { get; set; }

@@ -10,8 +10,8 @@ namespace Models.Dto.Surveys
         public int SurveyType {  get; set; }
         public DateTime Created_at { get; set; }
         public DateTime? Updated_at { get; set; }
-        public string FormattedCreatedAt => Created_at.ToString("dd/MM/yyyy hh:mm:ss");
-        public string? FormattedUpdatedAt => Updated_at?.ToString("dd/MM/yyyy hh:mm:ss"); // Format for nullable DateTime
+        public string FormattedCreatedAt => Created_at.ToString("dd/MM/yyyy hh:mm:ss tt");
+        public string? FormattedUpdatedAt => Updated_at?.ToString("dd/MM/yyyy hh:mm:ss tt"); // Format for nullable DateTime
         public string Title { get; set; } = string.Empty;
         public List<SurveyQuestionVM> Questions { get; set; } = new List<SurveyQuestionVM>();
 

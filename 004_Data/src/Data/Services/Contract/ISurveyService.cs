@@ -16,7 +16,7 @@ namespace Data.Services.Contract
         Task<long> AddCustomerSurvey(CustomerSurveyVM dto);
         Task<SearchPage<int>> GetCustomerSurveys(Guid? TenantId, SearchPage<int> search, string Timezone);
         Task<SearchPage<int>> GetSurveysByCustomer(Guid customerId, int surveyType, SearchPage<int> search, string Timezone);
-        Task<CustomerSurveyDto> GetCustomerSurvey(long? customerSurveyId, string Timezone);
+        Task<CustomerSurveyDto> GetCustomerSurvey(long? customerSurveyId, string Timezone, Guid tenantId);
         Task<CustomerSurveyKPIsDto> GetCustomerSurveyKPIs(Guid TenantId);
         Task AddDefaultSurveyQuestions(Guid tenantId);
         Task<SurveySettingsDto> GetSurveySettings(Guid tenantId);

@@ -100,6 +100,7 @@ namespace Data.Services.Implementation
             }
             catch (Exception)
             {
+                throw;
             }
 
             if (vm.ServiceSpecialty != null && vm.ServiceSpecialty.Any())
@@ -112,6 +113,7 @@ namespace Data.Services.Implementation
                         SpecialtyId = item
                     });
                 }
+                await UnitOfWork.SaveChangesAsync();
             }
 
             return model.Id;
@@ -148,8 +150,8 @@ namespace Data.Services.Implementation
 
             if(!String.IsNullOrEmpty(vm.Phone2))
             {
-                var phoneWithCountryCode2 = customer.CountryCode2.Split("-").Select(x => "+" + x).LastOrDefault();
-                customer.PhoneWithCountryCode2 = $"{phoneWithCountryCode2} {customer.Phone2}";
+                var phoneWithCountryCode2 = customer.CountryCode2?.Split("-").Select(x => "+" + x).LastOrDefault();
+                customer.PhoneWithCountryCode2 = $"{phoneWithCountryCode2 ?? String.Empty} {customer.Phone2}";
             }
 
             customer.PrivacyRegulation = vm.PrivacyRegulation;
@@ -158,7 +160,7 @@ namespace Data.Services.Implementation
             customer.ServiceInquiryInfo = vm.ServiceInquiryInfo;
             customer.ServiceInquiryInfoWebsite = vm.ServiceInquiryInfoWebsite;
             customer.InquiryDate = vm.InquiryDate;
-            customer.ServiceIndustryId = vm.ServiceIndustry;
+            customer.ServiceIndustryId = vm.ServiceIndustry == 0 ? null : vm.ServiceIndustry;
             customer.InquiryDetails = vm.InquiryDetails;
             customer.PreferredContact = (PreferredContact)vm.PreferredContact;
             customer.PreferredLanguage = (PreferredLanguage)vm.PreferredLanguage;
@@ -685,7 +687,7 @@ namespace Data.Services.Implementation
                 .GroupBy(c => c.PreferredContact)
                 .Select(g => new
                 {
-                    LeadSourceName = Enum.GetName(typeof(PreferredContact), g.Key) ?? string.Empty,
+                    LeadSourceName = g.Key == null ? string.Empty : Enum.GetName(typeof(PreferredContact), g.Key) ?? string.Empty,
                     Count = g.Count()
                 });
 
@@ -695,7 +697,7 @@ namespace Data.Services.Implementation
                .GroupBy(c => c.PreferredLanguage)
                .Select(g => new
                {
-                   LeadSourceName = Enum.GetName(typeof(PreferredLanguage), g.Key) ?? string.Empty,
+                   LeadSourceName = g.Key == null ? string.Empty : Enum.GetName(typeof(PreferredLanguage), g.Key) ?? string.Empty,
                    Count = g.Count()
                });
 
@@ -708,7 +710,7 @@ namespace Data.Services.Implementation
                 DissatisfiedCustomers = customerSurveyNeutral,
                 NeutralCustomers = customerSurveyNeutral2,
                 AvgCustomerSatisfication = avgCustomerSatis,
-                LikelihoodRecommendReferral = 0,
+                LikelihoodRecommendReferral = (decimal)likelyHoodToRecommendReferral,
                 LikelihoodReturnProvider = 0,
                 LeadSourceBreakdown = leadSourceBreakDownResult?.LeadSourceName ?? string.Empty,
                 PreferredContactMethod = languageResults?.LeadSourceName ?? string.Empty,
@@ -727,6 +729,8 @@ namespace Data.Services.Implementation
                     .ThenInclude(x => x.CustomFields)
                 .Include(x => x.ServiceSpecialty)
                 .Include(x => x.Trails)
+                .Include(x => x.Notes)
+                .Include(x => x.Materials)
                 .FirstOrDefaultAsync();
 
             if (clientAccepting is null)
@@ -799,17 +803,21 @@ namespace Data.Services.Implementation
 
                     if(customField is not null)
                     {
-                        var cfModel = new Models.DB.CustomFields.CustomFields
+                        var cfModel = await UnitOfWork.CustomFields.Get(x => x.UserId.Equals(currentUserOrParentId) && x.Name.Equals(customField.Name) && x.TargetType == customField.TargetType);
+                        if (cfModel is null)
                         {
-                            Name = customField.Name,
-                            Type = customField.Type,
-                            UserId = currentUserOrParentId,
-                            OrderNo = customField.OrderNo,
-                            TargetType = customField.TargetType,
-                            IsRequired = customField.IsRequired
-                        };
-                        UnitOfWork.CustomFields.Add(cfModel);
-                        await UnitOfWork.SaveChangesAsync();
+                            cfModel = new Models.DB.CustomFields.CustomFields
+                            {
+                                Name = customField.Name,
+                                Type = customField.Type,
+                                UserId = currentUserOrParentId,
+                                OrderNo = customField.OrderNo,
+                                TargetType = customField.TargetType,
+                                IsRequired = customField.IsRequired
+                            };
+                            UnitOfWork.CustomFields.Add(cfModel);
+                            await UnitOfWork.SaveChangesAsync();
+                        }
 
                         var customerCF = new CustomerCustomFields
                         {

@@ -307,7 +307,8 @@ namespace Data.Services.Implementation
                         requestReturn.Add(entityReturn);
                     }
                 }
-                List<EntityRequestDto> dtos = requestReturn.OrderByDescending(x => x.Created_at).Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).ToList();
+                search.TotalCount = requestReturn.Count;
+                List<EntityRequestDto> dtos = requestReturn.OrderByDescending(x => x.Id).Skip((search.CurrentPage - 1) * search.PageSize).Take(search.PageSize).ToList();
                 dataTable.Data = dtos;
                 search.Data = dataTable;
                 search.TotalPages = (int)Math.Ceiling((double)search.TotalCount / search.PageSize);
@@ -404,8 +405,8 @@ namespace Data.Services.Implementation
         public async Task<bool> UpdateIsAddedStatus(int requestId, string userId)
         {
             var request = await UnitOfWork.EntityRequest
-                .Get(x => x.Id == requestId);
-            if (request == null)
+                .GetQueryable(x => x.Id == requestId).Include(x => x.UserEntity).FirstOrDefaultAsync();
+            if (request == null || request.UserEntity?.UserId != userId)
             {
                 throw new Exception(ExceptionErrors.DataNotFound);
             }

@@ -107,7 +107,7 @@ public partial class EntityService : BaseService, IEntityService
 
 			if (entityType == Data.Utility.Constants.EntityTypes.Entity)
 			{
-				var entityIds = userEntitiesList.Select(x => x.EntityLinkId);
+				var entityIds = userEntitiesList.Select(x => x.EntityId);
 
 				entityLinkedServiceProviders = UnitOfWork.UserEntity
 					.GetQueryable(x =>
@@ -193,7 +193,7 @@ public partial class EntityService : BaseService, IEntityService
 					}
 
 					mapped.ServiceProviderEntity = spLinkedEntityEntity.Where(x => x.EntityId == item.EntityId).Select(x => x.Entity).Select(c => c.Status.ToString())
-						.SingleOrDefault();
+						.FirstOrDefault();
 				}
 
 				if (string.IsNullOrEmpty(item.Entity.ProfileImage))
@@ -212,7 +212,7 @@ public partial class EntityService : BaseService, IEntityService
 				var specialties = spEntityActiveMultipleSpecialties.Where(x => x.UserEntityId == item.Id);
 				if (specialties.Any()) mapped.EntitySpecialties = Mapper.Map<EntitySpecialtyDto[]>(specialties);
 
-				var ratingList = item.CustomerSurvey?.Select(x => x.CustomerSurveyQuestions.FirstOrDefault()).ToList()?.Select(x => x.Reviews)
+				var ratingList = item.CustomerSurvey?.Select(x => x.CustomerSurveyQuestions.FirstOrDefault()).ToList()?.Select(x => x?.Reviews)
 					.Where(x => x != null).Select(x => (int)x).ToList();
 				var rating = ratingList != null && ratingList.Any() ? Math.Min(ratingList.Average(), 5) : 0;
 				mapped.Rating = rating;

@@ -61,7 +61,7 @@ namespace Data.Services.Implementation
         public EntityKPIsDto GetKPIs(int entityType, string adminId, DateTime? fromDate, DateTime? toDate)
         {
             var userEntityQry = UnitOfWork.UserEntity.GetQueryable(x => x.UserId.Equals(adminId) && x.EntityType == entityType
-            && (fromDate == null && toDate == null || x.Created_at >= fromDate && x.Created_at <= toDate)).Include(x => x.Entity);
+            && (fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate)).Include(x => x.Entity);
 
             var pendingCount = userEntityQry.Count(x => x.Entity.Status == (int)Constants.UserStatus.Pending);
             var activeCount = userEntityQry.Count(x => x.Entity.Status == (int)Constants.UserStatus.Active);
@@ -354,6 +354,7 @@ namespace Data.Services.Implementation
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 
@@ -436,7 +437,7 @@ namespace Data.Services.Implementation
         /// <returns></returns>
         public async Task<(bool, long)> Update(EntityVM vm, string entityAddresses, string userId, string entityId)
         {
-            var result = UnitOfWork.UserEntity.GetQueryable(x => x.UserId.Equals(userId) && x.EntityId.Equals(entityId) && x.CategoryId.Equals(vm.CategoryId)).FirstOrDefault();
+            var result = UnitOfWork.UserEntity.GetQueryable(x => x.UserId.Equals(userId) && x.EntityId.Equals(entityId)).FirstOrDefault();
             bool isUpdatedPhoneNo = false;
 
             if (result != null)

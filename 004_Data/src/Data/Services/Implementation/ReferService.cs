@@ -89,7 +89,7 @@ namespace Data.Services.Implementation
 
             long referralId = 0;
 
-            InOutBound singleReferralData = new();
+            InOutBound? singleReferralData = null;
 
             // checking multiple entities has or not
             if (vm.EntitiesIdAddress?.Any() == true)
@@ -104,13 +104,13 @@ namespace Data.Services.Implementation
                     if (val.ServiceProviders?.Any() == true)
                     {
                         // checking for multiple entities exist or not
-                        isMultipleEntities = val.ServiceProviders.Count() > 1;
+                        bool isMultipleServiceProviders = val.ServiceProviders.Count() > 1;
 
                         // traversing accordingly
                         foreach ((CustomerReferServiceProviderAddressDto value, int index) in val.ServiceProviders.Select((val, i) => (val, i)))
                         {
                             // getting the status according to the custom conditions
-                            int status = GetStatusOnReferralPathType(isMultipleEntities, vm.PathType, index);
+                            int status = GetStatusOnReferralPathType(isMultipleServiceProviders, vm.PathType, index);
 
                             // creating referral data
                             InOutBound entity = new()
@@ -134,7 +134,7 @@ namespace Data.Services.Implementation
                             UnitOfWork.InOutBound.Add(entity);
 
                             // checking and setting
-                            if (!isMultipleEntities || (vm.PathType == 1 && index == 0))
+                            if (!isMultipleServiceProviders || (vm.PathType == 1 && index == 0))
                             {
                                 singleReferralData = entity;
                             }
@@ -217,7 +217,7 @@ namespace Data.Services.Implementation
                 }
             }
 
-            if (vm.AdminId?.Any() == true && vm.AdminId != null && !vm.AdminId.Equals("null") && !vm.AdminId.Equals("undefined"))
+            if (vm.AdminId?.Any() == true && vm.AdminId != null && !vm.AdminId[0].Equals("null") && !vm.AdminId[0].Equals("undefined"))
             {
                 InOutBound referToAdmin = new()
                 {
@@ -1028,7 +1028,7 @@ namespace Data.Services.Implementation
             {
                 InOutBound data = referralData.FirstOrDefault();
 
-                if (data == null)
+                if (data == null || data.Status != (int)BoundStatus.PendingConnection)
                 {
                     return;
                 }

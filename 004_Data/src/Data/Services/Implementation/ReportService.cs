@@ -102,7 +102,7 @@ namespace Data.Services.Implementation
                 }
                 catch (Exception)
                 {
-
+                    throw;
                 }
 
                 generatedFiles.Add(new()
@@ -129,7 +129,7 @@ namespace Data.Services.Implementation
                 }
                 catch (Exception)
                 {
-
+                    throw;
                 }
 
                 generatedFiles.Add(new()
@@ -154,6 +154,7 @@ namespace Data.Services.Implementation
             }
             catch (Exception)
             {
+                throw;
             }
 
             return new ResponseModel
@@ -321,6 +322,10 @@ namespace Data.Services.Implementation
 
                 if (res0?.StatusCode != 200 || csvRes?.StatusCode != 200)
                 {
+                    if (res0?.StatusCode == 200)
+                        await _objectStorageService.RenameObject("", updateReportDto.Title + ".pdf", report.Title + ".pdf", isPublic: true);
+                    if (csvRes?.StatusCode == 200)
+                        await _objectStorageService.RenameObject("", updateReportDto.Title + ".csv", report.Title + ".csv", isPublic: true);
                     return new ResponseModel
                     {
                         Title = "Some Error Occured! please try again later!",

@@ -47,11 +47,11 @@ namespace Data.Services.Implementation
             IQueryable<Models.DB.CustomFields.CustomFields> entityCustomeFields;
             if (type == (int)CustomFieldsTypes.Customer)
             {
-                exist = entityStatic.Any(x => x.Equals(name));
+                exist = entityStatic.Any(x => x.Equals(name, StringComparison.OrdinalIgnoreCase));
             }
             else if (type == (int)CustomFieldsTypes.Entity || type == (int)CustomFieldsTypes.Individual)
             {
-                exist = serviceProviderStatic.Any(x => x.Equals(name));
+                exist = serviceProviderStatic.Any(x => x.Equals(name, StringComparison.OrdinalIgnoreCase));
             }
             entityCustomeFields = UnitOfWork.CustomFields.GetQueryable(x => x.UserId.Equals(userId) && x.Name.Equals(name) && x.TargetType == type);
             if (id.HasValue)
@@ -150,6 +150,11 @@ namespace Data.Services.Implementation
                         if (item.Active == false)
                         {
                             item.Active = true;
+                            item.OrderNo = data.OrderNo;
+                            hasChange = true;
+                        }
+                        else if (item.OrderNo != data.OrderNo)
+                        {
                             item.OrderNo = data.OrderNo;
                             hasChange = true;
                         }

@@ -48,7 +48,9 @@ public class ProfileService: BaseService, IProfileService
             throw new Exception(Data.Utility.Constants.ExceptionErrors.UserNotFound);
         }
         var filePath = await fileService.Upload(vm.Photo, Path.Combine(serverPath, "uploads"));
-        await attachmentService.Add(new Attachments(){Path=filePath});
+        await attachmentService.Add(new Attachments(){Path=filePath, UserId=userId});
+        user.ProfileImage=filePath;
+        user.ProfileImagePath=filePath;
         return await UnitOfWork.SaveChangesAsync();
     }
     public async Task<bool> UpdateProfileCover(VM.ProfileCoverVM vm, string userId)

@@ -120,7 +120,8 @@ namespace Data.Services.Implementation
 
         public async Task GetLocationToAllAssociatedEntities(int id)
         {
-            var activeAssociatedEntities = await UnitOfWork.UserEntity.GetAll(x => x.Entity != null
+            var location = await UnitOfWork.Location.Get(x => x.Id == id);
+            var activeAssociatedEntities = await UnitOfWork.UserEntity.GetAll(x => x.Entity != null && location != null && x.UserId == location.UserId
                                                                               && x.Entity.Status != Constants.State.Deleted);
             if (activeAssociatedEntities == null || (activeAssociatedEntities != null
                 && !activeAssociatedEntities.Any()))

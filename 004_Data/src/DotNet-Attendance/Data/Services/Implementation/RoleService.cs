@@ -32,9 +32,11 @@ namespace Data.Services.Implementation
             var roleByName = await UnitOfWork.Role
                .GetQueryable(x => x.Name.Equals(name)).Include(x => x.RoleAccesses)
                .FirstOrDefaultAsync();
+            if (roleByName == null)
+                return null;
             return new RoleDto
             {
-                Id = roleByName!.Id,
+                Id = roleByName.Id,
                 Name = roleByName.DisplayName,
                 RoleAccesses = Mapper.Map<RoleAccessDto[]>(roleByName.RoleAccesses)
             };

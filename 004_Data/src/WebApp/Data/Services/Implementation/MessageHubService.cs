@@ -2,6 +2,7 @@ using Data.Services.Contract;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.SignalR;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -11,7 +12,7 @@ namespace Data.Services.Implementation
     [Authorize]
     public class MessageHubService : Hub<IMessageHubClient>, IMessageHubService
     {
-        private static readonly Dictionary<string, string> UserConnection = new();
+        private static readonly ConcurrentDictionary<string, string> UserConnection = new();
 
         private readonly IHubContext<MessageHubService, IMessageHubClient> _hubContext;
 
@@ -24,7 +25,7 @@ namespace Data.Services.Implementation
         {
             var lstConnections = UserConnection.Select(user => user.Value).ToArray();
 
-            await _hubContext.Clients.Clients(lstConnections).FromServer(string.Join(", ", lstConnections));
+            await _hubContext.Clients.Clients(lstConnections).FromServer(message);
         }
 
         public async Task SendNotification(string[] userIds, string message)
@@ -88,8 +89,7 @@ namespace Data.Services.Implementation
         public override Task OnDisconnectedAsync(Exception exception)
         {
             var userId = Context.UserIdentifier;
-            if (UserConnection.ContainsKey(userId))
-                UserConnection.Remove(userId);
+            UserConnection.TryRemove(new KeyValuePair<string, string>(userId, Context.ConnectionId));
             return base.OnDisconnectedAsync(exception);
         }
     }

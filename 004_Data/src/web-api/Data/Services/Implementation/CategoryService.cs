@@ -26,7 +26,7 @@ namespace Data.Services.Implementation
         public async Task<CategoryKPIsDto> GetKPIs(string adminId , string UserIdOrParentId , DateTime? fromDate , DateTime? toDate)
         {
          
-            var referToIds = UnitOfWork.InOutBound.GetQueryable(x => UserIdOrParentId.Equals(x.ReferById) && (fromDate == null && toDate == null || (x.Created_at >= fromDate && x.Created_at <= toDate)))
+            var referToIds = UnitOfWork.InOutBound.GetQueryable(x => UserIdOrParentId.Equals(x.ReferById) && (fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate))
                 .Select(y=>y.ReferToId).Select(x=>x)
                 .GroupBy(x => x)
                 .OrderByDescending(x => x.Count()).Select(o=>new {Id=o.Key}).FirstOrDefault();
@@ -37,7 +37,7 @@ namespace Data.Services.Implementation
 
                 categoryReferral = referToCategory.Select(y => y.Category.Name).ToArray().FirstOrDefault();
             }
-            var userEntities = UnitOfWork.UserEntity.GetQueryable(x => x.UserId == adminId && (fromDate == null && toDate == null || (x.Created_at >= fromDate && x.Created_at <= toDate)));
+            var userEntities = UnitOfWork.UserEntity.GetQueryable(x => x.UserId == adminId && (fromDate == null || x.Created_at >= fromDate) && (toDate == null || x.Created_at <= toDate));
 
             var categoryNetWork = await GetTopCategoryAsync(userEntities);
 

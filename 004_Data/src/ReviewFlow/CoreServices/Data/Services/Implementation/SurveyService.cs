@@ -249,12 +249,12 @@ namespace Data.Services.Implementation
         /// </summary>
         /// <param name="customerSurveyId"></param>
         /// <returns></returns>
-        public async Task<CustomerSurveyDto> GetCustomerSurvey(long? customerSurveyId, string Timezone)
+        public async Task<CustomerSurveyDto> GetCustomerSurvey(long? customerSurveyId, string Timezone, Guid tenantId)
         {
             Timezone = _jwtService.ExtractTimezone();
             var dateFormat = _jwtService.ExtractDateFormat();
             var timeFormat = _jwtService.ExtractTimeFormat();
-            var survey = await UnitOfWork.CustomerSurvey.GetQueryable(x => x.Id.Equals(customerSurveyId))
+            var survey = await UnitOfWork.CustomerSurvey.GetQueryable(x => x.Id.Equals(customerSurveyId) && x.TenantId.Equals(tenantId))
                 .Include(x => x.Customer)
                 .Include(x => x.CustomerSurveyQuestions)
                 .Include(x => x.UserEntity).ThenInclude(x => x.User)
