@@ -25,7 +25,7 @@ public class CustomerTests(TallaNoFactory factory)
         var update = new MultipartFormDataContent
         {
             { new StringContent("Cora"), "FirstName" }, { new StringContent("Renamed"), "LastName" }, { new StringContent("1990-04-01"), "DOB" },
-            { new StringContent("5550142"), "Phone" }, { new StringContent("1"), "CountryCode" }, { new StringContent(Email()), "Email" }, { new StringContent("4 Oak St"), "AddressLine1" },
+            { new StringContent("5550142"), "Phone" }, { new StringContent("1"), "CountryCode" }, { new StringContent("5550143"), "Phone2" }, { new StringContent(Email()), "Email" }, { new StringContent("4 Oak St"), "AddressLine1" },
             { new StringContent("2026-01-15T12:00:00Z"), "InquiryDate" },
         };
         Assert.Equal(HttpStatusCode.OK, (await admin.PutAsync($"/api/customers/{id}", update)).StatusCode);
