@@ -307,7 +307,7 @@ public class ReferController(IBackgroundJobClient backgroundJobClient, IReferSer
             Status = status,
         };
         backgroundJobClient.Enqueue(() => SendNotificationAfterStatusChange(newTrail, referralBound.CustomerId, referralBound.ReferById, vm, UserId, UserName));
-        return !res ? BadRequest(new ResponseModel { StatusCode = 400, Title = ExceptionErrors.SomethingGoesWrong }) : Ok(new ResponseModel { StatusCode = 200, Title = $"Refer has been {(BoundStatus)vm.Status} successfully" });
+        return Ok(new ResponseModel { StatusCode = 200, Title = $"Refer has been {(BoundStatus)vm.Status} successfully" });
     }
 
     [HttpPatch]

@@ -94,14 +94,7 @@ namespace Data.Services.Implementation
 
             UnitOfWork.Client.Add(model);
 
-            try
-            {
-                await UnitOfWork.SaveChangesAsync();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            await UnitOfWork.SaveChangesAsync();
 
             if (vm.ServiceSpecialty != null && vm.ServiceSpecialty.Any())
             {

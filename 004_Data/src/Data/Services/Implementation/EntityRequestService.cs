@@ -175,7 +175,6 @@ namespace Data.Services.Implementation
             if (entities != null && entities.Any())
             {
                 List<EntityRequestDto> requestReturn = new List<EntityRequestDto>();
-                search.TotalCount = baseQuery.Count();
                 foreach (var entityRequest in entities)
                 {
                     var entityReturn = Mapper.Map<EntityRequestDto>(entityRequest);
@@ -285,8 +284,6 @@ namespace Data.Services.Implementation
                                             break;
                                         else
                                         {
-                                            
-                                            search.TotalCount--;
                                             continue;
                                         }
                                         

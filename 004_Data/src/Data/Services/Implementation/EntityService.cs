@@ -291,70 +291,63 @@ namespace Data.Services.Implementation
             List<EntitySpecialty> entitySPlist;
             if (vm.EntityType == (int)EntityType.Entity && !string.IsNullOrEmpty(entityAddresses) && !entityAddresses.Equals("null") && !entityAddresses.Equals("undefined"))
             {
-                try
+                var entityAddressSpecialtyList = new List<EntityAddressSpecialty>();
+                var listUserAddressDetails = JsonConvert.DeserializeObject<List<UserAddressVM>>(entityAddresses);
+                if (listUserAddressDetails != null && listUserAddressDetails.Any())
                 {
-                    var entityAddressSpecialtyList = new List<EntityAddressSpecialty>();
-                    var listUserAddressDetails = JsonConvert.DeserializeObject<List<UserAddressVM>>(entityAddresses);
-                    if (listUserAddressDetails != null && listUserAddressDetails.Any())
+
+                    foreach (var (val, i) in listUserAddressDetails.Select((val, i) => (val, i)))
                     {
-
-                        foreach (var (val, i) in listUserAddressDetails.Select((val, i) => (val, i)))
+                        if (!string.IsNullOrEmpty(val.AddressLine1))
                         {
-                            if (!string.IsNullOrEmpty(val.AddressLine1))
+                            var addressmodel = new EntityAddress
                             {
-                                var addressmodel = new EntityAddress
-                                {
-                                    Index = i,
-                                    UserEntityId = userEntity.Id,
-                                    AddressLine1 = val.AddressLine1.Equals("null") || val.AddressLine1.Equals("undefined") ? string.Empty : val.AddressLine1,
-                                    AddressLine2 = string.IsNullOrEmpty(val.AddressLine2) || val.AddressLine2.Equals("null") || val.AddressLine2.Equals("undefined") ? null : val.AddressLine2,
-                                    City = val.City,
-                                    State = val.State,
-                                    County = val.County,
-                                };
-                                if (decimal.TryParse(val.Latitude, out decimal lat) && decimal.TryParse(val.Longitude, out decimal lon))
-                                {
-                                    addressmodel.Latitude = lat;
-                                    addressmodel.Longitude = lon;
-                                }
-
-                                UnitOfWork.EntityAddress.Add(addressmodel);
-                                entitySPlist = new List<EntitySpecialty>();
-                                foreach (var specId in val.SpecialtyIds)
-                                {
-                                    entitySPlist.Add(new EntitySpecialty
-                                    {
-                                        UserEntityId = userEntity.Id,
-                                        SpecialtyId = specId,
-                                        IsLinkedToAddress = true
-                                    });
-                                }
-
-                                UnitOfWork.EntitySpecialty.AddRange(entitySPlist.ToArray());
-                                await UnitOfWork.SaveChangesAsync();
-
-                                foreach (var en in entitySPlist)
-                                {
-                                    var entityAddressSpecialtyModel = new EntityAddressSpecialty
-                                    {
-                                        EntityAddressId = addressmodel.Id,
-                                        EntitySpecialtyId = en.Id,
-                                    };
-                                    entityAddressSpecialtyList.Add(entityAddressSpecialtyModel);
-                                }
+                                Index = i,
+                                UserEntityId = userEntity.Id,
+                                AddressLine1 = val.AddressLine1.Equals("null") || val.AddressLine1.Equals("undefined") ? string.Empty : val.AddressLine1,
+                                AddressLine2 = string.IsNullOrEmpty(val.AddressLine2) || val.AddressLine2.Equals("null") || val.AddressLine2.Equals("undefined") ? null : val.AddressLine2,
+                                City = val.City,
+                                State = val.State,
+                                County = val.County,
+                            };
+                            if (decimal.TryParse(val.Latitude, out decimal lat) && decimal.TryParse(val.Longitude, out decimal lon))
+                            {
+                                addressmodel.Latitude = lat;
+                                addressmodel.Longitude = lon;
                             }
 
-                        }
-                    }
+                            UnitOfWork.EntityAddress.Add(addressmodel);
+                            entitySPlist = new List<EntitySpecialty>();
+                            foreach (var specId in val.SpecialtyIds)
+                            {
+                                entitySPlist.Add(new EntitySpecialty
+                                {
+                                    UserEntityId = userEntity.Id,
+                                    SpecialtyId = specId,
+                                    IsLinkedToAddress = true
+                                });
+                            }
 
-                    if (entityAddressSpecialtyList.Any())
-                    {
-                        UnitOfWork.EntityAddressSpecialty.AddRange(entityAddressSpecialtyList.ToArray());
+                            UnitOfWork.EntitySpecialty.AddRange(entitySPlist.ToArray());
+                            await UnitOfWork.SaveChangesAsync();
+
+                            foreach (var en in entitySPlist)
+                            {
+                                var entityAddressSpecialtyModel = new EntityAddressSpecialty
+                                {
+                                    EntityAddressId = addressmodel.Id,
+                                    EntitySpecialtyId = en.Id,
+                                };
+                                entityAddressSpecialtyList.Add(entityAddressSpecialtyModel);
+                            }
+                        }
+
                     }
                 }
-                catch (Exception)
+
+                if (entityAddressSpecialtyList.Any())
                 {
-                    throw;
+                    UnitOfWork.EntityAddressSpecialty.AddRange(entityAddressSpecialtyList.ToArray());
                 }
             }
 

@@ -96,14 +96,7 @@ namespace Data.Services.Implementation
 
                 var stream = new MemoryStream();
 
-                try
-                {
-                    filePath = await _csvReportGenerator.GenerateAndUploadCsvReport(reports, "", req.reportTypes, $"{baseFileName}.csv", fromUser: true);
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                filePath = await _csvReportGenerator.GenerateAndUploadCsvReport(reports, "", req.reportTypes, $"{baseFileName}.csv", fromUser: true);
 
                 generatedFiles.Add(new()
                 {
@@ -123,14 +116,7 @@ namespace Data.Services.Implementation
 
                 var stream = new MemoryStream();
 
-                try
-                {
-                    savedFilePath = await _pdfReportGenerator.GenerateAndUploadPdfReport(reports, "", req.reportTypes, $"{baseFileName}.pdf", UserId);
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                savedFilePath = await _pdfReportGenerator.GenerateAndUploadPdfReport(reports, "", req.reportTypes, $"{baseFileName}.pdf", UserId);
 
                 generatedFiles.Add(new()
                 {
@@ -142,20 +128,13 @@ namespace Data.Services.Implementation
                 formatsDone++;
             }
 
-            try
-            {
-                var reportName = baseFileName;
+            var reportName = baseFileName;
 
-                await AddDashboardReportRecord(filePath + "," + savedFilePath, req.reportTypes, reportName, Guid.TryParse(UserId, out Guid g) ? g : Guid.Empty);
+            await AddDashboardReportRecord(filePath + "," + savedFilePath, req.reportTypes, reportName, Guid.TryParse(UserId, out Guid g) ? g : Guid.Empty);
 
-                var generatedAt = reports.FirstOrDefault()?.GeneratedAt ?? DateTime.UtcNow.ToString();
-                var reportTypesStr = req.reportTypes.Select(r => r.ToString()).ToList();
-                isEmailSent = await SendReportGenerationEmail(Guid.TryParse(UserId, out Guid userGuid) ? userGuid : Guid.Empty, baseFileName, reportTypesStr, generatedAt);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            var generatedAt = reports.FirstOrDefault()?.GeneratedAt ?? DateTime.UtcNow.ToString();
+            var reportTypesStr = req.reportTypes.Select(r => r.ToString()).ToList();
+            isEmailSent = await SendReportGenerationEmail(Guid.TryParse(UserId, out Guid userGuid) ? userGuid : Guid.Empty, baseFileName, reportTypesStr, generatedAt);
 
             return new ResponseModel
             {
