@@ -355,8 +355,7 @@ namespace TallaNo.Controllers
             var res = _mapper.Map<Me>(appUser);
 
             // Getting user Role
-            var roleDetails = await _userManager.GetRolesAsync(appUser);
-            var roleList = roleDetails as IList<string> ?? roleDetails.ToList();
+            var roleList = await _userManager.GetRolesAsync(appUser);
             var roleName = string.Empty;
             var entityTypeRole = RolesConstant.AdminRole;
 
@@ -397,8 +396,7 @@ namespace TallaNo.Controllers
 
                         if (parentUser != null)
                         {
-                            var parentRoleDetails = await _userManager.GetRolesAsync(parentUser);
-                            var parentRoleList = parentRoleDetails as IList<string> ?? parentRoleDetails.ToList();
+                            var parentRoleList = await _userManager.GetRolesAsync(parentUser);
 
                             if (parentRoleList != null && parentRoleList.Any())
                             {
@@ -1064,10 +1062,9 @@ namespace TallaNo.Controllers
             var audience = _config["Jwt:Audience"];
 
             var tokenHandler = new JwtSecurityTokenHandler();
-            var key1 = Encoding.ASCII.GetBytes(key);
+            var keyBytes = Encoding.ASCII.GetBytes(key);
 
-            var rolesOfUserDetails = await _userManager.GetRolesAsync(user);
-            var rolesOfUser = rolesOfUserDetails as IList<string> ?? rolesOfUserDetails.ToList();
+            var rolesOfUser = await _userManager.GetRolesAsync(user);
             var roleName = rolesOfUser.Any() ? rolesOfUser.FirstOrDefault() : "";
 
             var parentRoleName = string.Empty;
@@ -1079,8 +1076,7 @@ namespace TallaNo.Controllers
 
                 if (parentUser != null)
                 {
-                    var parentRoleDetails = await _userManager.GetRolesAsync(parentUser);
-                    var parentRoleList = parentRoleDetails as IList<string> ?? parentRoleDetails.ToList();
+                    var parentRoleList = await _userManager.GetRolesAsync(parentUser);
 
                     if (parentRoleList.Any())
                     {
@@ -1094,17 +1090,17 @@ namespace TallaNo.Controllers
             {
                 Subject = new ClaimsIdentity(new[]
                 {
-                    new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier", user.Id),
-                    new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress", user.Email ?? string.Empty),
-                    new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", user.FirstName + " " + (user.LastName ?? string.Empty)),
-                    new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", roleName ?? string.Empty),
+                    new Claim(ClaimTypes.NameIdentifier, user.Id),
+                    new Claim(ClaimTypes.Email, user.Email ?? string.Empty),
+                    new Claim(ClaimTypes.Name, user.FirstName + " " + (user.LastName ?? string.Empty)),
+                    new Claim(ClaimTypes.Role, roleName ?? string.Empty),
                     new Claim("urn:User-ParentId", user.ParentId ?? string.Empty),
                     new Claim("urn:OwnerId", user.AdminId ?? string.Empty),
                     new Claim("urn:ParentRoleName", parentRoleName ?? string.Empty),
                     new Claim("urn:Timezone", timezone),
                 }),
                 Expires = DateTime.UtcNow.AddDays(expiryDays),
-                SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(key1), "http://www.w3.org/2001/04/xmldsig-more#hmac-sha256"),
+                SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(keyBytes), SecurityAlgorithms.HmacSha256Signature),
                 Issuer = issuer,
                 Audience = audience
             };
@@ -1121,7 +1117,7 @@ namespace TallaNo.Controllers
             var audience = _config["Jwt:Audience"];
 
             var tokenHandler = new JwtSecurityTokenHandler();
-            var key1 = Encoding.ASCII.GetBytes(key);
+            var keyBytes = Encoding.ASCII.GetBytes(key);
 
             var tokenValidationParameters = new TokenValidationParameters
             {
@@ -1129,7 +1125,7 @@ namespace TallaNo.Controllers
                 ValidateIssuerSigningKey = true,
                 ValidateLifetime = true,
                 ValidIssuer = issuer,
-                IssuerSigningKey = new SymmetricSecurityKey(key1),
+                IssuerSigningKey = new SymmetricSecurityKey(keyBytes),
                 ClockSkew = TimeSpan.Zero
             };
 

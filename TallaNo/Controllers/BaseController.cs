@@ -95,7 +95,7 @@ namespace TallaNo.Controllers
         {
             get
             {
-                return User.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")?.Value ?? "";
+                return User.FindFirst(ClaimTypes.Name)?.Value ?? "";
             }
         }
 

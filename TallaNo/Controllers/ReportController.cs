@@ -27,8 +27,7 @@ namespace TallaNo.Controllers
 
             var response = await _reportService.GenerateReport(req, currentUserId, UserId, UserIdOrParentId, AdminId, TenantId);
 
-            var r = response as ResponseModel;
-            if (r?.Data is ReportGenerationData result && result.formatsDone > 0)
+            if (response?.Data is ReportGenerationData result && result.formatsDone > 0)
             {
                 var baseName = result.baseFileName ?? string.Empty;
                 return Ok(new ReportGenerationResponse
@@ -50,8 +49,7 @@ namespace TallaNo.Controllers
         {
 
             var response = await _reportService.GetAllReports(Guid.TryParse(UserId, out Guid id) ? id : Guid.Empty,pageNo, pageSize, filterBy,searchTerm);
-            var r = response as ResponseModel;
-            return StatusCode(r.StatusCode, r);
+            return StatusCode(response.StatusCode, response);
 
         }
 
@@ -59,16 +57,14 @@ namespace TallaNo.Controllers
         public async Task<IActionResult> UpdateReportName(UpdateReportDto updateReportDto)
         {
             var response = await _reportService.UpdateReportName(updateReportDto, Guid.TryParse(UserId, out Guid id) ? id : Guid.Empty);
-            var r = response as ResponseModel;
-            return StatusCode(r.StatusCode, r);
+            return StatusCode(response.StatusCode, response);
         }
 
         [HttpDelete("DeleteReport")]
         public async Task<IActionResult> DeleteReport([FromQuery] Guid id)
         {
             var response = await _reportService.DeleteReport(id, Guid.TryParse(UserId, out Guid userId) ? userId : Guid.Empty);
-            var r = response as ResponseModel;
-            return StatusCode(r.StatusCode, r);
+            return StatusCode(response.StatusCode, response);
         }
 
 

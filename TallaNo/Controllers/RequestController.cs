@@ -131,7 +131,7 @@ namespace TallaNo.Controllers
                 return BadRequest(new ResponseModel()
                 {
                     StatusCode = (int)HttpStatusCode.BadRequest,
-                    Title = (string)ExceptionErrors.InvalidInputData,
+                    Title = ExceptionErrors.InvalidInputData,
                     Data = ModelState
                 });
             }
@@ -157,7 +157,7 @@ namespace TallaNo.Controllers
 
                 return isSuccessLocationRequest
                     ? Ok(new ResponseModel() { StatusCode = (int)HttpStatusCode.Ok, Title = $"Location request for {dto.Title} successfully sent" })
-                    : BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Title = (string)ExceptionErrors.AddingDataHasBeenFailed });
+                    : BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Title = ExceptionErrors.AddingDataHasBeenFailed });
 
             }
 
@@ -173,7 +173,7 @@ namespace TallaNo.Controllers
                 return BadRequest(new ResponseModel()
                 {
                     StatusCode = (int)HttpStatusCode.BadRequest,
-                    Title = (string)ExceptionErrors.InvalidInputData,
+                    Title = ExceptionErrors.InvalidInputData,
                     Data = ModelState
                 });
             }
@@ -202,7 +202,7 @@ namespace TallaNo.Controllers
 
             return isSuccessCategoryRequest
                 ? Ok(new ResponseModel() { StatusCode = (int)HttpStatusCode.Ok, Title = $"Category request for {vm.Name} successfully sent" })
-                : BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Title = (string)ExceptionErrors.AddingDataHasBeenFailed });
+                : BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Title = ExceptionErrors.AddingDataHasBeenFailed });
         }
 
         [HttpPost("speciality/{requestType:int}")]
@@ -213,7 +213,7 @@ namespace TallaNo.Controllers
                 return BadRequest(new ResponseModel()
                 {
                     StatusCode = (int)HttpStatusCode.BadRequest,
-                    Title = (string)ExceptionErrors.InvalidInputData,
+                    Title = ExceptionErrors.InvalidInputData,
                     Data = ModelState
                 });
             }
@@ -258,7 +258,7 @@ namespace TallaNo.Controllers
 
             return isSuccessSpecialtyRequest
                 ? Ok(new ResponseModel() { StatusCode = (int)HttpStatusCode.Ok, Title = "Specialities request for category successfully sent" })
-                : BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Title = (string)ExceptionErrors.AddingDataHasBeenFailed });
+                : BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Title = ExceptionErrors.AddingDataHasBeenFailed });
         }
 
         [HttpPost("entity/{requestType:int}")]
@@ -269,7 +269,7 @@ namespace TallaNo.Controllers
                 return BadRequest(new ResponseModel()
                 {
                     StatusCode = (int)HttpStatusCode.BadRequest,
-                    Title = (string)ExceptionErrors.InvalidInputData,
+                    Title = ExceptionErrors.InvalidInputData,
                     Data = ModelState
                 });
             }
@@ -341,14 +341,14 @@ namespace TallaNo.Controllers
 
             return isSuccessEntityRequest
                 ? Ok(new ResponseModel() { StatusCode = (int)HttpStatusCode.Ok, Title = $"{entityTypeName} request for {vm.FirstName ?? string.Empty} {vm.LastName ?? string.Empty} successfully sent" })
-                : BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Title = (string)ExceptionErrors.AddingDataHasBeenFailed });
+                : BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Title = ExceptionErrors.AddingDataHasBeenFailed });
         }
 
         [HttpPut("changeStatus/{requestId:int}/{status:int}")]
         public async Task<IActionResult> ChangeStatus([FromRoute] long requestId, [FromRoute] int status, [FromBody] EntityRequestNotesVM notes)
         {
             if (requestId == 0 || status == 0)
-                return BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Errors = (string)ExceptionErrors.InvalidInputData });
+                return BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Errors = ExceptionErrors.InvalidInputData });
 
             EntityRequest? request = null;
             string statusText = Enum.GetName(typeof(EntityRequestStatus), status)!;
@@ -357,7 +357,7 @@ namespace TallaNo.Controllers
                 var requestKey = await entityRequestService.Get(requestId);
 
                 if (requestKey == null)
-                    return BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Errors = (string)ExceptionErrors.DataNotFound });
+                    return BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Errors = ExceptionErrors.DataNotFound });
 
                 long? noteId = null;
                 long? rejectionNoteId = null;
@@ -395,7 +395,7 @@ namespace TallaNo.Controllers
             }
 
             return request == null
-                ? BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Title = (string)ExceptionErrors.UpdatingDataHasBeenFailed })
+                ? BadRequest(new ResponseModel() { StatusCode = (int)HttpStatusCode.BadRequest, Title = ExceptionErrors.UpdatingDataHasBeenFailed })
                 : Ok(new ResponseModel() { StatusCode = (int)HttpStatusCode.Ok, Title = $"Request has been {statusText} successfully" });
         }
 
