@@ -25,7 +25,7 @@ namespace Database
         }
         protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
         {
-            // SQLite stand-in: DateTimeOffset is compared and ordered in queries, which SQLite can't do on its text form.
+            // On SQLite, DateTimeOffset is compared and ordered in queries, which SQLite can't do on its text form.
             if (Database.IsSqlite())
             {
                 configurationBuilder.Properties<DateTimeOffset>().HaveConversion<DateTimeOffsetToBinaryConverter>();

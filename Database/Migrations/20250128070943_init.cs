@@ -4,7 +4,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Database.Migrations
 {
-    // The first commit shipped this migration's attributes only; the schema is made with EnsureCreated.
+    // No steps of its own: the program makes the schema at start with EnsureCreated.
     public partial class init
     {
         protected override void Up(MigrationBuilder migrationBuilder)
