@@ -100,7 +100,7 @@ namespace Models.Dto
         public NotesDto? RejectionNotes { get; set; }
     }
 
-    /// <summary>An e-mail to send: a template of <see cref="ServerPath"/> filled with <see cref="Parameters"/>, or <see cref="PlanHtml"/> as it is.</summary>
+    /// <summary>An e-mail to send: a template of <see cref="ServerPath"/> filled with <see cref="Parameters"/>, or <see cref="PlainHtml"/> as it is.</summary>
     public class EmailTemplateData
     {
         public EmailTemplateData(string subject, string to, string rootPath, string templateName, Dictionary<string, string> payload)
@@ -117,7 +117,7 @@ namespace Models.Dto
         public string ServerPath { get; set; }
         public string EmailTemplateName { get; set; }
         public Dictionary<string, string> Parameters { get; set; }
-        public string? PlanHtml { get; set; }
+        public string? PlainHtml { get; set; }
     }
 }
 

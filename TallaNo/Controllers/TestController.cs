@@ -25,7 +25,7 @@ namespace TallaNo.Controllers
             {
                 EmailTemplateData data = new EmailTemplateData("Test Email", "tester@mail.example", "", "", new Dictionary<string, string>())
                 {
-                    PlanHtml = msg
+                    PlainHtml = msg
                 };
                 await emailService.Send(data);
                 return Ok(true);

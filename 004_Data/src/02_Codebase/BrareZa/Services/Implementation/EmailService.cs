@@ -26,7 +26,7 @@ namespace Data.Services.Implementation
         //localizing both subject and content, and then sending it to the specified recipient.
         public async Task Send(EmailTemplateData data, string? language = null)
         {
-            string templateHtml = data.PlanHtml ?? string.Empty;
+            string templateHtml = data.PlainHtml ?? string.Empty;
 
             if (!string.IsNullOrEmpty(data.EmailTemplateName))
             {
