@@ -209,25 +209,25 @@ public class ReferController(IBackgroundJobClient backgroundJobClient, IReferSer
         string comment = string.Empty;
         var customerName = $"{referralBound?.Customer?.FirstName} {referralBound?.Customer?.MiddleName ?? string.Empty} {referralBound?.Customer?.LastName ?? string.Empty}";
         var referrerName = referralBound?.ReferTo?.FirstName + " " + (referralBound?.ReferTo?.LastName ?? string.Empty);
-        if (vm.Status == 1)
+        if (vm.Status == (int)BoundStatus.Accepted)
         {
             title = "Service Accepted";
             comment = referrerName + " has accepted the referred customer, " + customerName + ".";
-            status = 1;
+            status = (int)BoundStatus.Accepted;
             backgroundJobClient.Schedule(() => ExpiredReferralRequestExceed72Hours(vm.Id), DateTime.UtcNow.AddHours(72));
         }
-        else if (vm.Status == 2)
+        else if (vm.Status == (int)BoundStatus.Rejected)
         {
             title = "Service Rejected";
             comment = referrerName + " has rejected the referred customer, " + customerName + ".";
             notes = vm?.RejectionNotes ?? string.Empty;
-            status = 2;
+            status = (int)BoundStatus.Rejected;
         }
-        else if (vm.Status == 10)
+        else if (vm.Status == (int)BoundStatus.ServiceCompleted)
         {
             title = "Service Completed";
             comment = referrerName + " has successfully completed the new service for " + customerName + ".";
-            status = 10;
+            status = (int)BoundStatus.ServiceCompleted;
 
             // Get survey settings for this tenant
             var settings = await surveyService.GetSurveySettings(TenantId);
@@ -247,53 +247,53 @@ public class ReferController(IBackgroundJobClient backgroundJobClient, IReferSer
                 ), initialDueTime);
             }
         }
-        else if (vm.Status == 6)
+        else if (vm.Status == (int)BoundStatus.Contacted)
         {
             title = "Service Contacted";
             comment = $"The new customer, {customerName}, has been contacted by {referrerName}.";
-            status = 6;
+            status = (int)BoundStatus.Contacted;
         }
-        else if (vm.Status == 7)
+        else if (vm.Status == (int)BoundStatus.NonResponsive)
         {
             title = "Non Responsive Customer Service";
             comment = referrerName + " is unable to proceed with the new service for " + customerName + " due to a lack of response from the customer.";
-            status = 7;
+            status = (int)BoundStatus.NonResponsive;
         }
-        else if (vm.Status == 9)
+        else if (vm.Status == (int)BoundStatus.NotBooked)
         {
             title = "Service Not Booked";
             comment = referrerName + " has not booked the new service for " + customerName + ".";
-            status = 9;
+            status = (int)BoundStatus.NotBooked;
         }
-        else if (vm.Status == 11)
+        else if (vm.Status == (int)BoundStatus.NotCompleted)
         {
             title = "Service Not Completed";
             comment = referrerName + " has not completed the new service for " + customerName + ".";
-            status = 11;
+            status = (int)BoundStatus.NotCompleted;
         }
-        else if (vm.Status == 4)
+        else if (vm.Status == (int)BoundStatus.Cancelled)
         {
             title = "Service Canceled";
             comment = referrerName + " has canceled the referred customer, " + customerName + ".";
-            status = 4;
+            status = (int)BoundStatus.Cancelled;
         }
-        else if (vm.Status == 12)
+        else if (vm.Status == (int)BoundStatus.Expired)
         {
             title = "Service Expired";
             comment = referrerName + " has expired the referred customer, " + customerName + ".";
-            status = 12;
+            status = (int)BoundStatus.Expired;
         }
-        else if (vm.Status == 5)
+        else if (vm.Status == (int)BoundStatus.Requested)
         {
             title = "Service Requested";
             comment = referrerName + " has requested the referred customer, " + customerName + ".";
-            status = 5;
+            status = (int)BoundStatus.Requested;
         }
-        else if (vm.Status == 8)
+        else if (vm.Status == (int)BoundStatus.Booked)
         {
             title = "Service Booked";
             comment = referrerName + " has booked the new service for " + customerName + ".";
-            status = 8;
+            status = (int)BoundStatus.Booked;
         }
         var newTrail = new Trail
         {
