@@ -199,7 +199,7 @@ namespace Data.Services.Implementation
 
         public async Task GetSpecialtiesToAllAssociatedEntities(int[] ids)
         {
-            var specialties = await UnitOfWork.EntitySpecialty.GetAll(x => ids.Contains(x.SpecialtyId) && x.UserEntity !=null && x.UserEntity.Entity != null && x.UserEntity.Entity.Status != 5);
+            var specialties = await UnitOfWork.EntitySpecialty.GetAll(x => ids.Contains(x.SpecialtyId) && x.UserEntity !=null && x.UserEntity.Entity != null && x.UserEntity.Entity.Status != (int)UserStatus.Deleted);
             if (specialties != null && !specialties.Any())
             {
                 return;

@@ -657,14 +657,14 @@ namespace Data.Services.Implementation
                 .AsQueryable();
 
             var customerSurveyLike = customerSurveyQuestions.Where(s => s.SurveyType == 1 && s.Reviews >= 1);
-            var customerSurveyNeutral = customerSurveyLike.Count(s => s.Reviews >= 1 && s.Reviews <= 2);
-            var customerSurveyNeutral2 = customerSurveyLike.Count(s => s.Reviews == 3);
+            var customerSurveyDissatisfied = customerSurveyLike.Count(s => s.Reviews >= 1 && s.Reviews <= 2);
+            var customerSurveyNeutral = customerSurveyLike.Count(s => s.Reviews == 3);
             var customerSurveySatisfied = customerSurveyLike.Count(s => s.Reviews >= 4 && s.Reviews <= 5);
             var avgCustomerSatis = customerSurveyLike.Any() ? customerSurveyLike.Average(s => s.Reviews) : 0;
 
             var customerSurveyRecommended = customerSurveyQuestions.Where(s => s.SurveyType == 2 && s.Reviews >= 1);
-            var sre = customerSurveyRecommended.Count(s => s.Reviews >= 4);
-            var likelyHoodToRecommendReferral = customerSurveyRecommended.Count() > 0 ? ((double)sre / customerSurveyRecommended.Count()) * 100 : 0;
+            var recommendedCount = customerSurveyRecommended.Count(s => s.Reviews >= 4);
+            var likelyHoodToRecommendReferral = customerSurveyRecommended.Count() > 0 ? ((double)recommendedCount / customerSurveyRecommended.Count()) * 100 : 0;
 
             var results = customerList
                 .GroupBy(c => c.ServiceInquiryInfo)
@@ -700,8 +700,8 @@ namespace Data.Services.Implementation
             {
                 ActiveCustomers = customerList.Count,
                 SatisfiedCustomers = customerSurveySatisfied,
-                DissatisfiedCustomers = customerSurveyNeutral,
-                NeutralCustomers = customerSurveyNeutral2,
+                DissatisfiedCustomers = customerSurveyDissatisfied,
+                NeutralCustomers = customerSurveyNeutral,
                 AvgCustomerSatisfication = avgCustomerSatis,
                 LikelihoodRecommendReferral = (decimal)likelyHoodToRecommendReferral,
                 LikelihoodReturnProvider = 0,

@@ -6,7 +6,7 @@ using static Data.Utility.Constants;
 namespace Data.Services.Implementation
 {
     /// <summary>
-    /// The members of IEntityService that no file of the first commit implemented.
+    /// Entity lookups by id and owner, drop-down lists, status changes and profile updates.
     /// A UserEntity links an owner (UserId) to an entity or service provider user (EntityId).
     /// </summary>
     public partial class EntityService

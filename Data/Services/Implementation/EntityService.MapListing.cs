@@ -117,13 +117,13 @@ namespace Data.Services.Implementation
                     }
                 }
 
-                var listofdata = await result.Where(e => e.EntityType == 2).OrderByDescending(x => x.Created_at)
+                var listofdata = await result.Where(e => e.EntityType == (int)Data.Utility.Constants.EntityType.Entity).OrderByDescending(x => x.Created_at)
                     .Skip((search.CurrentPage - 1) * search.PageSize)
                     .Take(search.PageSize).ToListAsync();
 
                 var entityIds = listofdata.Select(x => x.EntityId);
                 var userEntityIds = listofdata.Select(x => x.Id).ToList();
-                var spUserEntities = result.Where(e => e.EntityType == 1 && entityIds.Contains(e.EntityLinkId)).ToArray();
+                var spUserEntities = result.Where(e => e.EntityType == (int)Data.Utility.Constants.EntityType.ServiceProvider && entityIds.Contains(e.EntityLinkId)).ToArray();
                 var spUserEntityId = spUserEntities.Select(x => x.Id).ToArray();
 
                 var spLinkedEntityAddress = UnitOfWork.SPLinkedEntityAddress
@@ -156,8 +156,8 @@ namespace Data.Services.Implementation
                     results.Add(map);
                 }
 
-                search.Data = (object)results;
-                search.TotalCount = result.Where(e => e.EntityType == 2).Count();
+                search.Data = results;
+                search.TotalCount = result.Where(e => e.EntityType == (int)Data.Utility.Constants.EntityType.Entity).Count();
                 search.TotalPages = (int)Math.Ceiling((double)(search.TotalCount) / search.PageSize);
                 search.HasNext = (search.CurrentPage) < search.TotalPages;
                 search.HasPrevious = (search.CurrentPage) > 1;

@@ -31,7 +31,7 @@ public partial class EntityService : BaseService, IEntityService
 			var commonCfDto = new TableDisplayFieldsDto<UserEntityBasicDetails>();
 
 			IQueryable<UserEntity?> query = UnitOfWork.UserEntity
-				.GetQueryable(x => x.UserId.Equals(adminId) && x.Entity.Status != 5 && x.EntityType == (int)entityType)
+				.GetQueryable(x => x.UserId.Equals(adminId) && x.Entity.Status != (int)Data.Utility.Constants.UserStatus.Deleted && x.EntityType == (int)entityType)
 				.Include(x => x.Entity)
 				.Include(x => x.EntityAddresses).ThenInclude(x => x.EntityAddressSpecialties).ThenInclude(x => x.EntitySpecialty)
 				.Include(x => x.Category)

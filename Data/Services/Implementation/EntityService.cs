@@ -184,21 +184,21 @@ namespace Data.Services.Implementation
             if (item.EntityType == (int)EntityType.Entity)
             {
                 entityDetail.EntityAddresses = Mapper.Map<EntityAddressDto[]>(item.EntityAddresses);
-                foreach (var item1 in entityDetail.EntityAddresses)
+                foreach (var address in entityDetail.EntityAddresses)
                 {
-                    item1.Specialties = item.EntityAddresses.SelectMany(x => x.EntityAddressSpecialties).Where(x => x.EntityAddressId == item1.Id).Select(s => s.EntitySpecialty.Specialty.Name).ToArray();
+                    address.Specialties = item.EntityAddresses.SelectMany(x => x.EntityAddressSpecialties).Where(x => x.EntityAddressId == address.Id).Select(s => s.EntitySpecialty.Specialty.Name).ToArray();
                 }
 
-                foreach (var item1 in entityDetail.EntityAddresses)
+                foreach (var address in entityDetail.EntityAddresses)
                 {
-                    var state = states?.FirstOrDefault(x => x.Id == item1.State);
-                    item1.StateName = state?.Name ?? string.Empty;
+                    var state = states?.FirstOrDefault(x => x.Id == address.State);
+                    address.StateName = state?.Name ?? string.Empty;
 
-                    var county = state?.Counties.FirstOrDefault(x => x.Id == item1.County);
-                    item1.CountyName = county?.Name ?? string.Empty;
+                    var county = state?.Counties.FirstOrDefault(x => x.Id == address.County);
+                    address.CountyName = county?.Name ?? string.Empty;
 
-                    var city = county?.Cities.FirstOrDefault(x => x.Id == item1.City);
-                    item1.CityName = city?.Name ?? string.Empty;
+                    var city = county?.Cities.FirstOrDefault(x => x.Id == address.City);
+                    address.CityName = city?.Name ?? string.Empty;
                 }
             }
             else if (item.EntityType == (int)EntityType.ServiceProvider)
@@ -366,12 +366,12 @@ namespace Data.Services.Implementation
 
                 var spLinkEntityAddressesList = new List<SPLinkedEntityAddress>();
 
-                foreach (var even in lstAddrspec)
+                foreach (var addressSpecialty in lstAddrspec)
                 {
                     spLinkEntityAddressesList.Add(new SPLinkedEntityAddress
                     {
                         ServiceProviderId = userEntity.Id,
-                        EntityAddressId = even.LinkEntityAddressId
+                        EntityAddressId = addressSpecialty.LinkEntityAddressId
                     });
                 }
                 UnitOfWork.SPLinkedEntityAddress.AddRange(spLinkEntityAddressesList.ToArray());

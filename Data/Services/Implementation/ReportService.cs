@@ -296,12 +296,12 @@ namespace Data.Services.Implementation
                     };
                 }
 
-                dynamic res0 = await _objectStorageService.RenameObject("", report.Title + ".pdf", updateReportDto.Title + ".pdf", isPublic: true);
+                dynamic pdfRes = await _objectStorageService.RenameObject("", report.Title + ".pdf", updateReportDto.Title + ".pdf", isPublic: true);
                 dynamic csvRes = await _objectStorageService.RenameObject("", report.Title + ".csv", updateReportDto.Title + ".csv", isPublic: true);
 
-                if (res0?.StatusCode != 200 || csvRes?.StatusCode != 200)
+                if (pdfRes?.StatusCode != 200 || csvRes?.StatusCode != 200)
                 {
-                    if (res0?.StatusCode == 200)
+                    if (pdfRes?.StatusCode == 200)
                         await _objectStorageService.RenameObject("", updateReportDto.Title + ".pdf", report.Title + ".pdf", isPublic: true);
                     if (csvRes?.StatusCode == 200)
                         await _objectStorageService.RenameObject("", updateReportDto.Title + ".csv", report.Title + ".csv", isPublic: true);
@@ -314,17 +314,17 @@ namespace Data.Services.Implementation
                 }
 
                 string pdfUrl = "";
-                var r0 = (IDictionary<string, object>)res0;
-                if (r0.ContainsKey("Url"))
+                var pdfResult = (IDictionary<string, object>)pdfRes;
+                if (pdfResult.ContainsKey("Url"))
                 {
-                    pdfUrl = r0["Url"] as string ?? "";
+                    pdfUrl = pdfResult["Url"] as string ?? "";
                 }
 
                 string csvUrl = "";
-                var cValue = (IDictionary<string, object>)csvRes;
-                if (cValue.ContainsKey("Url"))
+                var csvResult = (IDictionary<string, object>)csvRes;
+                if (csvResult.ContainsKey("Url"))
                 {
-                    csvUrl = cValue["Url"] as string ?? "";
+                    csvUrl = csvResult["Url"] as string ?? "";
                 }
 
                 report.Title = updateReportDto.Title;

@@ -20,17 +20,17 @@ namespace Data.Services.Implementation
 {
     public class TeamService : BaseService, ITeamService
     {
-        ITableConfigurationService xc;
+        ITableConfigurationService _tableConfigurationService;
         public TeamService(ITableConfigurationService tableConfigurationService)
         {
-            xc = tableConfigurationService;
+            _tableConfigurationService = tableConfigurationService;
         }
         public async Task<SearchPage<TeamSearchFilter>> GetAll(string userId, UserManager<User> userManager, RoleManager<Models.DB.Roles.Role> roleManager, SearchPage<TeamSearchFilter> search)
         {
             var output = new Models.Dto.CustomFields.TableDisplayFieldsDto<TeamDto>();
             IQueryable<User> queryable = UnitOfWork.User.GetQueryable(x => x.ParentId != null && x.ParentId.Equals(userId));
             //Configurations
-            var allColumns = await xc.Get<TeamDto, User>(Models.Utility.Constants.CustomFieldsTypes.Team, userId, output);
+            var allColumns = await _tableConfigurationService.Get<TeamDto, User>(Models.Utility.Constants.CustomFieldsTypes.Team, userId, output);
             if (queryable.Any())
             {
                 if (search.Status != 0)//all
